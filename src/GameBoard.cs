@@ -1,0 +1,192 @@
+using System.Collections.Generic;
+using UnityEngine;
+using System;
+using Random = UnityEngine.Random; // Need to do this for System.Random vs. UnityEngine.Random issue
+
+public class GameBoard
+{
+    private static readonly char EMPTY = Grid.EMPTY_CHAR;
+    public int width { get; private set; }
+    public int height { get; private set; }
+    List<List<BoardSlot>> boardSlots = new List<List<BoardSlot>>();
+
+    public GameBoard(int x, int y)
+    {
+        width = x;
+        height = y;
+        for (int col = 0; col < x; ++col)
+        {
+            boardSlots.Add(new List<BoardSlot>(y));
+            for (int row = 0; row < y; ++row)
+            {
+                boardSlots[col].Add(new BoardSlot());
+            }
+        }
+    }
+
+    public void PrintBoard()
+    {
+        String s = String.Empty;
+        for (int row = height - 1; row >= 0; --row)
+        {
+            for (int col = 0; col < width; ++col)
+            {
+                if (col >= boardSlots.Count || row >= boardSlots[col].Count)
+                {
+                    Debug.LogError("out of range " + col + "," + row);
+                }
+                s += boardSlots[col][row].letter;
+            }
+            s += "\n";
+        }
+        Debug.Log(s);
+    }
+
+    public Point DropLetterInRandomSlot(char l)
+	{
+		Point p = FindRandomEmptyDropSlot();
+		if (p != null)
+		{
+			SetLetter(p.x, p.y, l);
+			return p;
+		}
+		else
+		{
+			return null;
+		}
+	}
+
+    public bool DropLetterInColumn(char letter, int column)
+    {
+        int blocksInColumn = GetBlocksInColumn(column);
+        if (blocksInColumn >= height)
+        {
+            return false;
+        }
+        else
+        {
+            SetLetter(column, blocksInColumn, letter);
+            return true;
+        }
+    }
+
+    public int GetBlocksInColumn(int column)
+    {
+        for (int row = 0; row < height; ++row)
+        {
+            if (boardSlots[column][row].isEmpty)
+                return row;
+        }
+        return height;
+    }
+
+    public Point FindRandomEmptyDropSlot(HashSet<Point> extraOccupiedPoints = null)
+    {
+        if (extraOccupiedPoints == null)
+        {
+            extraOccupiedPoints = new HashSet<Point>();
+        }
+        Point pt = new Point(0, 0);
+        int startX = Random.Range(0, width);
+        for (int y = 0; y < height; ++y)
+        {
+            for (int xOffset = 0; xOffset < width; ++xOffset)
+            {
+                int trueX = (startX + xOffset) % width;
+                pt.x = trueX;
+                pt.y = y;
+                if (boardSlots[trueX][y].isEmpty && !extraOccupiedPoints.Contains(pt))
+                {
+                    return pt;
+                }
+            }
+        }
+        return null;
+    }
+
+    public char GetLetter(int x, int y)
+    {
+        if (x >= 0 && x < width && y >= 0 && y < height)
+        {
+            return boardSlots[x][y].letter;
+        }
+        else
+            return EMPTY;
+    }
+
+    private void RemoveLetter(Point pt)
+    {
+        if (pt.x >= 0 && pt.x < width && pt.y >= 0 && pt.y < height)
+        {
+            boardSlots[pt.x][pt.y].letter = EMPTY;
+        }
+    }
+
+    public void SetLetter(int x, int y, char l)
+    {
+        if (x >= 0 && x < width && y >= 0 && y < height)
+        {
+            boardSlots[x][y].letter = l;
+        }
+    }
+
+    public List<Point> SetBoard(LetterSpawner ls)
+    {
+        List<Point> invalidSlots = new List<Point>();
+        string s = ls.GetCurrentBlocks();
+        s = s.Replace('.', '_');
+        for (int y = 0; y < height; ++y)
+        {
+            for (int x = 0; x < width; ++x)
+            {
+                int index = y * width + x;
+                if (index >= s.Length)
+                {
+                    boardSlots[x][y].letter = EMPTY;
+                    continue;
+                }
+                char c = s[y * width + x];
+                boardSlots[x][y].letter = c;
+            }
+        }
+        return invalidSlots;
+    }
+
+    public void SetBoardFromBlocksString(String blocks)
+    {
+        for (int row = 0; row < height; row++)
+        {
+            for (int col = 0; col < width; col++)
+            {
+                char letter = blocks[width * row + col];
+                if (letter != '.')
+                    SetLetter(col, row, letter);
+            }
+        }
+    }
+
+    public void RemoveLetters(List<Point> points)
+    {
+        foreach (Point p in points)
+        {
+            RemoveLetter(p);
+        }
+        foreach (Point p in points)
+        {
+            for (int y = p.y + 1; y < height; ++y)
+            {
+                boardSlots[p.x][y - 1].letter = boardSlots[p.x][y].letter;
+            }
+        }
+    }
+
+    public class BoardSlot
+    {
+        public char letter = GameBoard.EMPTY;
+
+        public bool isEmpty
+        {
+            get { return letter == GameBoard.EMPTY; }
+        }
+    }
+}

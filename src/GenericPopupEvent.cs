@@ -1,0 +1,30 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public class GenericPopupEvent : GameEvent
+{
+	private GenericPopup popup;
+
+	public GenericPopupEvent(GenericPopup sp)
+    {
+		popup = sp;
+	}
+
+	public override void Start()
+    {
+		base.Start();
+		popup.Show();
+	}
+
+    public override void End()
+    {
+        base.End();
+        popup.Hide();
+    }
+
+    public override bool IsDone()
+    {
+		return !popup.gameObject.activeSelf;
+	}
+}

@@ -1,0 +1,12 @@
+public class LeavePausedEvent : GameEvent
+{
+    public LeavePausedEvent()
+    {
+        unpauseWhenDone = false;
+    }
+
+    public override bool IsDone()
+    {
+        return true;
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+public class MPMenuRankHandler : MonoBehaviour {
+  public SpriteRenderer rankSprite;
+  public MenuText skillName;
+  public Transform playButton;
+  public Transform matchingContainer;
+
+  public void SetRankSprite(Sprite s) {
+    rankSprite.sprite = s;
+  }
+  public void Faded(bool toggle) {
+    if (toggle) {
+      Color previous = rankSprite.color;
+      var c = new Color(previous.r, previous.g, previous.b, 0.5f);
+      rankSprite.color = c;
+    } else {
+      rankSprite.color = new Color(1, 1, 1, 1);
+    }
+  }
+}

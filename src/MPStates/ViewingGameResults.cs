@@ -1,0 +1,6 @@
+namespace MPStates {
+    public interface ViewingGameResults : MPState {
+        void OpponentLeft ();
+        void AgreeToRematch ();
+    }
+}

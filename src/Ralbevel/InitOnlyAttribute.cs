@@ -1,0 +1,9 @@
+using System;
+
+namespace Ralbevel {
+
+[AttributeUsage(
+  AttributeTargets.Property | AttributeTargets.Field)]
+public class InitOnlyAttribute : Attribute {}
+
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Ralbevel {
+
+[AttributeUsage(AttributeTargets.Method)]
+public class MayIgnoreReturnValueAttribute : Attribute {}
+
+}

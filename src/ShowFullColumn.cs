@@ -1,0 +1,16 @@
+using UnityEngine;
+using TMPro;
+
+public class ShowFullColumn : MonoBehaviour 
+{
+	void Start () 
+	{
+		
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{
+		
+	}
+}

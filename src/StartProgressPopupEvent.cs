@@ -1,0 +1,7 @@
+public class StartProgressPopupEvent : GameEvent
+{
+
+    public StartProgressPopupEvent()
+    {
+    }
+}
