@@ -12,7 +12,7 @@ using System.IO;
 using UnityEngine;
 using System.Linq;
 
-using Level;
+using static Level;
 
 public static class LevelLoader
 {

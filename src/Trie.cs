@@ -1,4 +1,4 @@
-using BinarySerialization;
+using static BinarySerialization;
 using System;
 using System.IO;
 using System.Collections.Generic;

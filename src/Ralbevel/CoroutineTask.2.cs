@@ -675,7 +675,7 @@ namespace Ralbevel {
 
         #region Event Joiners
 
-        public static CoroutineTask<TResult[]> AwaitAll<TResult>(CoroutineTask<TResult>[] tasks) {
+        public static CoroutineTask<TResult[]> AwaitAll<TResult>(params CoroutineTask<TResult>[] tasks) {
             CoroutineTask<TResult[]> combinedTask = new CoroutineTask<TResult[]>();
             TResult[] results = new TResult[tasks.Length];
             bool failed = false;
@@ -706,7 +706,7 @@ namespace Ralbevel {
             return combinedTask;
         }
 
-        public static CoroutineTask AwaitAll(CoroutineTask[] tasks) {
+        public static CoroutineTask AwaitAll(params CoroutineTask[] tasks) {
             CoroutineTask combinedTask = new CoroutineTask();
             Exception firstException = null;
             int tasksRemaining = tasks.Length;

@@ -42,10 +42,10 @@ internal class MathExprParser {
   }
 
   private MathExpr Expr() {
-    return Infix("+-", Term, Expr);
+    return Infix("+-", Term, Term);
   }
   private MathExpr Term() {
-    return Infix("*/", Factor, Term);
+    return Infix("*/", Factor, Factor);
   }
   private MathExpr Factor() {
     if (Next == "-") {
@@ -66,18 +66,19 @@ internal class MathExprParser {
       string allowedOpChars,
       Func<MathExpr> parseLeft,
       Func<MathExpr> parseRight) {
+    // Groups from the left: a-b-c is (a-b)-c. Where parseRight takes the whole chain
+    // (as Factor does for ^), it groups from the right.
     var left = parseLeft();
-    if (NextType != MathExprTokenizer.TokenType.END &&
+    while (NextType != MathExprTokenizer.TokenType.END &&
         Next.Length == 1 &&
         allowedOpChars.Contains(Next)) {
       var opStr = tokens.Dequeue().str;
       var right = parseRight();
-      return new MathExpr.Operation(
+      left = new MathExpr.Operation(
         MathExprOperations.Get(opStr),
         new MathExpr[]{ left, right });
-    } else {
-      return left;
     }
+    return left;
   }
 
   private MathExpr Subfactor() {

@@ -1,0 +1,5 @@
+// A source of game time, in seconds.
+public interface Clock
+{
+  float time { get; }
+}
