@@ -20,6 +20,7 @@ namespace UnityEngine
         private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly List<KeyValuePair<float, Action>> laterActions = new List<KeyValuePair<float, Action>>();
         private static string pendingScene;
         internal static bool inFixedStep;
         internal static int mainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
@@ -58,6 +59,7 @@ namespace UnityEngine
             states.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
+            laterActions.Clear();
             sceneBuilders.Clear();
             pendingScene = null;
             activeScene = "";
@@ -365,6 +367,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in behaviours.ToList()) Call(mb, s => s.update);
             ResumeCoroutines(c => c.IsReadyAfterUpdate());
+            RunDueActions();
             foreach (MonoBehaviour mb in behaviours.ToList()) Call(mb, s => s.lateUpdate);
             ResumeCoroutines(c => c.waitKind == Coroutine.WaitKind.EndOfFrame);
             ProcessDestroys();
@@ -386,6 +389,30 @@ namespace UnityEngine
                         any = true;
                         Send(mb, "Start");
                     }
+                }
+            }
+        }
+
+        // Runs an action in the first frame whose game time is seconds past now: the stand-ins'
+        // later answers (store, sign-in) and animation events.
+        internal static void RunLater(float seconds, Action action)
+        {
+            laterActions.Add(new KeyValuePair<float, Action>(Time.time + seconds, action));
+        }
+
+        private static void RunDueActions()
+        {
+            foreach (var entry in laterActions.ToList())
+            {
+                if (entry.Key > Time.time) continue;
+                laterActions.Remove(entry);
+                try
+                {
+                    entry.Value();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
                 }
             }
         }

@@ -24,8 +24,21 @@ namespace UnityEngine
         }
     }
 
-    public class WWW
+    // A GET request that a coroutine can wait on. Pictures are not decoded: the texture stays blank.
+    public class WWW : CustomYieldInstruction
     {
+        private readonly Networking.UnityWebRequest request;
+
+        public WWW(string url)
+        {
+            request = Networking.UnityWebRequest.Get(url);
+            request.SendWebRequest();
+        }
+
+        public override bool keepWaiting { get { return !request.isDone; } }
+
+        public void LoadImageIntoTexture(Texture2D texture) {}
+
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
     }
 }

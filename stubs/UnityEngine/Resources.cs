@@ -72,6 +72,8 @@ namespace UnityEngine
         public int height { get; protected set; }
     }
 
+    public enum TextureFormat { RGB24 = 3 }
+
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height)
@@ -79,6 +81,8 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) {}
     }
 
     // A blank picture.

@@ -1,0 +1,105 @@
+// Stand-in for Unity's Animator, ParticleSystem, AudioSource and AudioClip: nothing moves, shines or
+// sounds. Animator.Play records the state; a clip that the host declared (its length and the
+// animation event at its end) sends the event to the animator's object after that length.
+// AudioSource records what played.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        [Serializable]
+        public class Clip
+        {
+            public string state;
+            public float length;
+            public string eventName;
+        }
+
+        public List<Clip> clips = new List<Clip>();
+        private int plays;
+
+        // Driver hook (not Unity's): the state last played.
+        public string state { get; private set; }
+
+        // Driver hook (not Unity's): declares that the state's clip lasts length seconds and, when
+        // eventName is given, calls that method (as an animation event does) on the animator's
+        // object when the clip ends.
+        public void DeclareClip(string state, float length, string eventName)
+        {
+            clips.Add(new Clip { state = state, length = length, eventName = eventName });
+        }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            state = stateName;
+            int play = ++plays;
+            foreach (Clip clip in clips)
+            {
+                if (clip.state != stateName || clip.eventName == null) continue;
+                float start = normalizedTime > 0 ? normalizedTime * clip.length : 0f;
+                Engine.RunLater(clip.length - start, () =>
+                {
+                    if (play == plays && this && isActiveAndEnabled) Engine.SendToObject(gameObject, clip.eventName);
+                });
+            }
+        }
+    }
+
+    public class ParticleSystem : Component
+    {
+        public struct MainModule
+        {
+            internal ParticleSystem system;
+            public bool playOnAwake { get { return system.playOnAwake; } set { system.playOnAwake = value; } }
+            public float duration { get { return system.duration; } }
+        }
+
+        public struct EmissionModule
+        {
+            internal ParticleSystem system;
+            public bool enabled { get { return system.emissionEnabled; } set { system.emissionEnabled = value; } }
+        }
+
+        [SerializeField] private bool playOnAwake = true;
+        [SerializeField] private float duration = 5f;
+        [SerializeField] private bool emissionEnabled = true;
+
+        public bool isPlaying { get; private set; }
+        public MainModule main { get { return new MainModule { system = this }; } }
+        public EmissionModule emission { get { return new EmissionModule { system = this }; } }
+
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+    }
+
+    public class AudioClip : Object {}
+
+    public class AudioSource : Behaviour
+    {
+        // Driver hook (not Unity's): the names of the clips played, oldest first.
+        public static readonly List<string> played = new List<string>();
+
+        public AudioClip clip;
+        public float volume = 1f;
+        public bool loop;
+
+        public bool isPlaying { get; private set; }
+
+        public void Play()
+        {
+            if (clip != null) played.Add(clip.name);
+            isPlaying = clip != null;
+        }
+
+        public void Stop() { isPlaying = false; }
+
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null) played.Add(clip.name);
+        }
+    }
+}
