@@ -1,0 +1,32 @@
+/*
+ * Shown when the player has no lives left: counts down the time to the next life, and its close
+ * button closes it.
+ */
+using System;
+using UnityEngine;
+using Ralbevel;
+
+public class NoLivesPopup : View
+{
+	[PublicForEditor] public LifeReplenishment lifeReplenishment;
+	[PublicForEditor] public MenuText timerText;
+	[PublicForEditor] public Button closeButton;
+
+	void Awake()
+	{
+		closeButton.clicked += () => ViewManager.instance.ClosePopup();
+	}
+
+	void Update()
+	{
+		// Rounded up so the countdown never shows zero while time remains.
+		double? seconds = lifeReplenishment.secondsUntilNextLife;
+		int wholeSeconds = seconds == null ? 0 : (int)Math.Ceiling(Math.Max(0.0, seconds.Value));
+		timerText.SetText(TimeFormatter.TotalSecondsToHourMinuteSeconds(wholeSeconds));
+	}
+
+	public override float GetViewWidth()
+	{
+		return 12.5f;
+	}
+}
