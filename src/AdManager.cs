@@ -113,7 +113,7 @@ public class AdManager {
 		if(adsDisabledByIAP) {
 			return false;
 		}
-		if(!settings.HasValue) {
+		if(!this.settings.HasValue) {
 			return false;
 		}
 		GameConfigFromBackend.AdSettings settings = this.settings.Value;

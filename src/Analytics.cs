@@ -261,7 +261,7 @@ public class Analytics
         });
     }
 
-    public void CompleteLevelIfInProgress(bool win, int score, List<string> wordsMade, float time,
+    public void CompleteLevelIfInProgress(bool levelCompleted, int score, List<string> wordsMade, float time,
             CurrentGame.GemUseCounters gemUseCounters)
     {
         Exceptions.LogAndSwallowExceptions(delegate {
@@ -280,7 +280,7 @@ public class Analytics
 
             AddUsedGemParams(eventParams, gemUseCounters);
 
-            string endReason = win ? LevelEndReason.won : LevelEndReason.lost;
+            string endReason = levelCompleted ? LevelEndReason.won : LevelEndReason.lost;
             eventParams.Add(paramEndReason, endReason);
 
             levelEvent.End(eventParams);

@@ -156,8 +156,8 @@ public class Backend : MonoBehaviour {
     return httpClient.PostForm(Constants.setFbURL, form, new Deadline(10)).IgnoreBody();
   }
 
-  public void SendSinglePlayerLevelOutcome(string verid, string levelHash, bool levelWon, int wordsMade, float timeElapsed, CurrentGame.GemUseCounters gemUseCounters) {
-    int levelWonInt = levelWon ? 1 : 0;
+  public void SendSinglePlayerLevelOutcome(string verid, string levelHash, bool levelCompleted, int wordsMade, float timeElapsed, CurrentGame.GemUseCounters gemUseCounters) {
+    int levelWonInt = levelCompleted ? 1 : 0;
     int timeElapsedMs = (int)(timeElapsed * 1000);
     string hash = Md5.Encode(verid + levelHash + levelWonInt + wordsMade + timeElapsedMs + gemUseCounters.jokersUsed + gemUseCounters.vowelsUsed + gemUseCounters.consonantsUsed + gemUseCounters.rowbombsUsed + "HASH_SALT_PLACEHOLDER");
     var form = new WWWForm();

@@ -68,4 +68,6 @@ internal class DebugLogAnalyticsBackend: AnalyticsBackend
         readonly string name;
         readonly string logPrefix;
     }
+
+    readonly string logPrefix;
 }

@@ -1,6 +1,4 @@
-using Boomlagoon.JSON;
 using Ralbevel;
-using Slide2;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ public class EndPopupEvent : GameEvent
     GameEndPopup gep = null;
     readonly bool win;
     readonly string reason;
-    MultiplayerMatchInfo matchInfo = null;
+    MultiplayerMatchInfo matchInfo;
     readonly bool multiplayer = false;
 
     public EndPopupEvent(GameEndPopup gep, bool win, string reason)

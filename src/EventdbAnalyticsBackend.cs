@@ -10,13 +10,26 @@ using System;
 using System.Collections.Generic;
 
 using Facebook.MiniJSON;
-using KHD;
 using UnityEngine;
-using UnityEngine.Analytics;
 using Ralbevel;
 
 internal class EventdbAnalyticsBackend: AnalyticsBackend
 {
+    public EventdbAnalyticsBackend(string playerId, string queueDirectory)
+    {
+        this.playerId = playerId;
+        this.sessionId = Guid.NewGuid();
+        this.eventsUrl = Constants.eventdbBaseURL;
+        this.httpClient = new Ralbevel.HttpClient();
+        this.stackTracesAlreadyReported = new HashSet<string>();
+        this.unsentEvents = new DiskCachedQueue<string>(queueDirectory, maxStorageBytes,
+            System.Text.Encoding.UTF8.GetBytes, System.Text.Encoding.UTF8.GetString);
+        this.sendingTask = Ralbevel.CoroutineTask.Successful();
+        // Uploads what is queued every so often, besides the flushes the game asks for.
+        this.sender = new GentlePoller(StartSendingUnsentEvents, 60, 600);
+        this.sender.WaitAndStart();
+    }
+
     public void LogEvent(
         string eventName,
         Dictionary<AnalyticsParameter, AnalyticsValue> eventParams)

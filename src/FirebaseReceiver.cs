@@ -4,6 +4,11 @@ using Ralbevel;
 
 public partial class FirebaseReceiver
 {
+    // A message that the push service delivers to the listeners.
+    public abstract class Message
+    {
+    }
+
     public class MultiplayerInvite : Message
     {
         public ulong senderPublicId;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using WhimsyWords;
 using Ralbevel;
 
 public class FriendJoinListener : MonoBehaviour {
@@ -21,7 +20,7 @@ public class FriendJoinListener : MonoBehaviour {
       var msg = message as FirebaseReceiver.AcceptedMultiplayerInvite;
       HandleInviteReply(msg.senderPublicId, true);
     } else if (message is FirebaseReceiver.RejectedMultiplayerInvite) {
-      var msg = message as FirebaseReceiver.AcceptedMultiplayerInvite;
+      var msg = message as FirebaseReceiver.RejectedMultiplayerInvite;
       HandleInviteReply(msg.senderPublicId, false);
     }
   }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Ralbevel;
-using WhimsyWords;
 
 public class GameController : MonoBehaviour {
   [PublicForEditor] public GameView gameView;

@@ -137,7 +137,7 @@ public class GameView : View {
             lifeManager.ConsumeLifeAtStake();
         }
         letterSpawner.RemoveAllOpponentBlocks();
-        Analytics.instance.QuitLevelIfInLevel();
+        Analytics.instance.QuitLevelIfInLevel(quitApp: false);
 
         // Runs for both modes, so every exit leaves single-player setup in place for the next
         // entry.

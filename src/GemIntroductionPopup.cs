@@ -76,7 +76,7 @@ public class GemIntroductionPopup : View {
             gemDemonstrationAnimator.Play("gemBlueDemo");
             gemNameText.SetText("%gem_introduction_consonant%");
             gemDescriptionText.SetText("%gem_consonant_descr%");
-        } else if (gemType == Gem.Type.Magenta) {
+        } else if (gemType == Gem.Type.Purple) {
             gemDemonstrationAnimator.Play("gemMagentaDemo");
             gemNameText.SetText("%gem_introduction_joker%");
             gemDescriptionText.SetText("%gem_joker_descr%");

@@ -1002,7 +1002,7 @@ public class LetterSpawner : MonoBehaviour
 						string text = presetBlock.letter;
 						switch (blockType)
 						{
-						case Level.PresetBlock.BlockType.None:
+						case Level.PresetBlock.BlockType.Empty:
 							continue;
 						case Level.PresetBlock.BlockType.Diamond:
 							SpawnObjectiveButton(letterColumns[x][y], instant: true);

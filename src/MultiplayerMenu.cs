@@ -50,7 +50,7 @@ public class MultiplayerMenu : View {
   GentlePoller friendUpdater;
 
   void Start() {
-    friendUpdater = new GentlePoller(() => inFriendMenu ? Friends.instance.UpdateFriendsFromBackend() : Ralbevel.CoroutineTask.Successful(), secondsBetweenUpdateRuns: 15, staleDeadlineSeconds: 180);
+    friendUpdater = new GentlePoller(() => inFriendMenu ? Friends.instance.UpdateFriendsFromBackend() : Ralbevel.CoroutineTask.Successful(), minDelay: 15, maxDelay: 180);
     if (inFriendMenu) {
       friendUpdater.WaitAndStart();
     }

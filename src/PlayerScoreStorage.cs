@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ralbevel;
-using Stores;
 using UnityEngine;
 
 public class PlayerScoreStorage
@@ -130,7 +129,7 @@ public class PlayerScoreStorage
             var scoreEntry = new PlayerScoreEntry
             {
                 score = score,
-                timestamp = Ralbevel.TimeUtils.GetCurrentUnixTimestampSeconds(),
+                timestamp = (long)Ralbevel.TimeUtils.GetCurrentUnixTimestampSeconds(),
                 isSavedRemotely = false
             };
             scoresPerLevel[levelIndex] = scoreEntry;

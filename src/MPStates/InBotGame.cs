@@ -6,7 +6,6 @@
  * plus the bot's score and rank, then moves to ReportResultToBackendAfterBotGame.
  */
 using System;
-using Parse;
 using Ralbevel;
 using UnityEngine;
 

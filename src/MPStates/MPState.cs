@@ -1,4 +1,3 @@
-using Photon;
 
 namespace MPStates {
     public interface MPState {

@@ -8,7 +8,6 @@
 using System;
 using UnityEngine;
 using Ralbevel;
-using Parse;
 
 namespace MPStates {
 	public abstract class ReportResultToBackend : MPStateBase, OutcomeBecameAvailable {

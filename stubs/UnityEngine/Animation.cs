@@ -82,7 +82,6 @@ namespace UnityEngine
         public static readonly List<string> played = new List<string>();
 
         public AudioClip clip;
-        public float volume = 1f;
         public bool loop;
 
         public bool isPlaying { get; private set; }
@@ -95,9 +94,9 @@ namespace UnityEngine
 
         public void Stop() { isPlaying = false; }
 
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+        public void PlayOneShot(AudioClip clip) { PlayClipAtPoint(clip, Vector3.zero); }
 
-        public void PlayOneShot(AudioClip clip, float volumeScale)
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
         {
             if (clip != null) played.Add(clip.name);
         }

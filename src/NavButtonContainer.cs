@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// Holds the navigation buttons, which ViewManager moves along with the views.
+public class NavButtonContainer : MonoBehaviour
+{
+}
