@@ -152,7 +152,7 @@ public class Analytics
         backend = new DebugLogAnalyticsBackend(logPrefix: "(Analytics disabled) ");
         
         ApplicationLifecycle.instance.onApplicationAboutToQuit += this.AppShutDown;
-        ApplicationLifecycle.instance.onApplicationPaused += this.backend.FlushAsync;
+        ApplicationLifecycle.instance.onApplicationPaused += () => this.backend.FlushAsync(); // whichever backend is current then
         Application.logMessageReceived += this.HandleLogMessage;        
     }
 

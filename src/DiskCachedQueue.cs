@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
+using System.Linq;
 
 public class DiskCachedQueue<T>
 {
@@ -58,6 +59,8 @@ public class DiskCachedQueue<T>
                 nextNumber = fileNumber + 1;
             }
         }
+        // The directory lists the files in no particular order: the queue's order is the numbers'.
+        fileNumbers = new Queue<long>(fileNumbers.OrderBy(number => number));
 
         DequeueUntilUnderSpaceLimit();
     }

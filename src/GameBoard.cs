@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using System;
 using Random = UnityEngine.Random; // Need to do this for System.Random vs. UnityEngine.Random issue
@@ -173,9 +174,12 @@ public class GameBoard
         }
         foreach (Point p in points)
         {
-            for (int y = p.y + 1; y < height; ++y)
+            // The letters above the removed ones fall: the column is packed downwards, so the
+            // order of the points and several points in one column give the same board.
+            List<char> remaining = boardSlots[p.x].Select(slot => slot.letter).Where(letter => letter != EMPTY).ToList();
+            for (int y = 0; y < height; ++y)
             {
-                boardSlots[p.x][y - 1].letter = boardSlots[p.x][y].letter;
+                boardSlots[p.x][y].letter = y < remaining.Count ? remaining[y] : EMPTY;
             }
         }
     }

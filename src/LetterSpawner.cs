@@ -783,7 +783,7 @@ public class LetterSpawner : MonoBehaviour
 				HighscoreService.instance.ClearCaches();
 			}
 		}
-		if (CurrentGame.currentLevel < Level.lastLevelIndex)
+		if (CurrentGame.currentLevel < Level.lastLevelIndex && CurrentGame.currentLevel + 1 > Level.unlockedLevel)
 		{
 			Level.unlockedLevel = Mathf.Max(Level.unlockedLevel, CurrentGame.currentLevel + 1);
 			PlayerStatsFacade.instance.ForEachGameStats(delegate (PlayerStats stats)
@@ -967,6 +967,7 @@ public class LetterSpawner : MonoBehaviour
 		{
 			initialGemDropProbabilityPercentage = 4f;
 		}
+		currentGemDropProbabilityPercentage = initialGemDropProbabilityPercentage;
 	}
 
 	public void ResetGame()

@@ -155,14 +155,15 @@ public class LevelPreprocessor {
 
             bool shouldChangeDir = SpecSaysWeShouldChangeDirection(spec, word.Length, i);
             int newX = x + Direction.Dx(dir), newY = y + Direction.Dy(dir);
-            bool canContinueStraight = canPlaceLetterAtPoint(newX, newY, word[i]) || 
+            char nextLetter = i + 1 < word.Length ? word[i + 1] : Grid.ANY_CHAR;
+            bool canContinueStraight = canPlaceLetterAtPoint(newX, newY, nextLetter) || 
                                        canPlaceLetterAtPoint(newX, newY, Grid.ANY_CHAR);
             if (shouldChangeDir || !canContinueStraight) {
                 // try to find another direction that's empty or contains the next character
                 newX = x;
                 newY = y;
                 rng.Shuffle(allDirections);
-                bool foundDir = FindNewDir(allDirections, canPlaceLetterAtPoint, word[i], ref dir, ref newX, ref newY);
+                bool foundDir = FindNewDir(allDirections, canPlaceLetterAtPoint, nextLetter, ref dir, ref newX, ref newY);
                 if (!foundDir) {
                     // if we can't, try again but try empty spaces only
                     foundDir = FindNewDir(allDirections, canPlaceLetterAtPoint, Grid.ANY_CHAR, ref dir, ref newX, ref newY);

@@ -216,7 +216,7 @@ public class Player : MonoBehaviour
                                           int ratingChange, int opponentChange,
                                           int playerRank, int opponentRank )
     {
-        rating = newRating;
+        rating = newRating + ratingChange; // the backend reports the rating before the match and its change apart
 
         rankScore = playerRank;
     }

@@ -89,7 +89,7 @@ public class ScoreKeeper
 
 	private void ExtendCombo()
 	{
-		if(comboMultiplier == 1)
+		if(_comboMultiplier == 1)
 		{
 			comboDeadline = clock.time + firstComboTimeLimit;
 		}
@@ -130,9 +130,9 @@ public class ScoreKeeper
 		{
 			PlayerStatsFacade.instance.ForEachGameStats(stats =>
 			{
-				if(stats.highestMultiplier.value < comboMultiplier)
+				if(stats.highestMultiplier.value < _comboMultiplier)
 				{
-					stats.highestMultiplier.SetValue(comboMultiplier);
+					stats.highestMultiplier.SetValue(_comboMultiplier);
 				}
 			});
 		}

@@ -1,6 +1,7 @@
 public class ViewManagerPopupEvent : GameEvent
 {
     private View popup;
+    private bool closed;
 
     public ViewManagerPopupEvent(View popup)
     {
@@ -12,7 +13,13 @@ public class ViewManagerPopupEvent : GameEvent
         base.Start();
         ViewManager.instance.ShowPopup(this.popup, () =>
         {
-            End();
+            closed = true;
         });
+    }
+
+    // The event, and the pause, last until the popup is closed; EventManager then ends it.
+    public override bool IsDone()
+    {
+        return closed;
     }
 }
