@@ -46,7 +46,7 @@ public static class Constants
 	public static String GetBackendBaseUrl (Constants.Backend backend) {
 		switch (backend) {
 		case Constants.Backend.Local:
-			return "http://192.168.33.155:8080/";
+			return "http://localhost:8080/";
 		case Constants.Backend.Dev:
 			return "https://backend-dev.example/";
 		case Constants.Backend.Loadtest:
@@ -124,7 +124,7 @@ public static class Constants
 	/// </summary>
 	public static readonly String gameVersion = Application.version;
 	/// <summary>
-	/// Since backend always returns Prod, this evaluates to "release".
+	/// "release" for Prod, "devel" for the other environments; read once, like gameVersion.
 	/// </summary>
 	public static readonly String versionPrefix = backend == Backend.Prod ? "release" : "devel";
 	public static readonly MultiplayerVersion multiplayerVersion = new MultiplayerVersion(2);
@@ -134,9 +134,9 @@ public static class Constants
 	public static readonly int roomServerPort = 1337;
 
 	/// <summary>
-	/// Hard-wired to Prod, so every derived address below comes from the Prod branches.
+	/// Read from the PlayerPrefs key PrefKeys.devBackend (an enum name such as Local); Prod when unset.
 	/// </summary>
-	public static Constants.Backend backend { get {return Backend.Prod; } }
+	public static Constants.Backend backend { get {return Enum.TryParse(PlayerPrefs.GetString(PrefKeys.devBackend, "Prod"), out Backend b) ? b : Backend.Prod; } }
 
 	/// <summary>
 	/// These recompute the address on each access instead of caching it.
