@@ -150,8 +150,8 @@ public static class Commands
         return UntilInputTaken();
     }
 
-    // The finger goes down on the object, which is pressed, moves one point a frame and is
-    // lifted at the last point, where the object is released.
+    // The finger goes down on the object, which is pressed, moves one point a frame, rests a
+    // frame at the last point and is lifted there, where the object is released.
     private static IEnumerator Drag(string[] words)
     {
         int numbers = words.Reverse().TakeWhile(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out float _)).Count() / 2 * 2;
@@ -160,6 +160,7 @@ public static class Commands
         if (points.Count == 0)
             throw new ArgumentException("drag needs a point");
         points.Insert(0, target.transform.position);
+        points.Add(points[points.Count - 1]);
         Input.FeedTouch(points.Select(ToScreen).ToList());
         Engine.SendToObject(target, "OnMouseDown");
         for (int i = 0; i < points.Count; i++)
@@ -222,8 +223,8 @@ public static class Commands
         return false;
     }
 
-    // The screen: the views that ViewManager shows, each visible text, the objects that take a
-    // tap and, while the game view is up, the board (blocks under it are not listed as taps).
+    // The screen: the views that ViewManager shows, each visible text and the objects that take a
+    // tap within the camera's view, and, while the game view is up, the board (blocks under it are not listed as taps).
     private static void Show()
     {
         ViewManager views = ViewManager.instance;
@@ -240,15 +241,15 @@ public static class Commands
         {
             TextMesh textMesh = go.GetComponent<TextMesh>();
             Renderer renderer = go.GetComponent<Renderer>();
-            if (textMesh != null && (renderer == null || renderer.enabled) && textMesh.color.a > 0 && textMesh.text.Trim() != "" && !Under(go, board))
+            if (textMesh != null && (renderer == null || renderer.enabled) && textMesh.color.a > 0 && textMesh.text.Trim() != "" && OnScreen(go) && !Under(go, board))
                 Console.Out.WriteLine("text " + go.name + ": " + OneLine(textMesh.text));
             var uiText = go.GetComponent<UnityEngine.UI.Text>();
-            if (uiText != null && uiText.enabled && uiText.text.Trim() != "")
+            if (uiText != null && uiText.enabled && uiText.text.Trim() != "" && OnScreen(go))
                 Console.Out.WriteLine("text " + go.name + ": " + OneLine(uiText.text));
         }
         foreach (GameObject go in active)
         {
-            if (TakesTap(go) && !Under(go, board))
+            if (TakesTap(go) && OnScreen(go) && !Under(go, board))
                 Console.Out.WriteLine("tap " + go.name);
         }
         if (board != null)
@@ -279,6 +280,15 @@ public static class Commands
             return letter.jokerIcon.enabled ? "*" : "#";
         }
         return block.isObjective ? "@" : block.isGem ? "$" : "?";
+    }
+
+    // Within the main camera's view (views and menus slide out of it).
+    private static bool OnScreen(GameObject go)
+    {
+        if (Camera.main == null)
+            return true;
+        Vector3 p = Camera.main.WorldToScreenPoint(go.transform.position);
+        return p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
     }
 
     private static bool Under(GameObject go, Transform parent)

@@ -138,13 +138,13 @@ public static class GameScene
         // The navigation buttons, wired to the views as the scene wires them.
         GameObject nav = Make.Root("NavButtons");
         viewManager.navButtonContainer = nav.AddComponent<NavButtonContainer>();
-        Nav(nav, "LevelMapButton", "Levels", () => ViewManager.instance.CloseSideView(), () => ViewManager.instance.SetBaseView(levelMenu));
-        GameObject mpButton = Nav(nav, "MultiplayerButton", "Multiplayer", () => ViewManager.instance.RevealRightSideView(multiplayerMenu));
+        Nav(nav, "LevelMapButton", "Levels", -5, () => ViewManager.instance.CloseSideView(), () => ViewManager.instance.SetBaseView(levelMenu));
+        Nav(nav, "ShopButton", "Shop", -2.5f, () => ViewManager.instance.ShowPopup(shopMenu));
+        Nav(nav, "AchievementsButton", "Achievements", 0, () => ViewManager.instance.ShowPopup(achievementMenu));
+        Nav(nav, "SettingsButton", "Settings", 2.5f, () => ViewManager.instance.ShowPopup(settingsPopup));
+        GameObject mpButton = Nav(nav, "MultiplayerButton", "Multiplayer", 5, () => ViewManager.instance.RevealRightSideView(multiplayerMenu));
         mpButton.AddComponent<ParticleSystem>();
         mpButton.AddComponent<MultiplayerButtonHighlight>();
-        Nav(nav, "ShopButton", "Shop", () => ViewManager.instance.ShowPopup(shopMenu));
-        Nav(nav, "AchievementsButton", "Achievements", () => ViewManager.instance.ShowPopup(achievementMenu));
-        Nav(nav, "SettingsButton", "Settings", () => ViewManager.instance.ShowPopup(settingsPopup));
         letterSpawner.topBarUpdater.leftMenuButton = nav.transform.Find("LevelMapButton").gameObject;
         letterSpawner.topBarUpdater.rightMenuButton = mpButton;
 
@@ -160,9 +160,11 @@ public static class GameScene
         Make.Activate();
     }
 
-    private static GameObject Nav(GameObject nav, string name, string label, params UnityEngine.Events.UnityAction[] onClick)
+    private static GameObject Nav(GameObject nav, string name, string label, float x, params UnityEngine.Events.UnityAction[] onClick)
     {
-        return Make.UIButton(nav, name, label, onClick).gameObject;
+        GameObject button = Make.UIButton(nav, name, label, onClick).gameObject;
+        button.transform.localPosition = new Vector3(x, -10.3f, 0);
+        return button;
     }
 
     private static T Popup<T>(GameObject views, string name) where T : View
@@ -599,7 +601,7 @@ public static class GameScene
                 chapter.tutorialHand = Make.Inactive(Make.Mesh(pageRect.gameObject, "TutorialHand").gameObject);
             }
         }
-        levelMenu.beginTutorialButton = Make.Button(menu, "TutorialButton", "Tutorial", 4, -9.5f);
+        levelMenu.beginTutorialButton = Make.Button(menu, "TutorialButton", "Tutorial", 4, 9.5f);
 
         GameObject popupObject = Make.Inactive(Make.Rect(menu, "LevelPopup", 900, 1200).gameObject);
         popupObject.AddComponent<UnityEngine.UI.Image>();
@@ -682,7 +684,7 @@ public static class GameScene
     {
         ShopMenu shop = Popup<ShopMenu>(views, "ShopMenu");
         shop.closeButton = Make.Button(shop.gameObject, "ShopCloseButton", "X", 5, 9);
-        GameObject list = Make.Object(shop.gameObject, "ShopEntries", 0, 7);
+        GameObject list = Make.Object(shop.gameObject, "ShopEntries", 0, 9);
         shop.entryList = list.transform;
         GameObject daily = Make.Object(list, "DailyGemOffer");
         JewelryPackageForDailyGem dailyGem = daily.AddComponent<JewelryPackageForDailyGem>();
@@ -700,6 +702,7 @@ public static class GameScene
             GameObject entry = Make.Object(list, "Package " + product);
             JewelryPackage package = entry.AddComponent<JewelryPackage>();
             package.packageId = product;
+            package.height = 2.5f;
             package.contentWrapper = Make.Object(entry, "Package " + product + " content");
             Make.Label(package.contentWrapper, "Package " + product + " text", contents[i], -2, 0);
             package.buyButton = Make.Button(package.contentWrapper, "Buy " + product, null, 3, 0);

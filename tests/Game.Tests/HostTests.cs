@@ -1,0 +1,78 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The game as a player starts it: the host program with the server stand-in up.
+    [Collection("Server")]
+    public class HostTests
+    {
+        private static string[] Lines(string screen)
+        {
+            return screen.Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
+        }
+
+        private static void ChooseEnglishAndApprove(HostProcess host)
+        {
+            host.ShowUntil(s => s.Contains("tap EnglishButton"));
+            host.Run("tap EnglishButton");
+            host.ShowUntil(s => s.Contains("tap ApproveButton"));
+            host.Run("tap ApproveButton");
+        }
+
+        [Fact]
+        public void FirstStartAsksLanguageAndPrivacyThenPlaysTheFirstTutorialLevel()
+        {
+            string data = HostProcess.NewDataFolder();
+            using (var host = new HostProcess(data, "dev-backend-server=Local"))
+            {
+                string[] screen = Lines(host.ShowUntil(s => s.Contains("tap EnglishButton")));
+                Assert.Equal(new[] { "tap EnglishButton", "tap FinnishButton", "tap SpanishButton", "tap PortugueseButton" }, screen.Where(l => l.StartsWith("tap ")));
+                Assert.Contains("text Finnish: Suomi", screen);
+                host.Run("tap EnglishButton");
+
+                screen = Lines(host.ShowUntil(s => s.Contains("tap ApproveButton")));
+                Assert.Contains(screen, l => l.StartsWith("text PolicyText: ") && l.Length > "text PolicyText: ".Length);
+                Assert.DoesNotContain("tap EnglishButton", screen);
+                host.Run("tap ApproveButton");
+
+                screen = Lines(host.ShowUntil(s => s.Contains("base view: GameView")));
+                Assert.Contains("popup: -", screen);
+                Assert.DoesNotContain(screen, l => l.StartsWith("tap Level "));
+                string[] board = screen.Where(l => l.StartsWith("board y=")).ToArray();
+                Assert.Equal(8, board.Length);
+                Assert.Contains(board, row => row.Substring(row.IndexOf(':') + 1).Any(char.IsLetter));
+            }
+
+            // A second start with the same data folder asks neither question.
+            using (var host = new HostProcess(data))
+            {
+                host.ShowUntil(s =>
+                {
+                    Assert.DoesNotContain("tap EnglishButton", s);
+                    Assert.DoesNotContain("tap ApproveButton", s);
+                    return s.Contains("base view: GameView");
+                });
+            }
+        }
+
+        [Fact]
+        public void LevelMapShowsLevelButtonsUpToTheUnlockedLevel()
+        {
+            using (var host = new HostProcess(HostProcess.NewDataFolder(), "dev-backend-server=Local", Level.unlockedLevelPrefKeyPrefix + "en=3"))
+            {
+                ChooseEnglishAndApprove(host);
+                string[] screen = Lines(host.ShowUntil(s => s.Contains("base view: LevelMenu")));
+                // Popups that the start puts over the map (the daily task) close with the back key.
+                for (int i = 0; i < 5 && !screen.Contains("popup: -"); i++)
+                {
+                    host.Run("key escape");
+                    screen = Lines(host.Run("show"));
+                }
+                Assert.Contains("popup: -", screen);
+                Assert.Equal(new[] { "tap Level 1", "tap Level 2", "tap Level 3", "tap Level 4" }, screen.Where(l => l.StartsWith("tap Level ")));
+                Assert.Contains("text Level 4 number: 4", screen);
+            }
+        }
+    }
+}
