@@ -9,6 +9,7 @@ using UnityEngine.Events;
 public static class Make
 {
     private static readonly List<GameObject> roots = new List<GameObject>();
+    private static readonly AudioClip click = Clip("click");
 
     public static GameObject Root(string name, float x = 0, float y = 0, float z = 0)
     {
@@ -89,6 +90,7 @@ public static class Make
         go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Texture")) { mainTexture = Texture(name) };
         T button = go.AddComponent<T>();
         button.pressedTexture = Texture(name + " pressed");
+        button.clickSound = click;
         if (label != null)
         {
             Label(go, name + " label", label, 0, 0);
