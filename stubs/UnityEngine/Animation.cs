@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator, ParticleSystem, AudioSource and AudioClip: nothing moves, shines or
 // sounds. Animator.Play records the state; a clip that the host declared (its length and the
-// animation event at its end) sends the event to the animator's object after that length.
-// AudioSource records what played.
+// animation event at its end) sends the event to the animator's object after that length. A
+// ParticleSystem plays for its duration. AudioSource records what played.
 using System;
 using System.Collections.Generic;
 
@@ -66,12 +66,21 @@ namespace UnityEngine
         [SerializeField] private float duration = 5f;
         [SerializeField] private bool emissionEnabled = true;
 
-        public bool isPlaying { get; private set; }
+        private bool playing;
+        private float playedAt;
+
+        // Playing from Play until Stop or until its duration has passed.
+        public bool isPlaying { get { return playing && Time.time < playedAt + duration; } }
         public MainModule main { get { return new MainModule { system = this }; } }
         public EmissionModule emission { get { return new EmissionModule { system = this }; } }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play()
+        {
+            playing = true;
+            playedAt = Time.time;
+        }
+
+        public void Stop() { playing = false; }
     }
 
     public class AudioClip : Object {}
