@@ -608,7 +608,7 @@ public static class GameScene
         popupObject.AddComponent<CanvasGroup>();
         LevelButtonPopup popup = popupObject.AddComponent<LevelButtonPopup>();
         popup.chapterMenu = levelMenu;
-        popup.playButton = Make.Button(popupObject, "PlayButton", "%play%", 0, -4);
+        popup.playButton = Make.Button(popupObject, "PlayButton", "Play", 0, -4);
         popup.closeButton = Make.Button(popupObject, "LevelPopupCloseButton", "X", 4, 5);
         popup.title = Make.UIText(popupObject, "LevelTitle");
         popup.yourScore = Make.UIText(popupObject, "YourScore");

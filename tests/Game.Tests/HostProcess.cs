@@ -14,11 +14,19 @@ namespace Game.Tests
         private readonly Process process;
         private readonly List<string> log = new List<string>();
 
-        public HostProcess(string dataFolder, params string[] prefs)
+        // The folder of the built host, with the Resources it loads.
+        public static readonly string folder;
+
+        static HostProcess()
         {
             // This assembly is in tests/Game.Tests/bin/<configuration>/<framework>/.
             var here = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string dll = Path.GetFullPath(Path.Combine(here.FullName, "../../../../../host/bin", here.Parent.Name, here.Name, "Host.dll"));
+            folder = Path.GetFullPath(Path.Combine(here.FullName, "../../../../../host/bin", here.Parent.Name, here.Name));
+        }
+
+        public HostProcess(string dataFolder, params string[] prefs)
+        {
+            string dll = Path.Combine(folder, "Host.dll");
             if (!File.Exists(dll))
                 throw new FileNotFoundException("Build the host first: dotnet build host", dll);
             var start = new ProcessStartInfo("dotnet")

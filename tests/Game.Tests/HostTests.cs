@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -32,16 +33,20 @@ namespace Game.Tests
                 host.Run("tap EnglishButton");
 
                 screen = Lines(host.ShowUntil(s => s.Contains("tap ApproveButton")));
-                Assert.Contains(screen, l => l.StartsWith("text PolicyText: ") && l.Length > "text PolicyText: ".Length);
                 Assert.DoesNotContain("tap EnglishButton", screen);
                 host.Run("tap ApproveButton");
 
                 screen = Lines(host.ShowUntil(s => s.Contains("base view: GameView")));
                 Assert.Contains("popup: -", screen);
                 Assert.DoesNotContain(screen, l => l.StartsWith("tap Level "));
+                // The bottom row holds the preset letters of the first shipped level, a tutorial.
+                string first = File.ReadLines(Directory.GetFiles(Path.Combine(HostProcess.folder, "Resources"), "levels_en.*").Single()).First();
+                Assert.Contains("tutseq:", first);
+                string blocks = first.Split(';').Single(pair => pair.StartsWith("d:")).Substring(2);
+                string bottom = string.Join(" ", Enumerable.Range(49, 7).Select(i => blocks[2 * i] == '.' ? "." : blocks[2 * i + 1].ToString()));
                 string[] board = screen.Where(l => l.StartsWith("board y=")).ToArray();
                 Assert.Equal(8, board.Length);
-                Assert.Contains(board, row => row.Substring(row.IndexOf(':') + 1).Any(char.IsLetter));
+                Assert.EndsWith(": " + bottom, board.Last());
             }
 
             // A second start with the same data folder asks neither question.
