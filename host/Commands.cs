@@ -267,8 +267,8 @@ public static class Commands
         }
     }
 
-    // A letter as the player sees it: '*' a joker, '#' a letter that does not show, '@' a fruit,
-    // '$' a gem, '.' an empty place.
+    // A letter as the player sees it (in lower case if faded): '*' a joker, '#' a letter that
+    // does not show, '@' a fruit, '$' a gem, '.' an empty place.
     private static string Symbol(Block block)
     {
         if (block == null)
@@ -276,7 +276,7 @@ public static class Commands
         if (block is LetterButton letter)
         {
             if (letter.letterText.GetComponent<Renderer>().enabled)
-                return letter.letterText.text;
+                return letter.letterText.color.a < 0.5f ? letter.letterText.text.ToLowerInvariant() : letter.letterText.text;
             return letter.jokerIcon.enabled ? "*" : "#";
         }
         return block.isObjective ? "@" : block.isGem ? "$" : "?";
