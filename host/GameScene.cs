@@ -122,7 +122,6 @@ public static class GameScene
         MakeLevelMenu(levelMenu, gameView);
         MakeMultiplayerMenu(multiplayerMenu, fbManager, rankManager);
 
-        iapManager.lifeManager = lifeManager;
         dailyGemManager.shopMenu = shopMenu;
         gameController.gameView = gameView;
         gameController.multiplayerMenu = multiplayerMenu;
