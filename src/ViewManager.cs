@@ -139,7 +139,7 @@ public class ViewManager : MonoBehaviour {
                 
                 if (Level.unlockedLevel >= 3) {
                     // Dialy Task
-                    if (!DailyTaskTracker.instance.currentTaskRewardConsumed) {
+                    if (!DailyTaskTracker.instance.currentTaskRewardConsumed || DailyTaskTracker.instance.currentTaskHasExpiredWithoutPendingReward) {
                         ShowPopup(dailyTaskPopupForStartup);
                     }
                     
