@@ -1,7 +1,7 @@
 // The host's commands. Each runs on the main thread between frames: a command that needs frames
 // to pass yields once a frame. Its answer ends with "> ok" or "> error: ...".
 //   wait S                  let S seconds pass
-//   show                    print the screen: the views, the texts, what takes a tap, the board
+//   show                    print the screen: the views, the texts, what takes a tap, the gems, the board
 //   tap NAME                press and release the active object NAME
 //   touch X Y [X Y ...]     one finger down at the first world point, moved through the rest, up
 //   drag NAME X Y [X Y ...] press NAME, move the finger from it through the points, release
@@ -224,7 +224,8 @@ public static class Commands
     }
 
     // The screen: the views that ViewManager shows, each visible text and the objects that take a
-    // tap within the camera's view, and, while the game view is up, the board (blocks under it are not listed as taps).
+    // tap within the camera's view, the gem each gem model shows, what the device stand-ins recorded (Records), and, while
+    // the game view is up, the board (blocks under it are not listed as taps).
     private static void Show()
     {
         ViewManager views = ViewManager.instance;
@@ -252,6 +253,13 @@ public static class Commands
             if (TakesTap(go) && OnScreen(go) && !Under(go, board))
                 Console.Out.WriteLine("tap " + go.name);
         }
+        foreach (GameObject go in active)
+        {
+            GemModelChanger gem = go.GetComponent<GemModelChanger>();
+            if (gem != null && gem.currentGem != null && OnScreen(go) && !Under(go, board))
+                Console.Out.WriteLine("gem " + go.name + ": " + gem.currentGemType);
+        }
+        Records.ShowDevice();
         if (board != null)
             ShowBoard(gameView.letterSpawner);
     }

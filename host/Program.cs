@@ -89,6 +89,7 @@ public static class Program
             }
             double now = clock.Elapsed.TotalSeconds;
             Engine.Step((float)(now - last));
+            Records.LogAnalytics();
             last = now;
             if (Engine.quitRequested)
             {
