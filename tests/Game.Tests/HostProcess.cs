@@ -62,7 +62,7 @@ namespace Game.Tests
                 Assert.True(line != null, "the host ended during " + command + Log());
                 if (line.StartsWith("> "))
                 {
-                    Assert.True(line == "> ok", command + ": " + line + "\n" + output + Log());
+                    Assert.True(line == "> ok" || line == "> quit", command + ": " + line + "\n" + output + Log());
                     return output.ToString();
                 }
                 output.AppendLine(line);
@@ -80,6 +80,15 @@ namespace Game.Tests
                     return screen;
                 Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out; the screen was:\n" + screen + Log());
                 Run("wait 0.5");
+            }
+        }
+
+        // The debug output so far (stderr).
+        public string DebugLog()
+        {
+            lock (log)
+            {
+                return string.Join("\n", log);
             }
         }
 

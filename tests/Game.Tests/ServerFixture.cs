@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace Game.Tests
@@ -30,6 +31,22 @@ namespace Game.Tests
             {
                 Dispose();
                 throw new InvalidOperationException("The server stand-in did not start (is the port in use?)");
+            }
+        }
+
+        // The stored state as the server last saved it (read again while it is being written).
+        public JsonNode State()
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    return JsonNode.Parse(File.ReadAllText(stateFile));
+                }
+                catch (Exception) when (i < 20)
+                {
+                    System.Threading.Thread.Sleep(50);
+                }
             }
         }
 
