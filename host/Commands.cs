@@ -252,8 +252,25 @@ public static class Commands
             if (TakesTap(go) && OnScreen(go) && !Under(go, board))
                 Console.Out.WriteLine("tap " + go.name);
         }
+        // The hearts, each as full as its life (a refilling one partly).
+        foreach (HeartAnimationManager hearts in UnityEngine.Object.FindObjectsOfType<HeartAnimationManager>())
+        {
+            if (!hearts.invisible && OnScreen(hearts.gameObject))
+                Console.Out.WriteLine("hearts: " + string.Join(" ", hearts.heartList.Select(h => Number(h.heartRed.fillAmount))));
+        }
         if (board != null)
             ShowBoard(gameView.letterSpawner);
+        // What was heard since the last look (music and clicks aside).
+        string[] sounds = AudioSource.played.Where(s => s != "click" && !s.EndsWith("Music")).ToArray();
+        AudioSource.played.Clear();
+        if (sounds.Length > 0)
+            Console.Out.WriteLine("sounds: " + string.Join(" ", sounds));
+        lock (GoogleMobileAds.Api.InterstitialAd.shown)
+        {
+            if (GoogleMobileAds.Api.InterstitialAd.shown.Count > 0)
+                Console.Out.WriteLine("ads shown: " + GoogleMobileAds.Api.InterstitialAd.shown.Count + " interstitial");
+            GoogleMobileAds.Api.InterstitialAd.shown.Clear();
+        }
     }
 
     private static void ShowBoard(LetterSpawner spawner)
@@ -265,6 +282,12 @@ public static class Commands
             float y = spawner.transform.TransformPoint(columns[0][row].position).y;
             Console.Out.WriteLine("board y=" + Number(y) + ": " + string.Join(" ", columns.Select(c => Symbol(c[row].block))));
         }
+        // The next block's indicator, over the column where it will fall, and the tutorial's finger.
+        if (spawner.blockIndicator.gameObject.activeInHierarchy && spawner.blockIndicator.arrows.GetComponent<Renderer>().enabled)
+            Console.Out.WriteLine("next block at x=" + Number(spawner.blockIndicator.transform.position.x));
+        Renderer finger = spawner.finger.GetComponent<Renderer>();
+        if (finger.enabled && finger.material.color.a > 0)
+            Console.Out.WriteLine("finger at x=" + Number(finger.transform.position.x) + " y=" + Number(finger.transform.position.y));
     }
 
     // A letter as the player sees it (in lower case if faded): '*' a joker, '#' a letter that

@@ -70,6 +70,7 @@ public static class GameScene
         noLivesPopup.lifeReplenishment = lifeReplenishment;
         noLivesPopup.timerText = Make.Label(noLivesPopup.gameObject, "NextLifeTimer", "", 0, 2);
         noLivesPopup.closeButton = Make.Button(noLivesPopup.gameObject, "NoLivesCloseButton", "OK", 0, -4);
+        noLivesPopup.lifeManager = lifeManager;
         DailyGemPopup dailyGemPopup = Popup<DailyGemPopup>(views, "DailyGemPopup");
         dailyGemPopup.gemModelChanger = GemModelChanger(dailyGemPopup.gameObject, "DailyGem");
         dailyGemPopup.takeButton = Make.Button(dailyGemPopup.gameObject, "TakeGemButton", "OK", 0, -4);
@@ -89,6 +90,7 @@ public static class GameScene
         TheEndPopup theEndPopup = Popup<TheEndPopup>(views, "TheEndPopup");
         theEndPopup.popupBackground = Make.Mesh(theEndPopup.gameObject, "TheEndBackground");
         Make.Label(theEndPopup.gameObject, "TheEndText", "The end", 0, 2);
+        Make.UIButton(theEndPopup.gameObject, "TheEndCloseButton", "OK", () => ViewManager.instance.ClosePopup()).transform.localPosition = new Vector3(0, -2, 0);
         CloseGamePopup closeGamePopup = Popup<CloseGamePopup>(views, "CloseGamePopup");
         Make.Label(closeGamePopup.gameObject, "CloseGameText", "Quit?", 0, 2);
         closeGamePopup.yesButton = Make.Button(closeGamePopup.gameObject, "QuitYesButton", "Yes", -2, -2);
@@ -120,6 +122,7 @@ public static class GameScene
         gameEndPopup.theEndPopup = theEndPopup;
         MakeLivesDisplay(gameEndPopup.livesCanvas, lifeManager, lifeReplenishment);
         MakeLevelMenu(levelMenu, gameView);
+        noLivesPopup.levelMenu = levelMenu;
         MakeMultiplayerMenu(multiplayerMenu, fbManager, rankManager);
 
         dailyGemManager.shopMenu = shopMenu;
@@ -537,6 +540,7 @@ public static class GameScene
         GameObject scroller = Make.Object(statsObject, "StatsScroller");
         end.stats.statsScroller = scroller.AddComponent<EndStatsScroller>();
         end.stats.statsScroller.statPrefab = Make.Label(prefabs, "Stat", "");
+        end.stats.statsScroller.touchEnabled = true;
         scroller.AddComponent<StatsFadeHandler>();
         end.confetti = Make.Particles(go, "Confetti");
         end.rankUpContainer = Make.Inactive(Make.Object(go, "RankUp"));
