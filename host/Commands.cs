@@ -1,7 +1,8 @@
 // The host's commands. Each runs on the main thread between frames: a command that needs frames
 // to pass yields once a frame. Its answer ends with "> ok" or "> error: ...".
 //   wait S                  let S seconds pass
-//   show                    print the screen: the views, the texts, what takes a tap, the board
+//   show                    print the screen: the views, the texts, what takes a tap, the board,
+//                           the hearts, and the sounds and ads since the last look
 //   tap NAME                press and release the active object NAME
 //   touch X Y [X Y ...]     one finger down at the first world point, moved through the rest, up
 //   drag NAME X Y [X Y ...] press NAME, move the finger from it through the points, release
