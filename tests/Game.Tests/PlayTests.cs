@@ -132,9 +132,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALostLevelCostsALife()
+        public void ALostOrLeftLevelCostsALifeAndWithNoneLeftNoLevelStarts()
         {
-            using (HostProcess host = OnTheMap(0, "NameHasBeenSetExplicitly=1"))
+            using (HostProcess host = OnTheMap(0, "NameHasBeenSetExplicitly=1", "Lives=2"))
             {
                 string screen = Play(host, 1);
                 Assert.DoesNotContain("hearts:", screen);
@@ -145,15 +145,26 @@ namespace Game.Tests
                     host.Run("wait 0.5");
                     screen = host.Run("show");
                 }
-                // The hearts are drawn a moment after the popup comes.
+                // The hearts are drawn a moment after the popup comes: one left, the next refilling.
                 host.Run("wait 0.5");
                 string[] lines = Lines(host.Run("show"));
                 Assert.Contains("text WinLoseText: YOU LOST", lines);
                 Assert.Contains("text ResultText: THE BOARD IS FULL", lines);
-                Assert.StartsWith("hearts: 1.00 1.00 1.00 1.00 0.", lines.Single(l => l.StartsWith("hearts:")));
-                Assert.Contains("tap RetryButton", lines);
-                host.Run("tap LevelsButton");
-                host.ShowUntil(s => s.Contains("base view: LevelMenu"));
+                Assert.StartsWith("hearts: 1.00 0.0", lines.Single(l => l.StartsWith("hearts:")));
+                Assert.EndsWith(" 0.00 0.00 0.00", lines.Single(l => l.StartsWith("hearts:")));
+
+                // The retried level is left for the map: that costs the last life.
+                host.Run("tap RetryButton");
+                host.ShowUntil(s => !s.Contains("text WinLoseText:"));
+                host.Run("tap LevelMapButton");
+                ToTheMap(host);
+                host.Run("tap Level 1");
+                host.ShowUntil(s => s.Contains("tap PlayButton"));
+                host.Run("tap PlayButton");
+                lines = Lines(host.ShowUntil(s => s.Contains("popup: NoLivesPopup")));
+                Assert.Contains(lines, l => l.StartsWith("text NextLifeTimer: 00:1"));
+                host.Run("tap NoLivesCloseButton");
+                host.ShowUntil(s => s.Contains("base view: LevelMenu") && s.Contains("popup: -"));
             }
         }
 
