@@ -1,7 +1,8 @@
 // The host's commands. Each runs on the main thread between frames: a command that needs frames
 // to pass yields once a frame. Its answer ends with "> ok" or "> error: ...".
 //   wait S                  let S seconds pass
-//   show                    print the screen: the views, the texts, what takes a tap, the gems, the board
+//   show                    print the screen: the views, the texts, what takes a tap, the gems, the
+//                           board, the hearts, and the sounds, ads and Android calls since the last look
 //   tap NAME                press and release the active object NAME
 //   touch X Y [X Y ...]     one finger down at the first world point, moved through the rest, up
 //   drag NAME X Y [X Y ...] press NAME, move the finger from it through the points, release
@@ -260,8 +261,25 @@ public static class Commands
                 Console.Out.WriteLine("gem " + go.name + ": " + gem.currentGemType);
         }
         Records.ShowDevice();
+        // The hearts, each as full as its life (a refilling one partly).
+        foreach (HeartAnimationManager hearts in UnityEngine.Object.FindObjectsOfType<HeartAnimationManager>())
+        {
+            if (!hearts.invisible && OnScreen(hearts.gameObject))
+                Console.Out.WriteLine("hearts: " + string.Join(" ", hearts.heartList.Select(h => Number(h.heartRed.fillAmount))));
+        }
         if (board != null)
             ShowBoard(gameView.letterSpawner);
+        // What was heard since the last look (music and clicks aside).
+        string[] sounds = AudioSource.played.Where(s => s != "click" && !s.EndsWith("Music")).ToArray();
+        AudioSource.played.Clear();
+        if (sounds.Length > 0)
+            Console.Out.WriteLine("sounds: " + string.Join(" ", sounds));
+        lock (GoogleMobileAds.Api.InterstitialAd.shown)
+        {
+            if (GoogleMobileAds.Api.InterstitialAd.shown.Count > 0)
+                Console.Out.WriteLine("ads shown: " + GoogleMobileAds.Api.InterstitialAd.shown.Count + " interstitial");
+            GoogleMobileAds.Api.InterstitialAd.shown.Clear();
+        }
     }
 
     private static void ShowBoard(LetterSpawner spawner)
@@ -273,6 +291,12 @@ public static class Commands
             float y = spawner.transform.TransformPoint(columns[0][row].position).y;
             Console.Out.WriteLine("board y=" + Number(y) + ": " + string.Join(" ", columns.Select(c => Symbol(c[row].block))));
         }
+        // The next block's indicator, over the column where it will fall, and the tutorial's finger.
+        if (spawner.blockIndicator.gameObject.activeInHierarchy && spawner.blockIndicator.arrows.GetComponent<Renderer>().enabled)
+            Console.Out.WriteLine("next block at x=" + Number(spawner.blockIndicator.transform.position.x));
+        Renderer finger = spawner.finger.GetComponent<Renderer>();
+        if (finger.enabled && finger.material.color.a > 0)
+            Console.Out.WriteLine("finger at x=" + Number(finger.transform.position.x) + " y=" + Number(finger.transform.position.y));
     }
 
     // A letter as the player sees it (in lower case if faded): '*' a joker, '#' a letter that
