@@ -224,7 +224,8 @@ public static class Commands
     }
 
     // The screen: the views that ViewManager shows, each visible text and the objects that take a
-    // tap within the camera's view, and, while the game view is up, the board (blocks under it are not listed as taps).
+    // tap within the camera's view, and, while the game view is up, the board (blocks under it are not listed as taps)
+    // and in a match the opponent's board.
     private static void Show()
     {
         ViewManager views = ViewManager.instance;
@@ -264,6 +265,16 @@ public static class Commands
         {
             float y = spawner.transform.TransformPoint(columns[0][row].position).y;
             Console.Out.WriteLine("board y=" + Number(y) + ": " + string.Join(" ", columns.Select(c => Symbol(c[row].block))));
+        }
+        if (!CurrentGame.multiplayer)
+            return;
+        // The mirror of the opponent's board in a match: '#' where its block stands or falls to.
+        OpponentBlock[] opponent = spawner.GetComponentsInChildren<OpponentBlock>().Where(b => !b.destroying).ToArray();
+        for (int row = columns[0].Count - 1; row >= 0; row--)
+        {
+            float y = spawner.transform.TransformPoint(columns[0][row].position).y;
+            Console.Out.WriteLine("opponent y=" + Number(y) + ": " + string.Join(" ", columns.Select(c =>
+                opponent.Any(b => Mathf.Abs(b.targetPosition.x - c[row].position.x) < 0.1f && Mathf.Abs(b.targetPosition.y - c[row].position.y) < 0.1f) ? "#" : ".")));
         }
     }
 

@@ -527,6 +527,7 @@ public static class GameScene
         end.mpOpponentRankText = Make.Label(mpScreen, "MPOpponentRankName", "", 3, 0.5f);
         end.rematchObject = Make.Object(mpScreen, "Rematch", 3, -7);
         end.rematchButton = Make.Button<GUIButton>(end.rematchObject, "RematchButton", "Rematch");
+        ((GUIButton)end.rematchButton).objToMoveWithButton = end.rematchButton.transform.Find("RematchButton label");
         end.opponentLeftText = Make.Inactive(Make.Label(mpScreen, "OpponentLeftText", "Opponent left", 3, -7).gameObject);
         end.gameEndOkButton = Make.Button(mpScreen, "MPOkButton", "OK", -3, -7);
 
@@ -632,7 +633,10 @@ public static class GameScene
         menu.randomText = Make.Label(menu.randomButton.gameObject, "PlayRandomText", "%mp_arena_play%");
         menu.searchIndicator = Make.Mesh(menu.arenaMenu, "SearchIndicator", 0, -3.5f).gameObject;
         menu.matchingAnim = Make.Inactive(Make.Object(menu.arenaMenu, "Matching", 0, 1));
-        menu.matchingAnim.AddComponent<Animator>();
+        // The searching animation loops, its events passing a made-up name from one side to the other.
+        Animator matchingAnimator = menu.matchingAnim.AddComponent<Animator>();
+        matchingAnimator.DeclareClip("matching", 2f, "NameUpdateEventOne", 1f, true);
+        matchingAnimator.DeclareClip("matching", 2f, "NameUpdateEventTwo", 2f, true);
         MatchingAnimationHandler matching = menu.matchingAnim.AddComponent<MatchingAnimationHandler>();
         matching.dummyOne = Make.Label(menu.matchingAnim, "MatchingName1", "", -2, 0);
         matching.dummyTwo = Make.Label(menu.matchingAnim, "MatchingName2", "", 2, 0);

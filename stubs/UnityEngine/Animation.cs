@@ -1,6 +1,6 @@
 // Stand-in for Unity's Animator, ParticleSystem, AudioSource and AudioClip: nothing moves, shines or
-// sounds. Animator.Play records the state; a clip that the host declared (its length and the
-// animation event at its end) sends the event to the animator's object after that length. A
+// sounds. Animator.Play records the state; a clip that the host declared (its length, the
+// animation event in it, once or looping) sends the event to the animator's object on time. A
 // ParticleSystem plays for its duration. AudioSource records what played.
 using System;
 using System.Collections.Generic;
@@ -15,6 +15,8 @@ namespace UnityEngine
             public string state;
             public float length;
             public string eventName;
+            public float eventTime;
+            public bool loop;
         }
 
         public List<Clip> clips = new List<Clip>();
@@ -25,10 +27,11 @@ namespace UnityEngine
 
         // Driver hook (not Unity's): declares that the state's clip lasts length seconds and, when
         // eventName is given, calls that method (as an animation event does) on the animator's
-        // object when the clip ends.
-        public void DeclareClip(string state, float length, string eventName)
+        // object eventTime seconds into the clip (at its end when not given); a looping clip calls
+        // it again each round while the state plays.
+        public void DeclareClip(string state, float length, string eventName, float eventTime = 0, bool loop = false)
         {
-            clips.Add(new Clip { state = state, length = length, eventName = eventName });
+            clips.Add(new Clip { state = state, length = length, eventName = eventName, eventTime = eventTime, loop = loop });
         }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
@@ -39,11 +42,18 @@ namespace UnityEngine
             {
                 if (clip.state != stateName || clip.eventName == null) continue;
                 float start = normalizedTime > 0 ? normalizedTime * clip.length : 0f;
-                Engine.RunLater(clip.length - start, () =>
-                {
-                    if (play == plays && this && isActiveAndEnabled) Engine.SendToObject(gameObject, clip.eventName);
-                });
+                SendLater(clip, play, (clip.eventTime > 0 ? clip.eventTime : clip.length) - start);
             }
+        }
+
+        private void SendLater(Clip clip, int play, float seconds)
+        {
+            Engine.RunLater(seconds, () =>
+            {
+                if (play != plays || !this || !isActiveAndEnabled) return;
+                Engine.SendToObject(gameObject, clip.eventName);
+                if (clip.loop) SendLater(clip, play, clip.length);
+            });
         }
     }
 
