@@ -253,7 +253,7 @@ public static class Commands
             if (TakesTap(go) && OnScreen(go) && !Under(go, board))
                 Console.Out.WriteLine("tap " + go.name);
         }
-        if (board != null)
+        if (board != null && OnScreen(board.gameObject))
             ShowBoard(gameView.letterSpawner);
     }
 

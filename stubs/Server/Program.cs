@@ -75,6 +75,9 @@ public static class Program
         context.Response.StatusCode = reply.status;
         context.Response.ContentType = reply.contentType + "; charset=utf-8";
         context.Response.ContentLength64 = bytes.Length;
+        // The listener drops a kept-alive connection after 15 idle seconds, racing a client that
+        // reuses it: each reply closes its connection.
+        context.Response.KeepAlive = false;
         context.Response.OutputStream.Write(bytes);
         context.Response.Close();
     }
