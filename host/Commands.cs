@@ -226,7 +226,7 @@ public static class Commands
 
     // The screen: the views that ViewManager shows, each visible text and the objects that take a
     // tap within the camera's view, the gem each gem model shows, what the device stand-ins recorded (Records), and, while
-    // the game view is up, the board (blocks under it are not listed as taps).
+    // the game view is up, the board (blocks under it are not listed as taps) and in a match the opponent's board.
     private static void Show()
     {
         ViewManager views = ViewManager.instance;
@@ -267,7 +267,7 @@ public static class Commands
             if (!hearts.invisible && OnScreen(hearts.gameObject))
                 Console.Out.WriteLine("hearts: " + string.Join(" ", hearts.heartList.Select(h => Number(h.heartRed.fillAmount))));
         }
-        if (board != null)
+        if (board != null && OnScreen(board.gameObject))
             ShowBoard(gameView.letterSpawner);
         // What was heard since the last look (music and clicks aside).
         string[] sounds = AudioSource.played.Where(s => s != "click" && !s.EndsWith("Music")).ToArray();
@@ -297,6 +297,16 @@ public static class Commands
         Renderer finger = spawner.finger.GetComponent<Renderer>();
         if (finger.enabled && finger.material.color.a > 0)
             Console.Out.WriteLine("finger at x=" + Number(finger.transform.position.x) + " y=" + Number(finger.transform.position.y));
+        if (!CurrentGame.multiplayer)
+            return;
+        // The mirror of the opponent's board in a match: '#' where its block stands or falls to.
+        OpponentBlock[] opponent = spawner.GetComponentsInChildren<OpponentBlock>().Where(b => !b.destroying).ToArray();
+        for (int row = columns[0].Count - 1; row >= 0; row--)
+        {
+            float y = spawner.transform.TransformPoint(columns[0][row].position).y;
+            Console.Out.WriteLine("opponent y=" + Number(y) + ": " + string.Join(" ", columns.Select(c =>
+                opponent.Any(b => Mathf.Abs(b.targetPosition.x - c[row].position.x) < 0.1f && Mathf.Abs(b.targetPosition.y - c[row].position.y) < 0.1f) ? "#" : ".")));
+        }
     }
 
     // A letter as the player sees it (in lower case if faded): '*' a joker, '#' a letter that
