@@ -1,9 +1,8 @@
 using System;
-using System.Collections;
 using UnityEngine;
 
 // The rank-up celebration at the end of a won match: confetti, the new rank, and an event when
-// it is over.
+// it has been on screen for its length.
 public class RankAnimationHandler : MonoBehaviour
 {
     public static event Action RankAnimationEnded = delegate {};
@@ -12,17 +11,28 @@ public class RankAnimationHandler : MonoBehaviour
     public RankIcon newRankIcon;
     public float animationSeconds = 3f;
 
+    private bool playing;
+    private float secondsShown;
+
     public void PlayConfetti()
     {
         newRankIcon.SetRank( Player.rankLocal );
         confetti.Play();
-        StopAllCoroutines();
-        StartCoroutine( EndAfterAnimation() );
+        playing = true;
+        secondsShown = 0f;
     }
 
-    IEnumerator EndAfterAnimation()
+    void Update()
     {
-        yield return new WaitForSeconds( animationSeconds );
-        RankAnimationEnded();
+        if( !playing )
+        {
+            return;
+        }
+        secondsShown += Time.deltaTime;
+        if( secondsShown >= animationSeconds )
+        {
+            playing = false;
+            RankAnimationEnded();
+        }
     }
 }
