@@ -715,7 +715,7 @@ public class LetterSpawner : MonoBehaviour
 	private void UpdateConsecutiveDaysPlayedCounter()
 	{
 		consecutiveDaysPlayedCounter.EventOccurred();
-		int consecutiveDaysIncludingPartial = Mathf.CeilToInt(consecutiveDaysPlayedCounter.GetNumConsecutiveDaysWithEvents());
+		int consecutiveDaysIncludingPartial = Mathf.CeilToInt((float)consecutiveDaysPlayedCounter.GetNumConsecutiveDaysWithEvents());
 		PlayerStatsFacade.instance.ForEachGameStats(delegate (PlayerStats stats)
 		{
 			if (stats.mostConsecutiveDaysPlayed.value < consecutiveDaysIncludingPartial)

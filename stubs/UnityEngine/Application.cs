@@ -53,7 +53,6 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(LogType.Log, message, ""); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message, ""); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Write(LogType.Error, message, Environment.StackTrace); }

@@ -109,7 +109,6 @@ namespace UnityEngine
 
         public virtual bool isDone { get { return done; } }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

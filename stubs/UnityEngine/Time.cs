@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public static float time { get { return Engine.inFixedStep ? fixedTime : frameTime; } }
         public static float deltaTime { get { return Engine.inFixedStep ? fixedDeltaTime : frameDeltaTime; } }
-        public static float timeSinceLevelLoad { get { return frameTime; } }
 
         internal static void BeginFrame(float dt)
         {
