@@ -14,6 +14,9 @@ namespace Game.Tests
         private readonly Process process;
         private readonly List<string> log = new List<string>();
 
+        // The marker that ended the last command's answer: "> ok" or "> quit".
+        public string lastAnswer { get; private set; }
+
         // The folder of the built host, with the Resources it loads.
         public static readonly string folder;
 
@@ -63,6 +66,7 @@ namespace Game.Tests
                 if (line.StartsWith("> "))
                 {
                     Assert.True(line == "> ok" || line == "> quit", command + ": " + line + "\n" + output + Log());
+                    lastAnswer = line;
                     return output.ToString();
                 }
                 output.AppendLine(line);
@@ -81,6 +85,12 @@ namespace Game.Tests
                 Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out; the screen was:\n" + screen + Log());
                 Run("wait 0.5");
             }
+        }
+
+        // Whether the host process ends within ten seconds.
+        public bool Exits()
+        {
+            return process.WaitForExit(10000);
         }
 
         // The debug output so far (stderr).

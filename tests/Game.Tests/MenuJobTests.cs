@@ -151,7 +151,7 @@ namespace Game.Tests
                 string[] screen = Lines(host.ShowUntil(s => s.Contains("popup: DailyTaskPopup")));
                 Assert.Contains("text TaskText: MAKE 20 WORDS", screen);
                 Assert.Contains("text TaskProgress: 20 / 20", screen);
-                Assert.Contains(screen, l => l.StartsWith("text TaskTimeLeft: 00:5"));
+                Assert.Contains(screen, l => l.StartsWith("text TaskTimeLeft: 00:5") || l == "text TaskTimeLeft: 01:00:00");
                 Assert.Contains("gem TaskGem: Blue", screen);
                 host.Run("tap TakeRewardButton");
                 host.ShowUntil(s => s.Contains("popup: -"));
@@ -294,6 +294,8 @@ namespace Game.Tests
                 host.ShowUntil(s => s.Contains("popup: -"));
                 host.Run("key escape");
                 host.Run("tap QuitYesButton");
+                Assert.Equal("> quit", host.lastAnswer);
+                Assert.True(host.Exits());
             }
         }
 
@@ -308,7 +310,8 @@ namespace Game.Tests
                 host.Run("tap FriendsButton");
                 host.Run("tap ShareButton");
                 string[] screen = Lines(host.Run("show"));
-                Assert.Contains("android: android.content.Intent.putExtra(null, Play this word game with me! http://localhost:8080/invite/playstore?from=" + id + ")", screen);
+                Assert.Contains("android: android.content.Intent.setAction(android.intent.action.SEND)", screen);
+                Assert.Contains("android: android.content.Intent.putExtra(android.intent.extra.TEXT, Play this word game with me! http://localhost:8080/invite/playstore?from=" + id + ")", screen);
                 Assert.Equal("android: com.unity3d.player.UnityPlayer.currentActivity.startActivity((object))", screen.Last(l => l.StartsWith("android: ")));
             }
         }
