@@ -297,9 +297,9 @@ public static class Commands
         Renderer finger = spawner.finger.GetComponent<Renderer>();
         if (finger.enabled && finger.material.color.a > 0)
             Console.Out.WriteLine("finger at x=" + Number(finger.transform.position.x) + " y=" + Number(finger.transform.position.y));
-        if (!CurrentGame.multiplayer)
+        if (!CurrentGame.multiplayer && !(CurrentGame.level != null && CurrentGame.level.mpTut))
             return;
-        // The mirror of the opponent's board in a match: '#' where its block stands or falls to.
+        // The mirror of the opponent's board in a match or the Duel tutorial: '#' where its block stands or falls to.
         OpponentBlock[] opponent = spawner.GetComponentsInChildren<OpponentBlock>().Where(b => !b.destroying).ToArray();
         for (int row = columns[0].Count - 1; row >= 0; row--)
         {

@@ -1,7 +1,8 @@
 // Stand-in for the device side of Unity: the Java bridge (AndroidJavaClass, AndroidJavaObject) and
 // the on-screen keyboard (TouchScreenKeyboard). No device: Java calls are recorded and answer
-// defaults (a placeholder object where an object is asked for); the keyboard's text and done state
-// are set by the host (its `type` command).
+// defaults (a placeholder object where an object is asked for, Android's values for the intent
+// fields the game reads); the keyboard's text and done state are set by the host (its `type`
+// command).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +15,13 @@ namespace UnityEngine
 
         internal readonly string javaName;
 
+        // The static fields the game reads, with the values Android gives them.
+        private static readonly Dictionary<string, string> staticValues = new Dictionary<string, string>
+        {
+            { "android.content.Intent.ACTION_SEND", "android.intent.action.SEND" },
+            { "android.content.Intent.EXTRA_TEXT", "android.intent.extra.TEXT" }
+        };
+
         public AndroidJavaObject(string className, params object[] args) : this(className, false)
         {
             calls.Add(new KeyValuePair<string, object[]>("new " + className, args));
@@ -25,6 +33,7 @@ namespace UnityEngine
         {
             calls.Add(new KeyValuePair<string, object[]>(target + "." + member, args));
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(target + "." + member, false);
+            if (typeof(T) == typeof(string) && staticValues.TryGetValue(target + "." + member, out string value)) return (T)(object)value;
             return default(T);
         }
 

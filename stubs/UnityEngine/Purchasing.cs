@@ -1,5 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing), a billing service: the products the game adds
-// load with a price, and every purchase answers unpaid (OnPurchaseFailed); nothing is ever granted.
+// load with a price (their own, or their type's), and every purchase answers unpaid
+// (OnPurchaseFailed); nothing is ever granted.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -133,8 +134,12 @@ namespace UnityEngine.Purchasing
             { ProductType.NonConsumable, "4,99 €" },
         };
 
-        // Driver hook (not Unity's): the ids of the purchases asked for, oldest first.
-        public static readonly List<string> purchasesAsked = new List<string>();
+        // Driver hook (not Unity's): the localized price of a product that has its own, by id; the
+        // special offer costs less than the same package at its normal price.
+        public static readonly Dictionary<string, string> productPrices = new Dictionary<string, string>
+        {
+            { "gempackage_5r14j15v21c_s", "0,49 €" },
+        };
 
         private class Controller : IStoreController
         {
@@ -143,7 +148,6 @@ namespace UnityEngine.Purchasing
 
             public void InitiatePurchase(Product product)
             {
-                purchasesAsked.Add(product.definition.id);
                 Engine.RunLater(0f, () => listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined));
             }
         }
@@ -153,7 +157,7 @@ namespace UnityEngine.Purchasing
         // The store answers in a later frame, on the main thread.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            Product[] products = builder.products.Select(d => new Product(d, new ProductMetadata(prices[d.type]))).ToArray();
+            Product[] products = builder.products.Select(d => new Product(d, new ProductMetadata(productPrices.TryGetValue(d.id, out string price) ? price : prices[d.type]))).ToArray();
             var controller = new Controller { listener = listener, products = new ProductCollection(products) };
             Engine.RunLater(0f, () => listener.OnInitialized(controller, new Extensions()));
         }
