@@ -1,4 +1,3 @@
-
 namespace MPStates {
     public interface MPState {
         Dependencies deps { get; }

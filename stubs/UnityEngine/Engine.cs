@@ -27,7 +27,6 @@ namespace UnityEngine
 
         public static string dataPath { get; private set; }
         public static string activeScene { get; private set; } = "";
-        public static int sceneLoadCount { get; private set; }
         public static bool quitRequested { get; internal set; }
 
         private class BehaviourState
@@ -79,7 +78,6 @@ namespace UnityEngine
                 if (!go.destroyed && go.transform.parent == null && !go.keptOnLoad) DestroyNow(go);
             }
             activeScene = name;
-            sceneLoadCount++;
             if (!sceneBuilders.TryGetValue(name, out Action builder))
                 throw new InvalidOperationException("Scene '" + name + "' couldn't be loaded because it has not been registered.");
             builder();

@@ -71,8 +71,6 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.keptOnLoad = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             if (typeof(GameObject).IsAssignableFrom(typeof(T)))
@@ -163,8 +161,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return transform.GetComponentInChildren<T>(includeInactive); }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return transform.GetComponentsInChildren<T>(includeInactive); }
 
         public T GetComponentInParent<T>() { return transform.GetComponentInParent<T>(); }
@@ -189,7 +185,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
         public bool CompareTag(string tag) { return owner.CompareTag(tag); }
@@ -370,8 +365,6 @@ namespace UnityEngine
                 foreach (Transform t in child.SelfAndDescendants()) yield return t;
             }
         }
-
-        public new T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 
         public new T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {

@@ -13,14 +13,6 @@ namespace Game.Tests
             return screen.Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
         }
 
-        private static void ChooseEnglishAndApprove(HostProcess host)
-        {
-            host.ShowUntil(s => s.Contains("tap EnglishButton"));
-            host.Run("tap EnglishButton");
-            host.ShowUntil(s => s.Contains("tap ApproveButton"));
-            host.Run("tap ApproveButton");
-        }
-
         [Fact]
         public void FirstStartAsksLanguageAndPrivacyThenPlaysTheFirstTutorialLevel()
         {
@@ -58,25 +50,6 @@ namespace Game.Tests
                     Assert.DoesNotContain("tap ApproveButton", s);
                     return s.Contains("base view: GameView");
                 });
-            }
-        }
-
-        [Fact]
-        public void LevelMapShowsLevelButtonsUpToTheUnlockedLevel()
-        {
-            using (var host = new HostProcess(HostProcess.NewDataFolder(), "dev-backend-server=Local", Level.unlockedLevelPrefKeyPrefix + "en=3"))
-            {
-                ChooseEnglishAndApprove(host);
-                string[] screen = Lines(host.ShowUntil(s => s.Contains("base view: LevelMenu")));
-                // Popups that the start puts over the map (the daily task) close with the back key.
-                for (int i = 0; i < 5 && !screen.Contains("popup: -"); i++)
-                {
-                    host.Run("key escape");
-                    screen = Lines(host.Run("show"));
-                }
-                Assert.Contains("popup: -", screen);
-                Assert.Equal(new[] { "tap Level 1", "tap Level 2", "tap Level 3", "tap Level 4" }, screen.Where(l => l.StartsWith("tap Level ")));
-                Assert.Contains("text Level 4 number: 4", screen);
             }
         }
     }

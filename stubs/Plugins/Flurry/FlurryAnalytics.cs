@@ -32,18 +32,13 @@ namespace KHD
         public static readonly List<(string call, string eventName, Dictionary<string, string> parameters)> logged =
             new List<(string, string, Dictionary<string, string>)>();
 
-        // Driver hooks (not the plugin's): the settings asked for.
-        public string appVersion { get; private set; }
-        public string userId { get; private set; }
-        public bool sessionStarted { get; private set; }
-
-        public void SetAppVersion(string appVersion) { this.appVersion = appVersion; }
+        public void SetAppVersion(string appVersion) {}
 
         public void SetDebugLogEnabled(bool enabled) {}
 
-        public void SetUserId(string userId) { this.userId = userId; }
+        public void SetUserId(string userId) {}
 
-        public void StartSession(string iOSApiKey, string androidApiKey, bool sendErrorsToFlurry) { sessionStarted = true; }
+        public void StartSession(string iOSApiKey, string androidApiKey, bool sendErrorsToFlurry) {}
 
         public void LogEvent(string eventName) { logged.Add(("LogEvent", eventName, null)); }
 
