@@ -71,6 +71,13 @@ public class Gem : MonoBehaviour
     }
   }
 
+  void OnDestroy()
+  {
+    Player.GemCountChanged -= UpdateGemCount;
+    CurrentGame.GemTutorialStateChanged -= UpdateGemCount;
+    CurrentGame.LevelChanged -= SetGemState;
+  }
+
   private void SetGemState(Level.LevelRules rules)
   {
     if (rules.hasGems)
@@ -138,7 +145,7 @@ public class Gem : MonoBehaviour
   {
     if (Player.GetGemCount(gemType) > 0 || CurrentGame.HasInfiniteGems())
     {
-      if (!CurrentGame.paused)
+      if (moving && !CurrentGame.paused)
       {
         TryUseGem();
       }

@@ -60,6 +60,7 @@ public class GemModelChanger : MonoBehaviour
     }
     
     Model randomModel = models[randomModelIndex];
+    currentGemType = randomModel.gem;
     if (currentGem != null)
     {
       Destroy(currentGem);
@@ -74,6 +75,7 @@ public class GemModelChanger : MonoBehaviour
     currentGem.transform.parent = parent;
     currentGem.transform.localPosition = randomModel.model.transform.localPosition;
     currentGem.transform.localRotation = randomModel.model.transform.localRotation;
+    currentGem.layer = parent.gameObject.layer;
   }
 
   public void FixGemTransform(float gemScale = 1)

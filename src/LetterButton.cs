@@ -323,6 +323,7 @@ public class LetterButton : Block
 		if ( backgroundCube != null && letterText != null )
 		{
 			//Give each box a random offset, but modify the forward position to accomidate this offset
+			pressedPosition.z += basePosition.z; // the previous offset's share is given back first
 			basePosition.z = UnityEngine.Random.Range(-0.1f,0.5f);
 			basePosition.x = UnityEngine.Random.Range(-0.01f,0.01f);
 			pressedPosition.z -= basePosition.z;
@@ -378,6 +379,13 @@ public class LetterButton : Block
 		//Store our previous type so we know what changes we need to make
 		Type oldType = type;
 		type = newType;
+		
+		if ( oldType == Type.Ghost )
+		{
+			Color c = letterText.color;
+			c.a = 1f;
+			letterText.color = c;
+		}
 		
 		if ( newType == Type.Frozen )
 		{

@@ -240,9 +240,11 @@ public class LetterSpawner : MonoBehaviour
 			letterSpawnTimer += deltaTime;
 		}
 		letterSpamTimer += deltaTime;
+		letterSpawnTimeDecreaseTimer += deltaTime;
 		if (letterSpawnTimeDecreaseTimer > CurrentGame.level.letterSpawnTimeReductionTime && letterSpawnTime - CurrentGame.level.letterSpawnTimeReduction > 0f)
 		{
 			letterSpawnTime -= CurrentGame.level.letterSpawnTimeReduction;
+			letterSpawnTimeDecreaseTimer = 0f;
 		}
 		if (!gameEnding)
 		{
@@ -294,8 +296,8 @@ public class LetterSpawner : MonoBehaviour
 			}
 			else
 			{
-				EndGame(false);
 				loseReason = string.Empty;
+				EndGame(false);
 			}
 			queuedLettersList.RemoveAt(0);
 		}
@@ -991,6 +993,7 @@ public class LetterSpawner : MonoBehaviour
 		if (CurrentGame.level != null)
 		{
 			letterSpawnTime = CurrentGame.level.letterSpawnTime;
+			letterSpawnTimeDecreaseTimer = 0f;
 			if (CurrentGame.level.blocks != null)
 			{
 				List<Level.PresetBlock> levelBlocksMaybePreprocessed = GetLevelBlocksMaybePreprocessed();

@@ -239,7 +239,7 @@ public static class LevelLoader
 			else if (name == "bdr")
 			{
 				// This overrides the default spawn time of 5.
-				letterSpawnTime = float.Parse(value);
+				letterSpawnTime = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (name == "ngem")
 			{

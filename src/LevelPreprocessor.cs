@@ -152,6 +152,9 @@ public class LevelPreprocessor {
 
         for (int i = 0; i < word.Length; i++) {
             placements.Add(new LetterPlacement(x, y, word[i]));
+            if (i == word.Length - 1) {
+                break; // the word is placed; no cell is needed after its last letter
+            }
 
             bool shouldChangeDir = SpecSaysWeShouldChangeDirection(spec, word.Length, i);
             int newX = x + Direction.Dx(dir), newY = y + Direction.Dy(dir);
@@ -285,10 +288,12 @@ public class LevelPreprocessor {
     }
 
     private bool SpecSaysWeShouldChangeDirection(WordSpec spec, int wordLength, int i) {
-        if (spec.numTurns > wordLength) {
+        if (spec.numTurns > 0 && spec.numTurns < wordLength) {
             // there are lots of direction/turn changes; use a simple heuristic to
-            // decide whether to change direction every loop iteration
-            return (i % (wordLength / spec.numTurns)) == (spec.numTurns - 1);
+            // decide whether to change direction every loop iteration: at the end of each of the
+            // numTurns + 1 segments, the first of which is firstSegmentLength long
+            int segmentLength = wordLength / (spec.numTurns + 1);
+            return (i % segmentLength) == (segmentLength - 1);
         }
         return false;
     }

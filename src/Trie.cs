@@ -144,7 +144,7 @@ public class Trie
         var charIndexLookup = new Dictionary<char, int>();
         foreach (string word in words)
         {
-            foreach (char ch in word)
+            foreach (char ch in word.ToLower())
             {
                 if (!charIndexLookup.ContainsKey(ch))
                 {

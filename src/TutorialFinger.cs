@@ -133,10 +133,13 @@ public class TutorialFinger : MonoBehaviour {
         float startTime = Time.time;
         // Ends after duration seconds or when ClearAndHide changes the generation. With duration
         // 0.5, after 0.25 s the finger is halfway, and with duration 0 or less the body never
-        // runs.
+        // runs; unless cleared, the finger then rests on the destination.
         while (Time.time < startTime + duration && queueGeneration == thisGeneration) {
             transform.position = Vector2.Lerp(start, destination, (Time.time - startTime) / duration);
             yield return new WaitForEndOfFrame();
+        }
+        if (queueGeneration == thisGeneration) {
+            transform.position = destination;
         }
     }
 

@@ -19,10 +19,14 @@ namespace Game.Tests
 
         public void Dispose() { UnityEngine.Resources.root = previousRoot; }
 
+        // The letters of language zz. The game loads its letters once, so every test that needs
+        // them loads these.
+        public const string Letters = "a,30,v\nb,10\nc,60\ne,10,v\n";
+
         [Fact]
         public void LettersAreDrawnByWeightAndVowelsApart()
         {
-            File.WriteAllText(Path.Combine(folder, "letters_zz.txt"), "a,30,v\nb,10\nc,60\ne,10,v\n");
+            File.WriteAllText(Path.Combine(folder, "letters_zz.txt"), Letters);
             Player.SetLanguageCodeFromLoadingPhase("zz");
             LetterGenerator.LoadLetters();
             LetterGenerator.SetSeed("fixed");

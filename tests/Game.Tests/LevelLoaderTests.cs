@@ -51,6 +51,21 @@ namespace Game.Tests
             Assert.Equal(Level.Fruit.Apple, unlimited.fruit);
         }
 
+        [Fact]
+        public void SpawnTimeReadsTheSameOnADeviceThatWritesDecimalCommas()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                Assert.Equal(3.5f, LevelLoader.ParseLevel("bdr:3.5;d:" + Blocks("")).letterSpawnTime);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         [Theory]
         [InlineData("")]
         [InlineData("#N/A")]

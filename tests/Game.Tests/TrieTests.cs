@@ -21,5 +21,14 @@ namespace Game.Tests
             Assert.Equal("car", car.GetPrefix());
             Assert.Equal(new[] { "cart" }, car.GetChildren().Select(n => n.GetPrefix()));
         }
+
+        [Fact]
+        public void CapitalizedWordsAreKeptInLowerCase()
+        {
+            Trie trie = Trie.BuildFromStringArray(new[] { "Cat", "dog" });
+            Assert.True(trie.rootNode.HasSuffix("cat"));
+            Assert.True(trie.rootNode.HasSuffix("dog"));
+            Assert.False(trie.rootNode.HasSuffix("cog"));
+        }
     }
 }
