@@ -32,6 +32,7 @@ public class AdManager {
 
 	public void Init(GameConfigFromBackend.AdSettings settings) {
 		this.settings = settings;
+		if(admobInitialized || adsDisabledByIAP) return;
 		// Calling this here to initialize AdMob, which needs to be called before SetApplicationMuted()
 		try {
 			GoogleMobileAds.Api.MobileAds.Initialize(appId);
@@ -39,6 +40,7 @@ public class AdManager {
 			// Don't let any errors from Admob propagate
 			UnityEngine.Debug.LogException(e);
 		}
+		admobInitialized = true;
 	}
 
 	static CoroutineTask<GoogleMobileAds.Api.InterstitialAd> PreloadInterstitialAsync() {
@@ -148,6 +150,7 @@ public class AdManager {
 				Promise promise = new Promise();
 				GoogleMobileAds.Api.InterstitialAd ad = interstitial.GetValueAssumingReady();
 				ad.OnAdClosed += (_, __) => CoroutineRunner.instance.EnqueueFromOtherThread(promise.Fulfill);
+				ad.OnAdClosed += (_, __) => CoroutineRunner.instance.EnqueueFromOtherThread(ad.Destroy);
 				ad.Show();
 				return promise.task;
 			}).Catch(e => UnityEngine.Debug.LogException(e));

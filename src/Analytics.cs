@@ -447,6 +447,7 @@ public class Analytics
 
             if (multiplayerStateEvent != null) {
                 multiplayerStateEvent.End(eventParams);
+                multiplayerStateEvent = null;
             }
 
             if (newState != "Idle") {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using Ralbevel;
 
 public class Backend : MonoBehaviour {
@@ -231,10 +232,10 @@ public class Backend : MonoBehaviour {
       if (responseSplit.Length < 7 || responseSplit[0].Trim() != "OK")
         throw new Exception("Invalid response from reportmatch: got only " + responseSplit.Length + " lines");
 
-      int ourRatingBefore = (int) float.Parse(responseSplit[1]);
-      int theirRatingBefore = (int) float.Parse(responseSplit[2]);
-      int ourRatingChange = (int) float.Parse(responseSplit[3]);
-      int theirRatingChange = (int) float.Parse(responseSplit[4]);
+      int ourRatingBefore = (int) float.Parse(responseSplit[1], CultureInfo.InvariantCulture);
+      int theirRatingBefore = (int) float.Parse(responseSplit[2], CultureInfo.InvariantCulture);
+      int ourRatingChange = (int) float.Parse(responseSplit[3], CultureInfo.InvariantCulture);
+      int theirRatingChange = (int) float.Parse(responseSplit[4], CultureInfo.InvariantCulture);
       int ourNewRank = int.Parse(responseSplit[5]);
       int theirNewRank = int.Parse(responseSplit[6]);
       if (weHosted) {
@@ -253,7 +254,7 @@ public class Backend : MonoBehaviour {
     form.AddField("bot_won", botWon ? 1 : 0);
     form.AddField("player_words", playerWords);
     form.AddField("player_letters", playerLetters);
-    form.AddField("game_length", gameDuration.ToString());
+    form.AddField("game_length", gameDuration.ToString(CultureInfo.InvariantCulture));
     form.AddField("bot_id", botId.ToString());
 
     return httpClient.PostForm(Constants.botGameURL, form, deadline).AsString().Transform<ReportBotGameResponse>(
@@ -263,7 +264,7 @@ public class Backend : MonoBehaviour {
         throw new System.Exception("Invalid response from reporting bot game:\n" + responseText);
         var response = new ReportBotGameResponse {
         playerRankScore = Int32.Parse(lines[1]),
-        playerRating = Single.Parse(lines[2])
+        playerRating = Single.Parse(lines[2], CultureInfo.InvariantCulture)
         };
         botMatchReported(response);
         return response;

@@ -82,7 +82,7 @@ public static class Constants
 	/// together with roomServerPort.
 	/// </summary>
 	private static string GetRoomServerBaseUrl (Constants.Backend backend) {
-		switch (Constants.backend) {
+		switch (backend) {
 		case Constants.Backend.Local:
 			return "localhost";
 		case Constants.Backend.Dev:

@@ -134,6 +134,11 @@ public class DiskCachedQueue<T>
 
     private bool TryDequeueImpl(out T item, bool deserialize)
     {
+        if(fileNumbers.Count == 0)
+        {
+            item = default(T);
+            return false;
+        }
         var fileNumber = fileNumbers.Dequeue();
         var path = FilePath(fileNumber);
 

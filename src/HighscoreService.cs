@@ -134,7 +134,6 @@ public class HighscoreService
 
         var newScores = new List<ScoreEntry>(scores);
 
-        int originalLength = newScores.Count;
         bool listedAlready = newScores.Any(entry => entry.isPlayer);
 
         newScores.RemoveAll(entry => entry.isPlayer);
@@ -171,9 +170,9 @@ public class HighscoreService
         {
             var playerScoreEntry = newScores[newScores.Count - 1];
             if (playerScoreEntry.scoreRank != null &&
-                playerScoreEntry.scoreRank < originalLength)
+                playerScoreEntry.scoreRank < newScores.Count)
             {
-                playerScoreEntry.scoreRank = originalLength + 1;
+                playerScoreEntry.scoreRank = newScores.Count;
             }
             newScores[newScores.Count - 1] = playerScoreEntry;
         }

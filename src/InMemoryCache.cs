@@ -60,7 +60,12 @@ public class InMemoryCache : AbstractCache
     {
         var now = TimeUtils.GetCurrentUnixTimestampSeconds();
         while (!itemsByDeadline.IsEmpty && itemsByDeadline.Peek().deadline < now) {
-            itemsByDeadline.Take();
+            var expired = itemsByDeadline.Take();
+            CacheItem current;
+            // The key may have been set again since; only the expired item leaves.
+            if (itemsByKey.TryGetValue(expired.key, out current) && current == expired) {
+                itemsByKey.Remove(expired.key);
+            }
         }
     }
 }

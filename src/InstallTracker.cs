@@ -52,7 +52,8 @@ public static class InstallTracker
         string androidId = null;
         string gamerId = null;
 
-        androidId = GetAndroidId();
+        if (Application.platform == RuntimePlatform.Android)
+            androidId = GetAndroidId();
         MakeTrackingRequest(ifa:null, androidId:androidId, gamerId:gamerId);
     }
 

@@ -25,7 +25,7 @@ public class LobbyStatusMaintainer {
         result = CoroutineTask.Successful();
       }
       result.WhenSucceededOrFailed(delegate {
-          if (!this.firstAnnouncementSentOrCanceled.task.hasCompleted) {
+          if (this.firstAnnouncementSentOrCanceled != null && !this.firstAnnouncementSentOrCanceled.task.hasCompleted) {
             this.firstAnnouncementSentOrCanceled.Fulfill();
           }
           });

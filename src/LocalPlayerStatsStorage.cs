@@ -21,7 +21,13 @@ public class LocalPlayerStatsStorage {
 	public bool Load(out PlayerStats eternalStats, out PlayerStats dailyStats) {
 		if (File.Exists(filePath)) {
 			string serializedState = File.ReadAllText(filePath, Encoding.UTF8);
-			SerializedState deserializedState = JsonUtility.FromJson<SerializedState>(serializedState);
+			SerializedState deserializedState = new SerializedState();
+			try {
+				deserializedState = JsonUtility.FromJson<SerializedState>(serializedState);
+			} catch (Exception e) {
+				// A file cut short, say by an interrupted save: both stats start afresh below.
+				Debug.LogError("Failed to read the stats file: " + e);
+			}
 			try {
 				eternalStats = PlayerStatsFromSerialized(deserializedState.eternalStats);
 			} catch (Exception e) {

@@ -73,6 +73,10 @@ public class MultiplayerBot
 		
 		AddLettersThatHaveFinishedDropping();
 		MaybeDropAnotherLetter();
+
+		if (gameOver)
+			return;
+
 		MaybeStartLookingForAnotherWord();
 		PlayNextWordIfFound();
 	}

@@ -151,10 +151,15 @@ public class PlayerNameService
         previousSyncAttempt = waitUntilPreviousSyncAttemptIsComplete.TransformAsync(
             delegate
             {
-                return Backend.instance.SetName( name, new Ralbevel.Deadline( 7 ) )
+                string sentName = name;
+                return Backend.instance.SetName( sentName, new Ralbevel.Deadline( 7 ) )
                               .Transform( delegate( Backend.NameStatus result )
                               {
                                   lastResponseFromBackend = result; // debug aid
+                                  if( sentName != name )
+                                  {
+                                      return result; // a newer name is on its way; its answer sets the status
+                                  }
                                   if( result == Backend.NameStatus.OK )
                                   {
                                       syncStatus = SyncStatus.NameSavedInBackend;

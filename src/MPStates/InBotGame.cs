@@ -46,7 +46,7 @@ namespace MPStates {
 			// result.
 			bot.onSimulatedConnectionLost += Disconnect;
 			onStateExited += () => { 
-				bot.onBotLost -= Disconnect;
+				bot.onSimulatedConnectionLost -= Disconnect;
 			};
 		}
 

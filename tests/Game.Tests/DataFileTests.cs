@@ -67,6 +67,8 @@ namespace Game.Tests
             Assert.Equal(Enumerable.Range(1, 24).Select(i => "item" + i), reloaded.ToArray());
             Assert.True(reloaded.TryEnqueue("last"));
             Assert.Equal("last", new DiskCachedQueue<string>(dir, 1 << 20, System.Text.Encoding.UTF8.GetBytes, System.Text.Encoding.UTF8.GetString).ToArray().Last());
+            reloaded.DequeueAll();
+            Assert.False(reloaded.TryDequeue(out string none));
         }
     }
 }

@@ -248,6 +248,13 @@ namespace Game.Tests
                 host.ShowUntil(s => s.Contains("text AchievementProgress: 42/100"));
                 Assert.Contains("{\"name\":\"wordsSolved\",\"value\":42}", File.ReadAllText(Path.Combine(again, "persistent", "PlayerStats.json")));
             }
+            // A stats file cut short by an interrupted save: the stats start afresh and the server's come back.
+            string cut = Persistent(HostProcess.NewDataFolder(), "PlayerStats.json", "{\"eternalStats\":{\"metrics\":[{\"name\":\"wordsSol");
+            using (var host = Start(cut, "unlocked_level_en=0", "DevId=" + id))
+            {
+                host.Run("tap AchievementsButton");
+                host.ShowUntil(s => s.Contains("text AchievementProgress: 42/100"));
+            }
         }
 
         [Fact]

@@ -50,5 +50,8 @@ namespace GoogleMobileAds.Api
             lock (shown) shown.Add(adUnitId);
             Task.Run(() => OnAdClosed?.Invoke(this, EventArgs.Empty));
         }
+
+        // Frees the native ad; nothing is held here.
+        public void Destroy() {}
     }
 }
