@@ -122,7 +122,12 @@ public class CleanList<T> where T : ICopyable, new()
 	
 	
 	public void RemoveFirst() {
-		if (Count > 0) {
+		if (Count == 1) {
+			// The only node goes: the list is empty again.
+			_first = -1;
+			_last = -1;
+		}
+		else if (Count > 0) {
 			_first = NextIndex(_first);
 			if (Count > 0)
 				First.SetLinks(null, First.Next);

@@ -15,7 +15,7 @@ public class Md5
 		byte[] bytes = ue.GetBytes(strToEncrypt);
 		
 		// hash bytes
-		var md5 = new MD5CryptoServiceProvider();
+		using var md5 = new MD5CryptoServiceProvider();
 		byte[] hashBytes = md5.ComputeHash(bytes);
 		
 		// Convert the hash bytes to a string (base 16)

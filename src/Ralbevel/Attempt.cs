@@ -46,7 +46,7 @@ namespace Ralbevel
         {
 			if (isSuccessful)
             {
-				return "Attempt<" + typeof(T).Name + ">(" + value.ToString() + ")";
+				return "Attempt<" + typeof(T).Name + ">(" + value + ")";
 			}
 			else {
 				return "Attempt<" + typeof(T).Name + ">(exception=" + exception.GetType().Name + ")";

@@ -57,6 +57,8 @@ namespace Ralbevel
         {
 	        if (tasks.Count == 0)
             {
+	            // The task that just completed was the last one.
+	            onLastTaskCompleted.Invoke();
 	            return;
 	        }
 	        while (tasks.Count > 0)
@@ -70,8 +72,9 @@ namespace Ralbevel
 	                continue; // Try the next task in the queue.
 	            }
 	            currentTask.AfterSuccessOrFailure(StartNextTask);
-	            break;
+	            return;
 	        }
+	        // None of the remaining tasks could be started.
 	        if (tasks.Count == 0)
             {
 	            onLastTaskCompleted.Invoke();

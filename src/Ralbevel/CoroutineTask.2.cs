@@ -680,6 +680,9 @@ namespace Ralbevel {
             TResult[] results = new TResult[tasks.Length];
             bool failed = false;
             int tasksRemaining = tasks.Length;
+            if (tasksRemaining == 0) {
+                combinedTask._CompleteSuccessfully(results);
+            }
             for (int i = 0; i < tasks.Length; i++) {
                 int taskIndex = i;
                 tasks[i].WhenComplete(
@@ -719,6 +722,9 @@ namespace Ralbevel {
                     }
                 }
             };
+            if (tasksRemaining == 0) {
+                maybeDone();
+            }
             foreach (CoroutineTask task in tasks) {
                 task.WhenComplete(
                     () => {

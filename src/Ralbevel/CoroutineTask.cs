@@ -63,7 +63,7 @@ namespace Ralbevel
         {
 			if (hasSucceeded)
             {
-				return "CoroutineTask<" + typeof(TResult).Name + ">(result=" + result.ToString() + ")";
+				return "CoroutineTask<" + typeof(TResult).Name + ">(result=" + result + ")";
 			}
 			else if (hasFailed)
             {

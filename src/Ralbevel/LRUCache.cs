@@ -51,6 +51,8 @@ public class LRUCache<K,V> {
   public V GetOrDefault(K key) {
     LinkedListNode<Entry> node;
     if (lookup.TryGetValue(key, out node)) {
+      entries.Remove(node);
+      entries.AddFirst(node);
       return node.Value.value;
     }
     return default(V);
@@ -59,6 +61,8 @@ public class LRUCache<K,V> {
   public V GetOrCreate(K key, Func<V> valueFunc) {
     LinkedListNode<Entry> node;
     if (lookup.TryGetValue(key, out node)) {
+      entries.Remove(node);
+      entries.AddFirst(node);
       return node.Value.value;
     }
 

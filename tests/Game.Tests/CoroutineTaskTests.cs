@@ -73,6 +73,29 @@ namespace Game.Tests
             Assert.False(failing.hasCompleted);
             second.Fail(new Exception("second"));
             Assert.Equal("first", failing.GetExceptionAssumingFailed().Message);
+
+            Assert.Empty(CoroutineTask.AwaitAll(new CoroutineTask<int>[0]).GetValueAssumingReady());
+            Assert.True(CoroutineTask.AwaitAll(new CoroutineTask[0]).hasSucceeded);
+        }
+
+        [Fact]
+        public void QueueRunsTasksInTurnAndTellsWhenTheLastOneIsDone()
+        {
+            var queue = new CoroutineQueue();
+            int lastDone = 0;
+            queue.onLastTaskCompleted += () => lastDone++;
+            var first = new Promise();
+            var second = new Promise();
+            queue.EnqueueAsync(() => first.task);
+            queue.EnqueueAsync(() => second.task);
+            first.Fulfill();
+            EngineLoop.Frames(2);
+            Assert.Equal(0, lastDone);
+            Assert.True(queue.isRunning);
+            second.Fulfill();
+            EngineLoop.Frames(2);
+            Assert.Equal(1, lastDone);
+            Assert.False(queue.isRunning);
         }
     }
 }

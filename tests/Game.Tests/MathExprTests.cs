@@ -35,5 +35,14 @@ namespace Game.Tests
             Assert.ThrowsAny<System.Exception>(() => MathExpr.Parse("(1 + 2"));
             Assert.ThrowsAny<System.Exception>(() => Eval("undefinedVar * 2"));
         }
+
+        [Fact]
+        public void AContextStaysUsableAfterFailedEvaluations()
+        {
+            var ctx = new MathExpr.Context();
+            MathExpr failing = MathExpr.Parse("2 * undefinedVar");
+            for (int i = 0; i < 20; i++) Assert.ThrowsAny<System.Exception>(() => failing.Evaluate(ctx));
+            Assert.Equal(3, MathExpr.Parse("1 + 2").Evaluate(ctx), 9);
+        }
     }
 }

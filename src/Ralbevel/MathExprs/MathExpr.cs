@@ -18,7 +18,7 @@ public abstract class MathExpr {
   public class Context {
     private Dictionary<string, double> vars = new Dictionary<string, double>();
     private double[] stack = new double[maxStackSize];
-    private int stackLength = 0;
+    internal int stackLength = 0;
     private System.Random rngOrNull;
 
     public Context() {}
@@ -115,6 +115,7 @@ public abstract class MathExpr {
       return true;
     }
     public override double Evaluate(Context ctx) {
+      int stackLengthBefore = ctx.stackLength;
       try {
         double result = EvaluateImpl(ctx);
         if (double.IsInfinity(result)) {
@@ -126,6 +127,7 @@ public abstract class MathExpr {
         return result;
       }
       catch (Exception e) {
+        ctx.stackLength = stackLengthBefore; // what the failed evaluation pushed goes
         throw new Exception("While evaluating " + name + ": " + e.Message, e);
       }
     }
