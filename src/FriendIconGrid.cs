@@ -35,10 +35,11 @@ public class FriendIconGrid : MonoBehaviour
 	
 	private void CreateIcons()
 	{
-		numberOfIcons = Mathf.Clamp(iconBunchInfo.Count, 1, maxIcons);
-		// The count is at least 1 and at most maxIcons, and the row spans maxOffset from first to
-		// last icon. For example, with maxOffset 300 and 3 icons, the divisor is 2 and the x
-		// positions are 0, 150 and 300. A single icon gets divisor 1 and sits at x 0.
+		numberOfIcons = Mathf.Clamp(iconBunchInfo.Count, 0, maxIcons);
+		// The count is at most maxIcons (with no entries no icon is made), and the row spans
+		// maxOffset from first to last icon. For example, with maxOffset 300 and 3 icons, the
+		// divisor is 2 and the x positions are 0, 150 and 300. A single icon gets divisor 1 and
+		// sits at x 0.
 		float iconOffset = maxOffset / Mathf.Clamp(numberOfIcons - 1, 1, maxIcons - 1);
 		
 		for (int i = 0; i < numberOfIcons; i++)

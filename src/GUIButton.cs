@@ -66,7 +66,7 @@ public class GUIButton : Button
 
     private void MoveObjDown()
     {
-        if (!bStartTogglePressed)
+        if (!bStartTogglePressed && objToMoveWithButton != null)
         {
             objToMoveWithButton.Translate(0f, 0f - magicNumber, 0f, Space.World);
         }
@@ -74,7 +74,11 @@ public class GUIButton : Button
 
     private void MoveObjUp()
     {
-        objToMoveWithButton.Translate(0f, magicNumber, 0f, Space.World);
+        // A toggle started pressed was never moved down, so it is not moved up either.
+        if (!bStartTogglePressed && objToMoveWithButton != null)
+        {
+            objToMoveWithButton.Translate(0f, magicNumber, 0f, Space.World);
+        }
     }
 
     protected override void OnMouseUpAsButton()

@@ -315,6 +315,7 @@ public class GameEndPopup : MonoBehaviour
 
 			winRetryButton.SetActive(win);
 			winNextButton.SetActive(win);
+			winChaptersButton.SetActive(win);
 		}
 	}
 

@@ -41,9 +41,10 @@ public class GemSpecialPopup : View
 			ViewManager.instance.ClosePopup();
 		};
 
-		// Fires for any product bought, not only this offer.
+		// Fires for any product bought, not only this offer; closes this popup if it is the one up.
 		IAPManager.instance.OnPurchaseSuccess += delegate (string _) {
-			ViewManager.instance.ClosePopup();
+			if (ViewManager.instance.currentPopupView == this)
+				ViewManager.instance.ClosePopup();
         };
 	}
 

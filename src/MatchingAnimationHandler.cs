@@ -21,6 +21,7 @@ public class MatchingAnimationHandler : MonoBehaviour {
   }
   public void SetToConnecting() {
     prevName = String.Empty;
+    Multiplayer.instance.onMatchmakingStarted -= SearchingGame; // once, however often it is shown
     Multiplayer.instance.onMatchmakingStarted += SearchingGame;
     if (anim == null) {
       anim = GetComponent<Animator>();

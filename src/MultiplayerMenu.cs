@@ -96,7 +96,8 @@ public class MultiplayerMenu : View {
   }
 
   void MaybeShowHint() {
-    hintText.gameObject.SetActive(false);
+    // As SetFriendsList shows it: in the friend list, with friends to challenge.
+    hintText.gameObject.SetActive(!inArena && state == State.Idle && !waitingForFriendResponse && playerList.HasFriends() && FBManager.instance.IsLoggedIn());
   }
 
   void OpenArenaMenu() {

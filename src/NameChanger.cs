@@ -108,7 +108,7 @@ public class NameChanger : MonoBehaviour, TextInput.Backend {
         .WhenComplete(nameStatus => SetNameStatus(nameStatus, newName, localValidation: false),
                       e => {
                         Debug.LogWarning("Failed to save new name to backend: " + e);
-                        SetNameStatus(Backend.NameStatus.OK, newName, localValidation: false);
+                        SetNameStatus(Backend.NameStatus.OK, newName, localValidation: true);
                       });
     } else {
       CancelName();

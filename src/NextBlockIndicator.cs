@@ -82,7 +82,7 @@ public class NextBlockIndicator : MonoBehaviour
         {
             timeLeft -= Time.fixedDeltaTime;
 
-            timer.transform.localPosition = Vector3.Lerp(timerStart, timerEnd, timeLeft / startTime);
+            timer.transform.localPosition = Vector3.Lerp(timerStart, timerEnd, 1 - timeLeft / startTime);
 
             if (timeLeft < 0)
             {

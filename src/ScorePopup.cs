@@ -50,6 +50,7 @@ public class ScorePopup : MonoBehaviour
 			animator.Play("popupBounceIn", -1, 0f);
 			textMesh.text = word;
 			popupTimer = -.5f;
+			textMesh.color = new Color(textMesh.color.r, textMesh.color.g, textMesh.color.b, 1f); // a fade may be under way
 			outline.outlineColor = ColorService.GetProfileForFruit(CurrentGame.level.fruit).background;
 			gameObject.SetActive(true);
 		}
@@ -74,6 +75,7 @@ public class ScorePopup : MonoBehaviour
 			getAnimator();
 			animator.Play("popupBounceIn", -1, 0f);
 			popupTimer = 0f;
+			textMesh.color = new Color(textMesh.color.r, textMesh.color.g, textMesh.color.b, 1f); // a fade may be under way
 			outline.outlineColor = ColorService.GetProfileForFruit(CurrentGame.level.fruit).background;
 			gameObject.SetActive(true);
 		}

@@ -371,9 +371,10 @@ public class ViewManager : MonoBehaviour {
                 view.gameObject.SetActive(false);
                 view.WasHidden();
 
-                // If no slot is active, TopmostActiveIndex falls back to the base slot.
+                // If no slot is active, TopmostActiveIndex falls back to the base slot, whose view
+                // may be the one just hidden: only an active view is foregrounded.
                 View foreground = stack[TopmostActiveIndex()];
-                if (foreground != null) {
+                if (foreground != null && foreground.gameObject.activeSelf) {
                     foreground.WasForegrounded();
                 }
             }

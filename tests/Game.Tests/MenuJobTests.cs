@@ -229,6 +229,16 @@ namespace Game.Tests
                 host.Run("tap NameOkButton");
                 host.ShowUntil(s => s.Contains("WELL DONE"));
             }
+            // With no server to reach, the name waits to be sent again; it is not shown as saved.
+            using (var host = new HostProcess(HostProcess.NewDataFolder(), "Language=en", "ApprovedPrivacyPolicy=1", "unlocked_level_en=1"))
+            {
+                host.ShowUntil(s => s.Contains("base view: LevelMenu"));
+                WinFruitLevel(host);
+                host.Run("tap NameText");
+                host.Run("type Offline");
+                host.ShowUntil(s => host.DebugLog().Contains("Failed to save new name to backend"));
+                Assert.Contains("text NameStatus: SAVING THE NAME...", host.Run("show"));
+            }
         }
 
         [Fact]
