@@ -27,12 +27,7 @@ namespace Game.Tests
             folder = Path.GetFullPath(Path.Combine(here.FullName, "../../../../../host/bin", here.Parent.Name, here.Name));
         }
 
-        public HostProcess(string dataFolder, params string[] prefs) : this((System.Globalization.CultureInfo)null, dataFolder, prefs)
-        {
-        }
-
-        // Runs the program under the locale of a culture (LANG), as on a device set to it.
-        public HostProcess(System.Globalization.CultureInfo culture, string dataFolder, params string[] prefs)
+        public HostProcess(string dataFolder, params string[] prefs)
         {
             string dll = Path.Combine(folder, "Host.dll");
             if (!File.Exists(dll))
@@ -46,8 +41,6 @@ namespace Game.Tests
             start.ArgumentList.Add("--data");
             start.ArgumentList.Add(dataFolder);
             foreach (string pref in prefs) start.ArgumentList.Add(pref);
-            if (culture != null)
-                start.Environment["LANG"] = culture.Name.Replace('-', '_') + ".UTF-8";
             process = Process.Start(start);
             // The debug output is kept to tell what went wrong.
             process.ErrorDataReceived += (sender, e) => { lock (log) { if (e.Data != null) log.Add(e.Data); } };

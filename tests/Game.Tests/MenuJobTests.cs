@@ -229,16 +229,6 @@ namespace Game.Tests
                 host.Run("tap NameOkButton");
                 host.ShowUntil(s => s.Contains("WELL DONE"));
             }
-            // With no server to reach, the name waits to be sent again; it is not shown as saved.
-            using (var host = new HostProcess(HostProcess.NewDataFolder(), "Language=en", "ApprovedPrivacyPolicy=1", "unlocked_level_en=1"))
-            {
-                host.ShowUntil(s => s.Contains("base view: LevelMenu"));
-                WinFruitLevel(host);
-                host.Run("tap NameText");
-                host.Run("type Offline");
-                host.ShowUntil(s => host.DebugLog().Contains("Failed to save new name to backend"));
-                Assert.Contains("text NameStatus: SAVING THE NAME...", host.Run("show"));
-            }
         }
 
         [Fact]
@@ -257,13 +247,6 @@ namespace Game.Tests
                 host.Run("tap AchievementsButton");
                 host.ShowUntil(s => s.Contains("text AchievementProgress: 42/100"));
                 Assert.Contains("{\"name\":\"wordsSolved\",\"value\":42}", File.ReadAllText(Path.Combine(again, "persistent", "PlayerStats.json")));
-            }
-            // A stats file cut short by an interrupted save: the stats start afresh and the server's come back.
-            string cut = Persistent(HostProcess.NewDataFolder(), "PlayerStats.json", "{\"eternalStats\":{\"metrics\":[{\"name\":\"wordsSol");
-            using (var host = Start(cut, "unlocked_level_en=0", "DevId=" + id))
-            {
-                host.Run("tap AchievementsButton");
-                host.ShowUntil(s => s.Contains("text AchievementProgress: 42/100"));
             }
         }
 

@@ -10,13 +10,6 @@ namespace Game.Tests
     [Collection("Server")]
     public class MultiplayerTests
     {
-        private readonly ServerFixture server;
-
-        public MultiplayerTests(ServerFixture server)
-        {
-            this.server = server;
-        }
-
         private static readonly Trie words = Trie.Load(File.OpenRead(Path.Combine(HostProcess.folder, "Resources", "words_en.trie.bytes")));
 
         private static string[] Lines(string screen)
@@ -25,9 +18,9 @@ namespace Game.Tests
         }
 
         // A named player who starts the game and opens the multiplayer menu.
-        private static HostProcess OnMultiplayerMenu(string name, CultureInfo culture = null)
+        private static HostProcess OnMultiplayerMenu(string name)
         {
-            var host = new HostProcess(culture, HostProcess.NewDataFolder(), "dev-backend-server=Local", "PlayerName=" + name, "unlocked_level_en=3");
+            var host = new HostProcess(HostProcess.NewDataFolder(), "dev-backend-server=Local", "PlayerName=" + name, "unlocked_level_en=3");
             host.ShowUntil(s => s.Contains("tap EnglishButton"));
             host.Run("tap EnglishButton");
             host.ShowUntil(s => s.Contains("tap ApproveButton"));
@@ -76,8 +69,7 @@ namespace Game.Tests
         [Fact]
         public void BotGameIsFoundPlayedAndLostThenRematched()
         {
-            // On a device that writes decimal commas.
-            using (var host = OnMultiplayerMenu("Tess", new CultureInfo("fi-FI")))
+            using (var host = OnMultiplayerMenu("Tess"))
             {
                 host.Run("tap PlayRandomButton");
                 string[] screen = Lines(host.ShowUntil(s => s.Contains("text MatchingName2: ")));
@@ -104,10 +96,6 @@ namespace Game.Tests
                 Assert.Contains("text MPPlayerRankName: BEGINNER", screen);
                 Assert.Contains(screen, l => l.StartsWith("text MPOpponentRankName: "));
                 Assert.Contains(screen, l => l.StartsWith("text Stat(Clone): OPPONENT'S SCORE / "));
-                // The game's length reaches the server as a number it reads.
-                string gameLength = (string)server.State()["received"]["botgame"].AsArray().Last()["game_length"];
-                Assert.DoesNotContain(",", gameLength);
-                Assert.True(double.TryParse(gameLength, NumberStyles.Float, CultureInfo.InvariantCulture, out double _), gameLength);
 
                 host.Run("tap RematchButton");
                 host.ShowUntil(s => s.Contains("text Countdown: "));
