@@ -158,7 +158,7 @@ public class LevelPreprocessor {
 
             bool shouldChangeDir = SpecSaysWeShouldChangeDirection(spec, word.Length, i);
             int newX = x + Direction.Dx(dir), newY = y + Direction.Dy(dir);
-            char nextLetter = i + 1 < word.Length ? word[i + 1] : Grid.ANY_CHAR;
+            char nextLetter = word[i + 1];
             bool canContinueStraight = canPlaceLetterAtPoint(newX, newY, nextLetter) || 
                                        canPlaceLetterAtPoint(newX, newY, Grid.ANY_CHAR);
             if (shouldChangeDir || !canContinueStraight) {

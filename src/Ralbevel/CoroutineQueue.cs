@@ -55,12 +55,6 @@ namespace Ralbevel
 
 	    private void StartNextTask()
         {
-	        if (tasks.Count == 0)
-            {
-	            // The task that just completed was the last one.
-	            onLastTaskCompleted.Invoke();
-	            return;
-	        }
 	        while (tasks.Count > 0)
             {
 	            var factory = tasks.Dequeue();
@@ -74,11 +68,9 @@ namespace Ralbevel
 	            currentTask.AfterSuccessOrFailure(StartNextTask);
 	            return;
 	        }
-	        // None of the remaining tasks could be started.
-	        if (tasks.Count == 0)
-            {
-	            onLastTaskCompleted.Invoke();
-	        }
+	        // Nothing is left to start: the task that just completed was the last one, or none of
+	        // the rest could be started.
+	        onLastTaskCompleted.Invoke();
 	    }
 	}
 }

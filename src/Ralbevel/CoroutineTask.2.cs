@@ -722,9 +722,7 @@ namespace Ralbevel {
                     }
                 }
             };
-            if (tasksRemaining == 0) {
-                maybeDone();
-            }
+            maybeDone(); // completes at once when there are no tasks
             foreach (CoroutineTask task in tasks) {
                 task.WhenComplete(
                     () => {
