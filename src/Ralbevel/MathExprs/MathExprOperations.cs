@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Ralbevel.MathExprs {
 
-using IdentityFunc = Func<MathExprOperations.Args, double>;
+using DeterministicFunc = Func<MathExprOperations.Args, double>;
 using NondeterministicFunc =
   Func<Random, MathExprOperations.Args, double>;
 
@@ -54,7 +54,7 @@ internal static class MathExprOperations {
     return all[name];
   }
 
-  private static void Add(string name, IdentityFunc func) {
+  private static void Add(string name, DeterministicFunc func) {
     all.Add(name, new OperationImpl(name, func));
   }
   private static void AddNondet(string name, NondeterministicFunc func) {
@@ -63,10 +63,10 @@ internal static class MathExprOperations {
 
   internal struct OperationImpl {
     public readonly string name;
-    public readonly IdentityFunc deterministicFunc;
+    public readonly DeterministicFunc deterministicFunc;
     public readonly NondeterministicFunc nondeterministicFunc;
 
-    public OperationImpl(string name, IdentityFunc deterministicFunc) {
+    public OperationImpl(string name, DeterministicFunc deterministicFunc) {
       this.name = name;
       this.deterministicFunc = deterministicFunc;
       this.nondeterministicFunc = null;
