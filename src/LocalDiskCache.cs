@@ -54,14 +54,14 @@ public class LocalDiskCache : AbstractCache
             return null;
         }
 
-        string lifetimeString = text.Substring(0, separatorIndex);
-        long lifetimeSeconds;
-        if (!Int64.TryParse(lifetimeString, out lifetimeSeconds)) {
+        string expiryString = text.Substring(0, separatorIndex);
+        long expiryTimestamp;
+        if (!Int64.TryParse(expiryString, out expiryTimestamp)) {
             Delete(key);
             return null;
         }
 
-        if (lifetimeSeconds < TimeUtils.GetCurrentUnixTimestampSeconds()) {
+        if (expiryTimestamp < TimeUtils.GetCurrentUnixTimestampSeconds()) {
             Delete(key);
             return null;
         }
