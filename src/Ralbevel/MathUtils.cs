@@ -58,8 +58,7 @@ public static class MathUtils {
     } else {
       return -double.Epsilon;
     }
-    double next = BitConverter.Int64BitsToDouble(collapsed);
-    return next;
+    return BitConverter.Int64BitsToDouble(collapsed);
   }
 }
 
