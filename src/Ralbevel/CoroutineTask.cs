@@ -346,17 +346,17 @@ namespace Ralbevel {
         }
 
         private static IEnumerator SimpleCoroutineWrapper(SimpleCoroutine f, Action done) {
-            IEnumerator i = f();
-            while (i.MoveNext()) {
-                yield return i.Current;
+            IEnumerator coroutine = f();
+            while (coroutine.MoveNext()) {
+                yield return coroutine.Current;
             }
             done();
         }
 
         private static IEnumerator CoroutineWrapper(CoroutineTask task, CoroutineWithCallback f) {
-            CoroutineWithCallback<Unit> g = done => f(() => done(Unit.instance));
-            CoroutineTask<Unit> task2 = new CoroutineTask<Unit>();
-            task2.WhenComplete(
+            CoroutineWithCallback<Unit> unitCoroutine = done => f(() => done(Unit.instance));
+            CoroutineTask<Unit> unitTask = new CoroutineTask<Unit>();
+            unitTask.WhenComplete(
                 _ => {
                     task._CompleteSuccessfully();
                 },
@@ -364,7 +364,7 @@ namespace Ralbevel {
                     task._CompleteWithFailure(e);
                 }
             );
-            return CoroutineWrapper(task2, g);
+            return CoroutineWrapper(unitTask, unitCoroutine);
         }
 
         private static IEnumerator CoroutineWrapper<TResult>(CoroutineTask<TResult> task, CoroutineWithCallback<TResult> f) {
