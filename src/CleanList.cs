@@ -96,7 +96,7 @@ public class CleanList<T> where T : ICopyable, new()
 		return "CleanList status: " + Count + "/" + _capacity + " " + _first + " - " + _last;
 	}
 	
-	public void AddLast(T a) {
+	public void AddLast(T item) {
 		ListNode<T> srcLast = (_last != -1) ? Last : null;
 			
 		int nextFreeLocation = NextIndex(_last);
@@ -110,7 +110,7 @@ public class CleanList<T> where T : ICopyable, new()
 			_nodes.Add(new ListNode<T>(new T(), null, null));
 		}
 		var lastToAdd = _nodes[nextFreeLocation];
-		a.CopyTo(lastToAdd.Value);
+		item.CopyTo(lastToAdd.Value);
 		
 		
 		if (IsEmpty) _first = nextFreeLocation;
