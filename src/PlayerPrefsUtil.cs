@@ -24,9 +24,9 @@ public static class PlayerPrefsUtil
 
 	public static long GetLong (string key, long defaultValue = 0)
 	{
-		string approxString = PlayerPrefs.GetString (key, defaultValue.ToString ());
+		string storedString = PlayerPrefs.GetString (key, defaultValue.ToString ());
 		long output;
-		if (!long.TryParse (approxString, out output)) {
+		if (!long.TryParse (storedString, out output)) {
 			return defaultValue;
 		}
 		return output;
