@@ -205,11 +205,11 @@ public class Backend : MonoBehaviour {
   public CoroutineTask<MatchReportResult> ReportHumanMatchEnd (Guid matchId, bool weHosted, MultiplayerMatchInfo.Outcome outcome, bool opponentLeft, Deadline deadline) {
     int result = 0;
     bool weWon  = outcome == MultiplayerMatchInfo.Outcome.WeWon;
-    bool theyWonBool  = outcome == MultiplayerMatchInfo.Outcome.TheyWon;
+    bool theyWon  = outcome == MultiplayerMatchInfo.Outcome.TheyWon;
     bool isDraw = outcome == MultiplayerMatchInfo.Outcome.Draw;
-    if ((weWon && weHosted) || (theyWonBool && !weHosted)) {
+    if ((weWon && weHosted) || (theyWon && !weHosted)) {
       result = 2;
-    } else if ((theyWonBool && weHosted) || (weWon && !weHosted)) {
+    } else if ((theyWon && weHosted) || (weWon && !weHosted)) {
       result = 3;
     } else if (isDraw) {
       result = 1;
