@@ -216,15 +216,15 @@ public class Backend : MonoBehaviour {
     } else {
       Debug.LogError("Unexpected game outcome given to ReportHumanMatchEnd");
     }
-    bool weLeft = !weHosted && opponentLeft;
-    bool theyLeft = weHosted && opponentLeft;
+    bool hostLeft = !weHosted && opponentLeft;
+    bool guestLeft = weHosted && opponentLeft;
 
     WWWForm form = new WWWForm();
     form.AddField("match", MatchIdForBackend(matchId));
     form.AddField("did", Player.id);
     form.AddField("result", result);
-    form.AddField("hostLeft", weLeft ? 1 : 0);
-    form.AddField("guestLeft", theyLeft ? 1 : 0);
+    form.AddField("hostLeft", hostLeft ? 1 : 0);
+    form.AddField("guestLeft", guestLeft ? 1 : 0);
 
     return httpClient.PostForm(Constants.reportMatchURL, form, deadline).AsString().Transform<MatchReportResult>(
       responseString => {
