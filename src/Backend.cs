@@ -49,8 +49,7 @@ public class Backend : MonoBehaviour {
   public CoroutineTask<CreatePlayerResponse> CreatePlayer() {
     WWWForm form = new WWWForm();
     form.AddField("did", Player.id);
-    string platform = "android";
-    form.AddField("platform", platform);
+    form.AddField("platform", "android");
     return httpClient.PostForm(Constants.createplayerURL, form, new Deadline(10)).AsString().Transform<CreatePlayerResponse>(
       (responseStr) => {
       responseStr = responseStr.Trim();
