@@ -81,7 +81,7 @@ public class EndGameStats : MonoBehaviour
         string stat_letters = "%game_end_letters%\n" + letterCount + "\n";
         stats.Add(new EndStatsScroller.EndStat(stat_letters));
 
-        string stat_lettersps = "%game_end_lettersps%\n" + Math.Round((float)letterCount / (float)CurrentGame.timeElapsed, 2) + "\n";
+        string stat_lettersps = "%game_end_lettersps%\n" + Math.Round((float)letterCount / CurrentGame.timeElapsed, 2) + "\n";
         stats.Add(new EndStatsScroller.EndStat(stat_lettersps));
 
         // don't show this in multiplayer since there's no bonus
