@@ -163,19 +163,19 @@ public class FBManager : MonoBehaviour
 	private void FakeFacebookLoginComplete ()
 	{
 		Debug.Log ("Completed login to FAKE facebook");
-		string str = PlayerPrefs.GetString ("dev-fake-facebook-friends", string.Empty);
-		if (str != string.Empty) {
-			str += ",";
+		string friendIdList = PlayerPrefs.GetString ("dev-fake-facebook-friends", string.Empty);
+		if (friendIdList != string.Empty) {
+			friendIdList += ",";
 		}
 		// HAX: override own ID..
 		Player.facebookId = "123";
 		// HAX: add fake friends
-		str += "456,789";
-		string[] array = str.Split (new char[] {
+		friendIdList += "456,789";
+		string[] friendIds = friendIdList.Split (new char[] {
 			','
 		});
-		foreach (string text in array) {
-			Friends.instance.AddFriendWithId (text);
+		foreach (string friendId in friendIds) {
+			Friends.instance.AddFriendWithId (friendId);
 		}
 		UpdateUIAfterFBLoginStateChange (true);
 		NotifyFriendListUpdated ();
@@ -242,15 +242,15 @@ public class FBManager : MonoBehaviour
 			Log ("Couldn't find friend id " + id);
 		} else if (!PlayerPrefs.HasKey (skipPics) || PlayerPrefs.GetInt (skipPics) == 0) {
 			string graphURL = "https://graph.facebook.com/" + id + "/picture?type=large";
-			WWW www2 = new WWW (graphURL);
-			yield return www2;
+			WWW www = new WWW (graphURL);
+			yield return www;
 			PlayerPrefs.SetInt (skipPics, 1);
 			PlayerPrefs.Save ();
-			Texture2D textFb2 = new Texture2D (128, 128, TextureFormat.RGB24, false);
-			www2.LoadImageIntoTexture (textFb2);
+			Texture2D picture = new Texture2D (128, 128, TextureFormat.RGB24, false);
+			www.LoadImageIntoTexture (picture);
 			PlayerPrefs.SetInt (skipPics, 0);
 			PlayerPrefs.Save ();
-			f.picture = textFb2;
+			f.picture = picture;
 
 			// Someone already tried to show the picture before it got loaded so we need to trigger another round of updates
 			if (!string.IsNullOrEmpty (f.nickname)) {
@@ -287,9 +287,9 @@ public class FBManager : MonoBehaviour
 			for (int i = 0; i < pulledFriendData.Count; i++) {
 				if (pulledFriendData [i] != null) {
 					Dictionary<string, object> dict = (Dictionary<string, object>)pulledFriendData [i];
-					string str = (string)dict ["id"];
-					Friends.instance.AddFriendWithId (str);
-					StartCoroutine (GetProfilePic (str));
+					string friendId = (string)dict ["id"];
+					Friends.instance.AddFriendWithId (friendId);
+					StartCoroutine (GetProfilePic (friendId));
 				}
 			}
 
