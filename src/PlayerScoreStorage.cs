@@ -314,8 +314,8 @@ public class PlayerScoreStorage
 
     CoroutineTask TryToSendScoreToServer(int levelIndex, Ralbevel.Deadline deadline)
     {
-        var nullable = scoresPerLevel[levelIndex];
-        if (nullable == null)
+        var storedEntry = scoresPerLevel[levelIndex];
+        if (storedEntry == null)
         {
             return CoroutineTask.Successful();
         }
@@ -338,10 +338,10 @@ public class PlayerScoreStorage
 
         return get.IgnoreBody().AndThen(() =>
         {
-            var nullable2 = scoresPerLevel[levelIndex];
-            if (nullable2 != null)
+            var currentEntry = scoresPerLevel[levelIndex];
+            if (currentEntry != null)
             {
-                scoreEntry = nullable2.Value;
+                scoreEntry = currentEntry.Value;
                 if (scoreEntry.score == score)
                 {
                     // Server now has this score.
