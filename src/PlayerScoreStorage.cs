@@ -209,9 +209,7 @@ public class PlayerScoreStorage
             "did", playerId,
             "verid", versionId);
 
-        var get = Backend.instance.httpClient.Get(url, deadline);
-
-        return get.AsString().AndThen(response =>
+        return Backend.instance.httpClient.Get(url, deadline).AsString().AndThen(response =>
         {
             AcceptPlayerScoresFromServer(response);
         });
@@ -334,9 +332,7 @@ public class PlayerScoreStorage
             "score", score,
             "hash", md5hash);
 
-        var get = Backend.instance.httpClient.Get(url, deadline);
-
-        return get.IgnoreBody().AndThen(() =>
+        return Backend.instance.httpClient.Get(url, deadline).IgnoreBody().AndThen(() =>
         {
             var currentEntry = scoresPerLevel[levelIndex];
             if (currentEntry != null)
