@@ -255,9 +255,9 @@ public class HighscoreService
             .AsString()
             .Transform(s =>
             {
-                int r = int.Parse(s);
-                rankCache.Set(cacheKey, r.ToString(), rankCacheLifetimeSeconds);
-                return (int?) r;
+                int rank = int.Parse(s);
+                rankCache.Set(cacheKey, rank.ToString(), rankCacheLifetimeSeconds);
+                return (int?) rank;
             });
     }
 
