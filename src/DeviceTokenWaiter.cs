@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class DeviceTokenWaiter : MonoBehaviour
 {
-	public delegate void TokenReceivedEvent (string t);
+	public delegate void TokenReceivedEvent (string token);
 
 	[HideInInspector]
 	public string token = string.Empty;
