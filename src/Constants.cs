@@ -81,7 +81,7 @@ public static class Constants
 	/// Apart from Unreachable, these are bare host names with no scheme or trailing slash, used
 	/// together with roomServerPort.
 	/// </summary>
-	private static string GetRoomServerBaseUrl (Constants.Backend backend) {
+	private static string GetRoomServerHost (Constants.Backend backend) {
 		switch (backend) {
 		case Constants.Backend.Local:
 			return "localhost";
@@ -143,7 +143,7 @@ public static class Constants
 	/// </summary>
 	public static String backendBaseURL { get {return GetBackendBaseUrl(backend);} }
 	public static String lobbyBaseURL { get {return GetLobbyBaseUrl(backend);} }
-	public static String roomServerHost { get {return GetRoomServerBaseUrl(backend);} }
+	public static String roomServerHost { get {return GetRoomServerHost(backend);} }
 	public static String eventdbBaseURL { get {return GetEventdbAnalyticsBaseUrl(backend);} }
 	
 	public static bool unlockAllLevels { get {return false;} }
