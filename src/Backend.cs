@@ -24,8 +24,8 @@ public class Backend : MonoBehaviour {
   public static Backend instance {
     get {
       if (_instance == null) {
-        var obj = new GameObject("Backend");
-        _instance = obj.AddComponent<Backend>();
+        var go = new GameObject("Backend");
+        _instance = go.AddComponent<Backend>();
       }
       return _instance;
     }
