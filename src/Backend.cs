@@ -24,8 +24,8 @@ public class Backend : MonoBehaviour {
   public static Backend instance {
     get {
       if (_instance == null) {
-        var obj = new GameObject("Backend");
-        _instance = obj.AddComponent<Backend>();
+        var go = new GameObject("Backend");
+        _instance = go.AddComponent<Backend>();
       }
       return _instance;
     }
@@ -49,8 +49,7 @@ public class Backend : MonoBehaviour {
   public CoroutineTask<CreatePlayerResponse> CreatePlayer() {
     WWWForm form = new WWWForm();
     form.AddField("did", Player.id);
-    string platform = "android";
-    form.AddField("platform", platform);
+    form.AddField("platform", "android");
     return httpClient.PostForm(Constants.createplayerURL, form, new Deadline(10)).AsString().Transform<CreatePlayerResponse>(
       (responseStr) => {
       responseStr = responseStr.Trim();
@@ -205,26 +204,26 @@ public class Backend : MonoBehaviour {
   public CoroutineTask<MatchReportResult> ReportHumanMatchEnd (Guid matchId, bool weHosted, MultiplayerMatchInfo.Outcome outcome, bool opponentLeft, Deadline deadline) {
     int result = 0;
     bool weWon  = outcome == MultiplayerMatchInfo.Outcome.WeWon;
-    bool theyWonBool  = outcome == MultiplayerMatchInfo.Outcome.TheyWon;
+    bool theyWon  = outcome == MultiplayerMatchInfo.Outcome.TheyWon;
     bool isDraw = outcome == MultiplayerMatchInfo.Outcome.Draw;
-    if ((weWon && weHosted) || (theyWonBool && !weHosted)) {
+    if ((weWon && weHosted) || (theyWon && !weHosted)) {
       result = 2;
-    } else if ((theyWonBool && weHosted) || (weWon && !weHosted)) {
+    } else if ((theyWon && weHosted) || (weWon && !weHosted)) {
       result = 3;
     } else if (isDraw) {
       result = 1;
     } else {
       Debug.LogError("Unexpected game outcome given to ReportHumanMatchEnd");
     }
-    bool weLeft = !weHosted && opponentLeft;
-    bool theyLeft = weHosted && opponentLeft;
+    bool hostLeft = !weHosted && opponentLeft;
+    bool guestLeft = weHosted && opponentLeft;
 
     WWWForm form = new WWWForm();
     form.AddField("match", MatchIdForBackend(matchId));
     form.AddField("did", Player.id);
     form.AddField("result", result);
-    form.AddField("hostLeft", weLeft ? 1 : 0);
-    form.AddField("guestLeft", theyLeft ? 1 : 0);
+    form.AddField("hostLeft", hostLeft ? 1 : 0);
+    form.AddField("guestLeft", guestLeft ? 1 : 0);
 
     return httpClient.PostForm(Constants.reportMatchURL, form, deadline).AsString().Transform<MatchReportResult>(
       responseString => {

@@ -209,9 +209,7 @@ public class PlayerScoreStorage
             "did", playerId,
             "verid", versionId);
 
-        var get = Backend.instance.httpClient.Get(url, deadline);
-
-        return get.AsString().AndThen(response =>
+        return Backend.instance.httpClient.Get(url, deadline).AsString().AndThen(response =>
         {
             AcceptPlayerScoresFromServer(response);
         });
@@ -314,8 +312,8 @@ public class PlayerScoreStorage
 
     CoroutineTask TryToSendScoreToServer(int levelIndex, Ralbevel.Deadline deadline)
     {
-        var nullable = scoresPerLevel[levelIndex];
-        if (nullable == null)
+        var storedEntry = scoresPerLevel[levelIndex];
+        if (storedEntry == null)
         {
             return CoroutineTask.Successful();
         }
@@ -334,14 +332,12 @@ public class PlayerScoreStorage
             "score", score,
             "hash", md5hash);
 
-        var get = Backend.instance.httpClient.Get(url, deadline);
-
-        return get.IgnoreBody().AndThen(() =>
+        return Backend.instance.httpClient.Get(url, deadline).IgnoreBody().AndThen(() =>
         {
-            var nullable2 = scoresPerLevel[levelIndex];
-            if (nullable2 != null)
+            var currentEntry = scoresPerLevel[levelIndex];
+            if (currentEntry != null)
             {
-                scoreEntry = nullable2.Value;
+                scoreEntry = currentEntry.Value;
                 if (scoreEntry.score == score)
                 {
                     // Server now has this score.
