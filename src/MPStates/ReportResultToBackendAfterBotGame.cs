@@ -17,12 +17,12 @@ namespace MPStates
 			var match = matchInfoRecorder.matchInfo;
 			var timeout = new Ralbevel.Deadline(6);
 
-			bool weWon = match.outcome == MultiplayerMatchInfo.Outcome.TheyWon; // Yeah, I know. Calling it theyWon is unintuitive, but that's how the logic played out later on.
+			bool botWon = match.outcome == MultiplayerMatchInfo.Outcome.TheyWon;
 			int wordCount = match.wordsWePlayed.Count;
 			int letterCount = CountLetters(match.wordsWePlayed);
 			float gameDuration = match.gameDuration;
 			
-			backend.ReportBotGame(Player.id, weWon, wordCount, letterCount, gameDuration, botIdentity.id, timeout).WhenComplete(
+			backend.ReportBotGame(Player.id, botWon, wordCount, letterCount, gameDuration, botIdentity.id, timeout).WhenComplete(
 				(result) =>
 				{
 					if (!stateHasBeenExited)
