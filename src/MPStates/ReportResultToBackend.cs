@@ -1,6 +1,6 @@
 /*
  * Final reporting step after a game. The abstract base runs ReportToBackend from its sealed Start.
- * The human-game version sends the match ID, host flag, outcome and a local-test flag to the
+ * The human-game version sends the match ID, host flag, outcome and an opponent-left flag to the
  * server, stores the rank derived from the returned rank score, and moves on to exchanging stats.
  * A failed report goes to Idle, and a success that arrives after the state was left is only
  * logged.
@@ -35,8 +35,8 @@ namespace MPStates {
 			var deadline = new Ralbevel.Deadline(6);
 			// True whenever the opponent is no longer in the room, for example after they left
 			// mid-game.
-			var isLocalTest = !roomStateTracker.bothPlayersInRoom;
-			backend.ReportHumanMatchEnd(info.matchId, roomStateTracker.weWereFirstInTheRoom, info.outcome, isLocalTest, deadline).WhenComplete(
+			var opponentLeft = !roomStateTracker.bothPlayersInRoom;
+			backend.ReportHumanMatchEnd(info.matchId, roomStateTracker.weWereFirstInTheRoom, info.outcome, opponentLeft, deadline).WhenComplete(
 				(Backend.MatchReportResult result) => {
 					if (!stateHasBeenExited) {
 						// Our rank is taken from the new rank score the backend returns, not
