@@ -267,9 +267,9 @@ public class RoomServerClient {
         }
 
         private Header? TryParseHeader(int msgBufStart) {
-            int headerLength = msgBuf.IndexOf((byte)'\n', msgBufStart);
-            if( headerLength != -1 ) {
-                return ParseHeader(1 + headerLength);
+            int newlineIndex = msgBuf.IndexOf((byte)'\n', msgBufStart);
+            if( newlineIndex != -1 ) {
+                return ParseHeader(1 + newlineIndex);
             } else {
                 return null;
             }
