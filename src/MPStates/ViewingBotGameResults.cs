@@ -49,8 +49,8 @@ namespace MPStates
 				botIdentity.OnRematch();
 				
 				string level = actions.GenerateLevel(true);
-				Guid game = Guid.NewGuid();
-				ChangeState(new InBotGame(deps, game, botIdentity, level));
+				Guid matchId = Guid.NewGuid();
+				ChangeState(new InBotGame(deps, matchId, botIdentity, level));
 			}
 		}
 	}
