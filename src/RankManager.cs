@@ -91,18 +91,18 @@ public class RankManager : MonoBehaviour
             rankSprite = null;
         }
 
-        string tempRank = Player.rankLocal.ToString();
-        if( tempRank.Length == 1 )
+        string rankNumber = Player.rankLocal.ToString();
+        if( rankNumber.Length == 1 )
         {
-            tempRank = "0" + tempRank;
+            rankNumber = "0" + rankNumber;
         }
-        rankAsset = Resources.Load<Sprite>( "UI/Ranks/rank" + tempRank );
-        Sprite spriteCast = rankAsset as Sprite;
+        rankAsset = Resources.Load<Sprite>( "UI/Ranks/rank" + rankNumber );
+        Sprite sprite = rankAsset as Sprite;
 
-        if( spriteCast != null )
+        if( sprite != null )
         {
-            rankSprite = spriteCast;
-            Debug.Log( "Loaded rank sprite #" + tempRank );
+            rankSprite = sprite;
+            Debug.Log( "Loaded rank sprite #" + rankNumber );
         }
         else
         {
