@@ -2,24 +2,24 @@ using UnityEngine;
 
 public class EndPopupEvent : GameEvent
 {
-    GameEndPopup gep = null;
+    GameEndPopup gameEndPopup = null;
     readonly bool win;
     readonly string reason;
     MultiplayerMatchInfo matchInfo;
     readonly bool multiplayer = false;
 
-    public EndPopupEvent(GameEndPopup gep, bool win, string reason)
+    public EndPopupEvent(GameEndPopup gameEndPopup, bool win, string reason)
     {
-        this.gep = gep;
+        this.gameEndPopup = gameEndPopup;
         this.win = win;
         this.reason = reason;
         this.multiplayer = false;
         this.unpauseWhenDone = false;
     }
 
-    public EndPopupEvent(GameEndPopup gep, MultiplayerMatchInfo matchInfo)
+    public EndPopupEvent(GameEndPopup gameEndPopup, MultiplayerMatchInfo matchInfo)
     {
-        this.gep = gep;
+        this.gameEndPopup = gameEndPopup;
         this.matchInfo = matchInfo;
         this.multiplayer = true;
     }
@@ -31,22 +31,22 @@ public class EndPopupEvent : GameEvent
         if (multiplayer)
         {
             Debug.Log("show mp popup");
-            gep.ShowMPScores(matchInfo);
+            gameEndPopup.ShowMPScores(matchInfo);
         }
         else
         {
             Debug.Log("show sp popup");
             if (win)
-                gep.WinSinglePlayerMatch();
+                gameEndPopup.WinSinglePlayerMatch();
             else
-                gep.LoseSinglePlayerMatch(reason);
+                gameEndPopup.LoseSinglePlayerMatch(reason);
 
-            gep.MaybeShowNameScreen();
+            gameEndPopup.MaybeShowNameScreen();
         }
     }
 
     public override bool IsDone()
     {
-        return !gep.gameObject.activeSelf;
+        return !gameEndPopup.gameObject.activeSelf;
     }
 }

@@ -5,9 +5,9 @@ public class GenericPopupEvent : GameEvent
 {
 	private GenericPopup popup;
 
-	public GenericPopupEvent(GenericPopup sp)
+	public GenericPopupEvent(GenericPopup genericPopup)
     {
-		popup = sp;
+		popup = genericPopup;
 	}
 
 	public override void Start()

@@ -1,29 +1,29 @@
 public class StartPopupEvent : GameEvent
 {
 
-    private GamePopup gp;
-    private GamePopup.Popup p;
+    private GamePopup gamePopup;
+    private GamePopup.Popup popup;
 
-    public StartPopupEvent(GamePopup gp, GamePopup.Popup popup)
+    public StartPopupEvent(GamePopup gamePopup, GamePopup.Popup popup)
     {
-        this.gp = gp;
-        this.p = popup;
+        this.gamePopup = gamePopup;
+        this.popup = popup;
     }
 
     public override void Start()
     {
         base.Start();
-        this.gp.ForcePopup(this.p);
+        this.gamePopup.ForcePopup(this.popup);
     }
 
     public override void End()
     {
         base.End();
-        this.gp.ForceClose();
+        this.gamePopup.ForceClose();
     }
 
     public override bool IsDone()
     {
-        return !this.gp.gameObject.activeSelf;
+        return !this.gamePopup.gameObject.activeSelf;
     }
 }
