@@ -31,9 +31,9 @@ public class LevelButtonPopup : MonoBehaviour
 
     Color playerHighlightColor = Color.white;
     
-    public void SetLevelInfo(LevelButton lb)
+    public void SetLevelInfo(LevelButton levelButton)
     {
-        levelInfo = lb;
+        levelInfo = levelButton;
     }
 
     void Awake()

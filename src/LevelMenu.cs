@@ -51,15 +51,15 @@ public class LevelMenu : View {
     }
   }
 
-  public void OpenLevelPopup(LevelButton lb) {
+  public void OpenLevelPopup(LevelButton levelButton) {
     scrollView.SetScrollable(false);
     scrollView.HideAllButtons();
     scrollView.HideTutorialHand();
 
-    if (Level.GetLevelRules(lb.levelIndex).tutorial) {
-      StartGame(lb.levelIndex);
+    if (Level.GetLevelRules(levelButton.levelIndex).tutorial) {
+      StartGame(levelButton.levelIndex);
     } else {
-      levelButtonPopup.SetLevelInfo(lb);
+      levelButtonPopup.SetLevelInfo(levelButton);
       levelButtonPopup.gameObject.SetActive(true);
     }
   }
