@@ -37,7 +37,7 @@ public class AchievementMenu : View
 
 	public override float GetViewWidth()
 	{
-		Camera c = transform.GetComponentInParent<Canvas>().worldCamera;
-		return 2.0f * c.orthographicSize * c.aspect;
+		Camera camera = transform.GetComponentInParent<Canvas>().worldCamera;
+		return 2.0f * camera.orthographicSize * camera.aspect;
 	}
 }

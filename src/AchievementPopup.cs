@@ -66,7 +66,7 @@ public class AchievementPopup : View
 
 	public override float GetViewWidth()
 	{
-		Camera c = transform.GetComponentInParent<Canvas>().worldCamera;
-		return 2.0f * c.orthographicSize * c.aspect;
+		Camera camera = transform.GetComponentInParent<Canvas>().worldCamera;
+		return 2.0f * camera.orthographicSize * camera.aspect;
 	}
 }

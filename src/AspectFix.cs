@@ -18,9 +18,9 @@ public class AspectFix : MonoBehaviour
 			transform.parent = fakeParent.transform;
 			transform.localScale = localScale;
 		} else {
-			var s = transform.localScale;
-			s.x *= Constants.sceneToViewport;
-			transform.localScale = s;
+			var scale = transform.localScale;
+			scale.x *= Constants.sceneToViewport;
+			transform.localScale = scale;
 		}
 	}
 }

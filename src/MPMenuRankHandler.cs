@@ -6,8 +6,8 @@ public class MPMenuRankHandler : MonoBehaviour {
   public Transform playButton;
   public Transform matchingContainer;
 
-  public void SetRankSprite(Sprite s) {
-    rankSprite.sprite = s;
+  public void SetRankSprite(Sprite sprite) {
+    rankSprite.sprite = sprite;
   }
   public void Faded(bool toggle) {
     if (toggle) {

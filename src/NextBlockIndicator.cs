@@ -15,13 +15,13 @@ public class NextBlockIndicator : MonoBehaviour
 	public GameObject timer;
 	public GameObject arrows;
 
-	public void ShowAtPosition(int i, float seconds)
+	public void ShowAtPosition(int positionIndex, float seconds)
 	{
 		gameObject.SetActive(true);
 		timeLeft = seconds;
 		startTime = seconds;
 
-		transform.localPosition = new Vector3(positions[i], transform.localPosition.y, transform.localPosition.z);
+		transform.localPosition = new Vector3(positions[positionIndex], transform.localPosition.y, transform.localPosition.z);
 
 		timer.transform.localPosition = timerStart;
 	}
