@@ -4,7 +4,7 @@ public class GUIButton : Button
 {
     public Transform objToMoveWithButton;
 
-    private float magicNumber = 0.13f;
+    private float pressDepth = 0.13f;
 
     public bool stayPressed;
 
@@ -68,7 +68,7 @@ public class GUIButton : Button
     {
         if (!bStartTogglePressed && objToMoveWithButton != null)
         {
-            objToMoveWithButton.Translate(0f, 0f - magicNumber, 0f, Space.World);
+            objToMoveWithButton.Translate(0f, 0f - pressDepth, 0f, Space.World);
         }
     }
 
@@ -77,7 +77,7 @@ public class GUIButton : Button
         // A toggle started pressed was never moved down, so it is not moved up either.
         if (!bStartTogglePressed && objToMoveWithButton != null)
         {
-            objToMoveWithButton.Translate(0f, magicNumber, 0f, Space.World);
+            objToMoveWithButton.Translate(0f, pressDepth, 0f, Space.World);
         }
     }
 
