@@ -66,7 +66,7 @@ public class GameEndPopup : MonoBehaviour
 	public ParticleSystem confetti;
 
 	public MenuText recordText;
-	private readonly Vector2 startsScrollerOffsetWhenWon = new Vector2(0, 1.1f);
+	private readonly Vector2 statsScrollerOffsetWhenWon = new Vector2(0, 1.1f);
 
 	public GameObject rankUpContainer;
 	private RankAnimationHandler rankAnimHandler;
@@ -421,7 +421,7 @@ public class GameEndPopup : MonoBehaviour
 		win = true;
 
 		// Offset scroller a bit downwards so that the header isn't hidden behind the buttons. Fail-line also will be hidden by the buttons text to seem like it's "far away".
-		stats.statsScroller.customStartOffset = startsScrollerOffsetWhenWon;
+		stats.statsScroller.customStartOffset = statsScrollerOffsetWhenWon;
 
 		CongratulateIfNewRecord ();
 
