@@ -41,7 +41,7 @@ public class Loader : MonoBehaviour
 		tasks.Add( profiler.LogTimeWhenCompleted( "Loaded config", loadConfig ) );
 
 
-		tasks.Add( profiler.LogTimeWhenCompleted( "Synced player, loaded scores", StartPlayerSyncAndLoadScoresScores( loadConfig ) ) );
+		tasks.Add( profiler.LogTimeWhenCompleted( "Synced player, loaded scores", StartPlayerSyncAndLoadScores( loadConfig ) ) );
 
 		tasks.Add( profiler.LogTimeWhenCompleted( "Loaded word list", LoadWordlistAsync( loadConfig ) ) );
 
@@ -66,7 +66,7 @@ public class Loader : MonoBehaviour
         } );
     }
 
-    static Ralbevel.CoroutineTask StartPlayerSyncAndLoadScoresScores( Ralbevel.CoroutineTask loadConfig ) {
+    static Ralbevel.CoroutineTask StartPlayerSyncAndLoadScores( Ralbevel.CoroutineTask loadConfig ) {
         try {
             LevelLoader.DeleteLegacyLevelData();
         } catch ( System.Exception exception ) {
