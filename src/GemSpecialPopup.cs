@@ -66,13 +66,13 @@ public class GemSpecialPopup : View
             ++lossesRequiredToShow;
         }
         IAPManager.IAP iap = IAPManager.instance.TryGetIAPById("gempackage_5r14j15v21c_s");
-        IAPManager.IAP normalPiece = IAPManager.instance.TryGetIAPById("gempackage_5r14j15v21c");
+        IAPManager.IAP normalIap = IAPManager.instance.TryGetIAPById("gempackage_5r14j15v21c");
         // If either product is not loaded, the texts keep their prefab values.
-        if (iap != null && normalPiece != null)
+        if (iap != null && normalIap != null)
         {
             contentDescription.SetText(iap.description); 
             // The format arguments are the normal price first, then the offer price.
-            offerDescription.SetText(Translate.instance.TranslateText("%game_specialoffer%", new object[]{ normalPiece.formattedPrice, iap.formattedPrice }));
+            offerDescription.SetText(Translate.instance.TranslateText("%game_specialoffer%", new object[]{ normalIap.formattedPrice, iap.formattedPrice }));
         }
         if (AdManager.instance.adsDisabledByIAP) { // no need to show watch ad option if user has paid 
             adText.SetActive(false); 
