@@ -50,10 +50,10 @@ public class Translate {
 			string csvRegex = "\".+?\"|(?:(?!,).)+";
 			MatchCollection matches = Regex.Matches(line, csvRegex);
 			List<string> lineItems = new List<string>(matches.Count);
-			foreach (object i in matches) {
+			foreach (object match in matches) {
 				// Strips surrounding quote marks, and commas inside a quoted field stay part of
 				// the value.
-				lineItems.Add(i.ToString().Trim(new char[]{'"'}));
+				lineItems.Add(match.ToString().Trim(new char[]{'"'}));
 			}
 			
 			//add all translations to a dictionary
@@ -95,10 +95,10 @@ public class Translate {
 		//build up our translated sentence by words
 		// This will attempt at substituting each word in a multi-word phrase for translations available in the csv translation.  
     
-		string result = text.Replace('\n', ' ').Replace(':',' '); 
+		string spacedText = text.Replace('\n', ' ').Replace(':',' '); 
 		// Newlines and colons become spaces only in this split copy, so "%play%:" still yields the
 		// token "%play%", while replacements are made on the untouched text.
-		string[] words = result.Split(' '); 
+		string[] words = spacedText.Split(' '); 
 
 		foreach (string word in words) {
 			
