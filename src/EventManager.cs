@@ -13,8 +13,7 @@ public class EventManager : MonoBehaviour
         {
             if (_instance == null)
             {
-                GameObject go = new GameObject("EventManager");
-                _instance = go.AddComponent<EventManager>();
+                _instance = new GameObject("EventManager").AddComponent<EventManager>();
             }
             return _instance;
         }

@@ -164,8 +164,7 @@ public class GameEndPopup : MonoBehaviour
 	void PlayEntryAnim()
 	{
         startHide = true;
-		Animator a = this.gameObject.GetComponent<Animator>();
-		a.Play("endPopupTransin01", -1, 0f);
+		this.gameObject.GetComponent<Animator>().Play("endPopupTransin01", -1, 0f);
     }
 
 	void EnableScroll()

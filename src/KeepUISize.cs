@@ -29,7 +29,6 @@ public class KeepUISize : MonoBehaviour
 
   void SetSize(float value)
   {
-    Vector2 newSize = new Vector2(value, value);
-    rt.sizeDelta = newSize;
+    rt.sizeDelta = new Vector2(value, value);
   }
 }

@@ -56,8 +56,7 @@ public class LevelMenuScrollView : MonoBehaviour {
   }
 
   void SetPagePositions() {
-    float y = -availablePagesTotalHeight / 2;
-    float offsetFromBottom = y;
+    float offsetFromBottom = -availablePagesTotalHeight / 2;
     foreach (var chapterPage in availablePages) {
       var chapterPageHeight = GetPageHeight(chapterPage);
       var rt = chapterPage.GetComponent<RectTransform>();

@@ -12,8 +12,7 @@ public class MPMenuRankHandler : MonoBehaviour {
   public void Faded(bool toggle) {
     if (toggle) {
       Color previous = rankSprite.color;
-      var c = new Color(previous.r, previous.g, previous.b, 0.5f);
-      rankSprite.color = c;
+      rankSprite.color = new Color(previous.r, previous.g, previous.b, 0.5f);
     } else {
       rankSprite.color = new Color(1, 1, 1, 1);
     }

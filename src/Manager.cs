@@ -7,8 +7,7 @@ public class Manager<T> : MonoBehaviour where T : Component {
 	public static T instance {
 		get {
 			if (_instance == null) {
-				var obj = new GameObject();
-				_instance = obj.AddComponent<T>();
+				_instance = new GameObject().AddComponent<T>();
 			}
 
 			return _instance;

@@ -160,7 +160,6 @@ public class TopBarUpdater : MonoBehaviour
 
 		private void UpdateValues(float delta)
 		{
-			bool boolRef = true;
 			if (currentCombo != null)
 			{
 				if (CurrentGame.combo > 1)
@@ -387,7 +386,7 @@ public class TopBarUpdater : MonoBehaviour
 				{
 					gemDescriptionObject.localPosition = Vector3.MoveTowards(gemDescriptionObject.localPosition, gemDescrDownPos, moveDelta);
 				}
-			} else if (gemDescriptionIsFullyDown == boolRef)
+			} else if (gemDescriptionIsFullyDown == true)
 			{
 				if (Vector3.Distance(gemDescriptionObject.localPosition, gemDescrUpPos) < moveDelta)
 				{
