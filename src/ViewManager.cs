@@ -411,7 +411,7 @@ public class ViewManager : MonoBehaviour {
                 int topIndex = TopmostActiveIndex();
                 // Both tests reduce to topIndex <= 1, so base and side are shown unless the popup
                 // slot is active. With a popup up, topIndex is 2 and the result is false.
-                return topIndex <= 0 || !(topIndex > sideViewIndex);
+                return topIndex <= baseViewIndex || !(topIndex > sideViewIndex);
             }
             return true;
         }
