@@ -32,34 +32,34 @@ public class Preloader : MonoBehaviour
 
     private CoroutineTask EnsurePrivacyPolicyApproved()
     {
-        var p = new Promise();
+        var promise = new Promise();
         if( privacyPolicyPopup.needsToBeShown )
         {
             privacyPolicyPopup.gameObject.SetActive( true );
-            privacyPolicyPopup.onApproved += p.Fulfill;
+            privacyPolicyPopup.onApproved += promise.Fulfill;
         }
         else
         {
-            p.Fulfill();
+            promise.Fulfill();
         }
-        return p.task.AndThen( delegate { privacyPolicyPopup.gameObject.SetActive( false ); } );
+        return promise.task.AndThen( delegate { privacyPolicyPopup.gameObject.SetActive( false ); } );
     }
 
     private CoroutineTask EnsureLanguageIsChosen()
     {
-        var p = new Promise();
+        var promise = new Promise();
         Player.LoadLanguageCodeFromSettings();
         if( Player.languageCode == string.Empty && langSelector != null )
         {
             Debug.Log( "Show languages" );
             langSelector.Show();
-            langSelector.languageSelected += p.Fulfill;
+            langSelector.languageSelected += promise.Fulfill;
         }
         else
         {
-            p.Fulfill();
+            promise.Fulfill();
         }
-        return p.task.AndThen( delegate
+        return promise.task.AndThen( delegate
         {
             Translate.instance.LoadTranslations();
             Debug.Log( "Translations loaded" );
