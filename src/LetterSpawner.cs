@@ -181,7 +181,7 @@ public class LetterSpawner : MonoBehaviour
 		UpdateAnalytics();
 		UpdateTutorialFinger();
 		CurrentGame.timeElapsed += deltaTime;
-		bool flag = false;
+		bool boardBusy = false;
 		if (CurrentGame.level != null && CurrentGame.level.mpTut)
 		{
 			if (mpTutNextDrop < Time.time)
@@ -192,9 +192,9 @@ public class LetterSpawner : MonoBehaviour
 					if (randomWordPoints != null)
 					{
 						mpOpponentBoard.RemoveLetters(randomWordPoints);
-						foreach (Point item in randomWordPoints)
+						foreach (Point point in randomWordPoints)
 						{
-							oppBoardSpawner.RemoveOpponentBlock(item.x, item.y);
+							oppBoardSpawner.RemoveOpponentBlock(point.x, point.y);
 						}
 						AddLettersToDrop(CharacterSuggester.instance.GetRandomWordString().ToUpper());
 					}
@@ -248,12 +248,12 @@ public class LetterSpawner : MonoBehaviour
 		}
 		if (!gameEnding)
 		{
-			float num = ((!CurrentGame.level.dragTutorial) ? (letterSpawnTime / 2f) : (letterSpawnTime * 0.2f));
+			float nextLetterShowTime = ((!CurrentGame.level.dragTutorial) ? (letterSpawnTime / 2f) : (letterSpawnTime * 0.2f));
 			if (letterSpawnTimer > letterSpawnTime)
 			{
 				queuedLetters++;
 			}
-			else if (!nextLetterVisible && letterSpawnTimer > num)
+			else if (!nextLetterVisible && letterSpawnTimer > nextLetterShowTime)
 			{
 				CheckNextLetter();
 			}
@@ -265,10 +265,10 @@ public class LetterSpawner : MonoBehaviour
 			blocksDropped++;
 			if (CurrentGame.level.mpTut)
 			{
-				Point point2 = mpOpponentBoard.DropLetterInRandomSlot(nextLetter[0]);
-				if (point2 != null)
+				Point point = mpOpponentBoard.DropLetterInRandomSlot(nextLetter[0]);
+				if (point != null)
 				{
-					oppBoardSpawner.CreateOpponentBlock(point2.x, point2.y, instant: false);
+					oppBoardSpawner.CreateOpponentBlock(point.x, point.y, instant: false);
 				}
 				else
 				{
@@ -303,12 +303,12 @@ public class LetterSpawner : MonoBehaviour
 		}
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			List<BlockPosition> list = letterColumns[i];
-			bool shouldCheckIf = false;
+			List<BlockPosition> column = letterColumns[i];
+			bool checkAgain = false;
 			do
 			{
-				Block block = list[0].block;
-				shouldCheckIf = false;
+				Block block = column[0].block;
+				checkAgain = false;
 				if (block != null && (block.isObjective || block.isGem))
 				{
 					if (block.targetPosition.y != areaBottomDespawn)
@@ -326,22 +326,22 @@ public class LetterSpawner : MonoBehaviour
 							objectiveCompleted = true;
 							gameEnding = true;
 						}
-						list[0].block = null;
+						column[0].block = null;
 						TriggerFall(i, 0);
-						shouldCheckIf = true;
-						flag = true;
+						checkAgain = true;
+						boardBusy = true;
 					}
 					else if (block.isGem)
 					{
 						Player.AddGem(block.gemType);
-						list[0].block = null;
+						column[0].block = null;
 						TriggerFall(i, 0);
-						shouldCheckIf = true;
-						flag = true;
+						checkAgain = true;
+						boardBusy = true;
 					}
 				}
 			}
-			while (shouldCheckIf);
+			while (checkAgain);
 		}
 		if (CurrentGame.level.objective == Objective.Score && CurrentGame.score >= CurrentGame.level.scoreGoal)
 		{
@@ -352,16 +352,16 @@ public class LetterSpawner : MonoBehaviour
 		{
 			foreach (List<BlockPosition> letterColumn in letterColumns)
 			{
-				foreach (BlockPosition item2 in letterColumn)
+				foreach (BlockPosition blockPosition in letterColumn)
 				{
-					if (item2.block != null && item2.block.isInUse)
+					if (blockPosition.block != null && blockPosition.block.isInUse)
 					{
-						flag = true;
+						boardBusy = true;
 					}
 				}
 			}
 		}
-		if (!flag && !CurrentGame.activity && gameEnding)
+		if (!boardBusy && !CurrentGame.activity && gameEnding)
 		{
 			finger.ClearAndHide();
 			EndGame(objectiveCompleted);
@@ -469,7 +469,7 @@ public class LetterSpawner : MonoBehaviour
 
 	private void SetUpTutorialFingerForDragTutorial()
 	{
-		bool flag = false;
+		bool fellBackToOrdinaryTutorial = false;
 		if (nextLetterVisible && letterSpawnTime - letterSpawnTimer > 3f)
 		{
 			LetterButton letterButton = FindNextGhostLetterButtonAtTheTopOfAColumn();
@@ -478,17 +478,17 @@ public class LetterSpawner : MonoBehaviour
 				finger.EnqueueSetPosition(blockIndicator.transform.position);
 				finger.EnqueueShow();
 				finger.EnqueueWait(0.6f);
-				Vector2 b = new Vector2(letterButton.transform.position.x, blockIndicator.transform.position.y);
-				finger.EnqueueMove(b, 1.5f);
+				Vector2 destination = new Vector2(letterButton.transform.position.x, blockIndicator.transform.position.y);
+				finger.EnqueueMove(destination, 1.5f);
 				finger.EnqueueWait(0.6f);
 			}
 			else
 			{
 				SetUpTutorialFingerForOrdinaryTutorial();
-				flag = true;
+				fellBackToOrdinaryTutorial = true;
 			}
 		}
-		if (!flag)
+		if (!fellBackToOrdinaryTutorial)
 		{
 			finger.EnqueueHide();
 			finger.EnqueueWait(1f);
@@ -500,13 +500,13 @@ public class LetterSpawner : MonoBehaviour
 		if (CurrentGame.wordsLeft < remainingMovesTutorial_movesLeftWhenFingerLastShown)
 		{
 			remainingMovesTutorial_movesLeftWhenFingerLastShown = CurrentGame.wordsLeft;
-			Vector2 vector = (Vector2)topBarUpdater.movesTextObject.transform.position + new Vector2(0.2f, -0.7f);
-			finger.EnqueueSetPosition(vector);
+			Vector2 position = (Vector2)topBarUpdater.movesTextObject.transform.position + new Vector2(0.2f, -0.7f);
+			finger.EnqueueSetPosition(position);
 			finger.EnqueueShow();
-			finger.EnqueueMove(vector + new Vector2(0.3f, -0.3f), 0.3f);
-			finger.EnqueueMove(vector, 0.3f);
-			finger.EnqueueMove(vector + new Vector2(0.3f, -0.3f), 0.3f);
-			finger.EnqueueMove(vector, 0.3f);
+			finger.EnqueueMove(position + new Vector2(0.3f, -0.3f), 0.3f);
+			finger.EnqueueMove(position, 0.3f);
+			finger.EnqueueMove(position + new Vector2(0.3f, -0.3f), 0.3f);
+			finger.EnqueueMove(position, 0.3f);
 			finger.EnqueueWait(3f);
 			finger.EnqueueHide();
 		}
@@ -538,10 +538,10 @@ public class LetterSpawner : MonoBehaviour
 	{
 		for (int i = 0; i < letterColumns[column].Count; i++)
 		{
-			LetterButton letterButtonIfValid = GetLetterButtonIfValid(new Point(column, i));
-			if (letterButtonIfValid != null)
+			LetterButton letterButton = GetLetterButtonIfValid(new Point(column, i));
+			if (letterButton != null)
 			{
-				letterButtonIfValid.SetFlashing();
+				letterButton.SetFlashing();
 			}
 		}
 	}
@@ -621,9 +621,9 @@ public class LetterSpawner : MonoBehaviour
 	{
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			for (int num = letterColumns[i].Count - 1; num >= 0; num--)
+			for (int row = letterColumns[i].Count - 1; row >= 0; row--)
 			{
-				BlockPosition blockPosition = letterColumns[i][num];
+				BlockPosition blockPosition = letterColumns[i][row];
 				if (blockPosition.block != null)
 				{
 					if (blockPosition.block is LetterButton letterButton && letterButton.GetBlockType() == LetterButton.Type.Ghost)
@@ -639,38 +639,38 @@ public class LetterSpawner : MonoBehaviour
 
 	private string GetLetterFromCharacterSuggester()
 	{
-		string text = CharacterSuggester.instance.GetNextCharacterIfReady();
-		if (text == string.Empty)
+		string letter = CharacterSuggester.instance.GetNextCharacterIfReady();
+		if (letter == string.Empty)
 		{
 			Debug.Log("CharacterSuggester failed, generating random letter");
-			text = LetterGenerator.GenerateLetter().ToString();
+			letter = LetterGenerator.GenerateLetter().ToString();
 		}
-		return text;
+		return letter;
 	}
 
 	private bool SpawnNext()
 	{
 		RemoveTopmostGhostBlock(nextLetterPos.x);
-		int num = FindEmptyInColumn(nextLetterPos.x);
-		if (num != -1)
+		int row = FindEmptyInColumn(nextLetterPos.x);
+		if (row != -1)
 		{
 			if (nextType == NextBlockType.Diamond)
 			{
-				BlockPosition targetLetter = letterColumns[nextLetterPos.x][num];
+				BlockPosition targetLetter = letterColumns[nextLetterPos.x][row];
 				SpawnObjectiveButton(targetLetter);
 			}
 			else if (nextType == NextBlockType.Frozen)
 			{
-				SpawnOne(nextLetterPos.x, num, instant: false, nextLetter, frozen: true);
+				SpawnOne(nextLetterPos.x, row, instant: false, nextLetter, frozen: true);
 			}
 			else if (nextType == NextBlockType.Gem)
 			{
-				BlockPosition targetLetter2 = letterColumns[nextLetterPos.x][num];
-				SpawnGemBlock(targetLetter2);
+				BlockPosition targetLetter = letterColumns[nextLetterPos.x][row];
+				SpawnGemBlock(targetLetter);
 			}
 			else if (!CurrentGame.paused)
 			{
-				SpawnOne(nextLetterPos.x, num, instant: false, nextLetter);
+				SpawnOne(nextLetterPos.x, row, instant: false, nextLetter);
 			}
 			return true;
 		}
@@ -679,14 +679,14 @@ public class LetterSpawner : MonoBehaviour
 
 	private void RemoveTopmostGhostBlock(int x)
 	{
-		for (int num = letterColumns[x].Count - 1; num >= 0; num--)
+		for (int row = letterColumns[x].Count - 1; row >= 0; row--)
 		{
-			Block block = letterColumns[x][num].block;
+			Block block = letterColumns[x][row].block;
 			if (block != null)
 			{
 				if (block is LetterButton letterButton && letterButton.GetBlockType() == LetterButton.Type.Ghost)
 				{
-					RemoveLetter(x, num);
+					RemoveLetter(x, row);
 				}
 				break;
 			}
@@ -746,9 +746,9 @@ public class LetterSpawner : MonoBehaviour
 				EventManager.instance.Queue(new StartPopupEvent(gamePopup, new GamePopup.TextPopup("%game_mptutorial_end%")));
 				Ralbevel.CoroutineTask.RealTimeDelay(delay).AfterSuccessOrFailure(delegate
 				{
-					foreach (MultiplayerButtonHighlight item in UnityEngine.Object.FindObjectsOfType<MultiplayerButtonHighlight>())
+					foreach (MultiplayerButtonHighlight highlight in UnityEngine.Object.FindObjectsOfType<MultiplayerButtonHighlight>())
 					{
-						item.HighlightForAMoment();
+						highlight.HighlightForAMoment();
 					}
 				});
 			}
@@ -779,8 +779,8 @@ public class LetterSpawner : MonoBehaviour
 	{
 		if (!Level.IsInitialTutorialLevelIndex(CurrentGame.currentLevel))
 		{
-			bool flag = PlayerScoreStorage.instance.RecordNewScoreIfBetter(CurrentGame.currentLevel, scoreManager.GetSinglePlayerEndScoreWithBonus(CurrentGame.wordsLeft));
-			if (flag)
+			bool scoreRecorded = PlayerScoreStorage.instance.RecordNewScoreIfBetter(CurrentGame.currentLevel, scoreManager.GetSinglePlayerEndScoreWithBonus(CurrentGame.wordsLeft));
+			if (scoreRecorded)
 			{
 				HighscoreService.instance.ClearCaches();
 			}
@@ -847,19 +847,19 @@ public class LetterSpawner : MonoBehaviour
 	public TouchScreen.ClosestLetter GetClosestLetterButton(Vector3 position)
 	{
 		LetterButton letterButton = null;
-		float num = -1f;
+		float closestDistance = -1f;
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			List<BlockPosition> list = letterColumns[i];
-			for (int j = 0; j < list.Count; j++)
+			List<BlockPosition> column = letterColumns[i];
+			for (int j = 0; j < column.Count; j++)
 			{
-				BlockPosition blockPosition = list[j];
+				BlockPosition blockPosition = column[j];
 				if (IsLetterButton(blockPosition))
 				{
-					float num2 = Vector3.Distance(WithNoDepth(blockPosition.block.transform.position), WithNoDepth(position));
-					if (num < 0f || num2 < num)
+					float distance = Vector3.Distance(WithNoDepth(blockPosition.block.transform.position), WithNoDepth(position));
+					if (closestDistance < 0f || distance < closestDistance)
 					{
-						num = num2;
+						closestDistance = distance;
 						letterButton = (LetterButton)blockPosition.block;
 					}
 				}
@@ -868,7 +868,7 @@ public class LetterSpawner : MonoBehaviour
 		if (letterButton != null)
 		{
 			closestLetter.letterButton = letterButton;
-			closestLetter.distance = num;
+			closestLetter.distance = closestDistance;
 			return closestLetter;
 		}
 		return null;
@@ -876,35 +876,35 @@ public class LetterSpawner : MonoBehaviour
 
 	public string GetCurrentBlocks()
 	{
-		string text = string.Empty;
+		string blocks = string.Empty;
 		for (int i = 0; i < 8; i++)
 		{
 			for (int j = 0; j < 7; j++)
 			{
 				if (letterColumns.Count > j)
 				{
-					List<BlockPosition> list = letterColumns[j];
-					if (list.Count > i)
+					List<BlockPosition> column = letterColumns[j];
+					if (column.Count > i)
 					{
-						BlockPosition blockPosition = list[i];
+						BlockPosition blockPosition = column[i];
 						if (blockPosition.block != null)
 						{
-							text += blockPosition.block.GetSymbol();
+							blocks += blockPosition.block.GetSymbol();
 						}
 						else
 						{
-							text += ".";
+							blocks += ".";
 						}
 					}
 				}
 			}
 		}
-		return text;
+		return blocks;
 	}
 
 	public List<Point> GetCurrentBlockPositions()
 	{
-		List<Point> list = new List<Point>();
+		List<Point> positions = new List<Point>();
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
 			for (int j = 0; j < letterColumns[i].Count; j++)
@@ -912,11 +912,11 @@ public class LetterSpawner : MonoBehaviour
 				if (letterColumns[i][j].block != null)
 				{
 					Point item = new Point(i, j);
-					list.Add(item);
+					positions.Add(item);
 				}
 			}
 		}
-		return list;
+		return positions;
 	}
 
 	public void SetBlocks(string blocks)
@@ -931,10 +931,10 @@ public class LetterSpawner : MonoBehaviour
 		{
 			for (int j = 0; j < 7; j++)
 			{
-				string text = blocks[7 * i + j].ToString();
-				if (text != ".")
+				string letter = blocks[7 * i + j].ToString();
+				if (letter != ".")
 				{
-					SpawnOne(j, i, instant: true, text);
+					SpawnOne(j, i, instant: true, letter);
 				}
 			}
 		}
@@ -944,12 +944,12 @@ public class LetterSpawner : MonoBehaviour
 	{
 		foreach (List<BlockPosition> letterColumn in letterColumns)
 		{
-			foreach (BlockPosition item in letterColumn)
+			foreach (BlockPosition blockPosition in letterColumn)
 			{
-				if (item.block != null)
+				if (blockPosition.block != null)
 				{
-					UnityEngine.Object.Destroy(item.block.gameObject);
-					item.block = null;
+					UnityEngine.Object.Destroy(blockPosition.block.gameObject);
+					blockPosition.block = null;
 				}
 			}
 		}
@@ -1003,7 +1003,7 @@ public class LetterSpawner : MonoBehaviour
 					{
 						Level.PresetBlock presetBlock = levelBlocksMaybePreprocessed[(7 - y) * 7 + x];
 						Level.PresetBlock.BlockType blockType = presetBlock.blockType;
-						string text = presetBlock.letter;
+						string letter = presetBlock.letter;
 						switch (blockType)
 						{
 						case Level.PresetBlock.BlockType.Empty:
@@ -1017,9 +1017,9 @@ public class LetterSpawner : MonoBehaviour
 							continue;
 						}
 						LetterButton letterButton = SpawnOne(x, y, instant: true);
-						if (!string.IsNullOrEmpty(text) && text != ".")
+						if (!string.IsNullOrEmpty(letter) && letter != ".")
 						{
-							letterButton.SetLetter(text[0]);
+							letterButton.SetLetter(letter[0]);
 						}
 						if (blockType == Level.PresetBlock.BlockType.Frozen)
 						{
@@ -1070,9 +1070,9 @@ public class LetterSpawner : MonoBehaviour
 				Debug.Log("mp start");
 				mpOpponentBoard.SetBoard(this);
 				List<Point> currentBlockPositions = GetCurrentBlockPositions();
-				foreach (Point item in currentBlockPositions)
+				foreach (Point point in currentBlockPositions)
 				{
-					oppBoardSpawner.CreateOpponentBlock(item.x, item.y, instant: true);
+					oppBoardSpawner.CreateOpponentBlock(point.x, point.y, instant: true);
 				}
 			}
 		}
@@ -1097,46 +1097,46 @@ public class LetterSpawner : MonoBehaviour
 
 	private void GenerateLevel(int rows)
 	{
-		string text = string.Empty;
+		string letters = string.Empty;
 		for (int i = 0; i < rows; i++)
 		{
 			for (int j = 0; j < 7; j++)
 			{
-				text += LetterGenerator.GenerateLetter();
+				letters += LetterGenerator.GenerateLetter();
 			}
 		}
-		text = text.PadRight(56, '.');
-		SetBlocks(text);
+		letters = letters.PadRight(56, '.');
+		SetBlocks(letters);
 		List<Point> list = mpOpponentBoard.SetBoard(this);
 		Debug.Log("create opponent blocks");
-		foreach (Point item in list)
+		foreach (Point point in list)
 		{
-			oppBoardSpawner.CreateOpponentBlock(item.x, item.y, instant: true);
-			Debug.Log("Generated opponent block at " + item.x + "," + item.y);
+			oppBoardSpawner.CreateOpponentBlock(point.x, point.y, instant: true);
+			Debug.Log("Generated opponent block at " + point.x + "," + point.y);
 		}
 	}
 
 	private void SpawnObjectiveButton()
 	{
-		List<BlockPosition> list = new List<BlockPosition>();
+		List<BlockPosition> candidates = new List<BlockPosition>();
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			List<BlockPosition> list2 = letterColumns[i];
-			int num = -1;
-			for (int num2 = list2.Count - 2; num2 >= 0; num2--)
+			List<BlockPosition> column = letterColumns[i];
+			int lowestEmptyRow = -1;
+			for (int row = column.Count - 2; row >= 0; row--)
 			{
-				if (list2[num2].block == null)
+				if (column[row].block == null)
 				{
-					num = num2;
+					lowestEmptyRow = row;
 				}
 			}
-			if (num != -1)
+			if (lowestEmptyRow != -1)
 			{
-				list.Add(list2[num]);
+				candidates.Add(column[lowestEmptyRow]);
 			}
 		}
-		int index = UnityEngine.Random.Range(0, list.Count);
-		BlockPosition targetLetter = list[index];
+		int index = UnityEngine.Random.Range(0, candidates.Count);
+		BlockPosition targetLetter = candidates[index];
 		SpawnObjectiveButton(targetLetter);
 	}
 
@@ -1145,10 +1145,10 @@ public class LetterSpawner : MonoBehaviour
 		if (gemBlockPrefab != null)
 		{
 			Block block = UnityEngine.Object.Instantiate(gemBlockPrefab);
-			GemModelChanger component = block.GetComponent<GemModelChanger>();
-			if (component != null)
+			GemModelChanger modelChanger = block.GetComponent<GemModelChanger>();
+			if (modelChanger != null)
 			{
-				component.ChangeToRandom();
+				modelChanger.ChangeToRandom();
 			}
 			targetLetter.block = block;
 			block.transform.parent = base.transform;
@@ -1171,16 +1171,16 @@ public class LetterSpawner : MonoBehaviour
 		if (objectiveBlockPrefab != null)
 		{
 			Block block = UnityEngine.Object.Instantiate(objectiveBlockPrefab);
-			FruitModelChanger component = block.GetComponent<FruitModelChanger>();
-			if (component != null)
+			FruitModelChanger modelChanger = block.GetComponent<FruitModelChanger>();
+			if (modelChanger != null)
 			{
-				component.ChangeTo(CurrentGame.level.fruit);
+				modelChanger.ChangeTo(CurrentGame.level.fruit);
 			}
 			targetLetter.block = block;
 			block.transform.parent = base.transform;
 			block.transform.localPosition = new Vector3(targetLetter.position.x, targetLetter.position.y, -0.5f);
-			float num = (instant ? targetLetter.position.y : areaTopSpawn);
-			block.transform.localPosition = new Vector3(targetLetter.position.x, num, -0.5f);
+			float startY = (instant ? targetLetter.position.y : areaTopSpawn);
+			block.transform.localPosition = new Vector3(targetLetter.position.x, startY, -0.5f);
 			block.transform.localScale = new Vector3(letterSize, letterSize, letterSize);
 			block.targetPosition = new Vector3(targetLetter.position.x, targetLetter.position.y, -0.5f);
 			objectiveBlocksInPlay++;
@@ -1193,14 +1193,14 @@ public class LetterSpawner : MonoBehaviour
 
 	private void SetTutorialDescription()
 	{
-		string text = string.Empty;
+		string description = string.Empty;
 		if (!CurrentGame.multiplayer && CurrentGame.level != null)
 		{
-			text = CurrentGame.level.backgroundText;
+			description = CurrentGame.level.backgroundText;
 		}
-		if (text != null && text != string.Empty)
+		if (description != null && description != string.Empty)
 		{
-			tutorialDescription.GetComponent<MenuText>().SetText(text);
+			tutorialDescription.GetComponent<MenuText>().SetText(description);
 			tutorialDescription.SetActive(value: true);
 		}
 		else
@@ -1228,15 +1228,15 @@ public class LetterSpawner : MonoBehaviour
 		return GetLetterButtonIfValid(p.x, p.y);
 	}
 
-	public void RemoveLetter(int xi, int yi)
+	public void RemoveLetter(int x, int y)
 	{
-		if (!CheckIfValid(xi, yi))
+		if (!CheckIfValid(x, y))
 		{
 			return;
 		}
-		for (int i = yi - 1; i <= yi + 1; i++)
+		for (int i = y - 1; i <= y + 1; i++)
 		{
-			for (int j = xi - 1; j <= xi + 1; j++)
+			for (int j = x - 1; j <= x + 1; j++)
 			{
 				if (CheckIfValid(j, i) && typeof(LetterButton).IsAssignableFrom(letterColumns[j][i].block.GetType()))
 				{
@@ -1248,43 +1248,43 @@ public class LetterSpawner : MonoBehaviour
 				}
 			}
 		}
-		if (typeof(LetterButton).IsAssignableFrom(letterColumns[xi][yi].block.GetType()))
+		if (typeof(LetterButton).IsAssignableFrom(letterColumns[x][y].block.GetType()))
 		{
-			int num = 0;
-			LetterButton letterButton2 = (LetterButton)letterColumns[xi][yi].block;
-			letterButton2.Hide();
+			int lettersToClearCount = 0;
+			LetterButton letterButton = (LetterButton)letterColumns[x][y].block;
+			letterButton.Hide();
 			if (CurrentGame.level.objective == Objective.ClearSameLetter)
 			{
-				if (CurrentGame.level.lettersToClear.Contains(letterButton2.letterText.text))
+				if (CurrentGame.level.lettersToClear.Contains(letterButton.letterText.text))
 				{
 					foreach (List<BlockPosition> letterColumn in letterColumns)
 					{
-						foreach (BlockPosition item in letterColumn)
+						foreach (BlockPosition blockPosition in letterColumn)
 						{
-							if (item.block != null && typeof(LetterButton).IsAssignableFrom(item.block.GetType()))
+							if (blockPosition.block != null && typeof(LetterButton).IsAssignableFrom(blockPosition.block.GetType()))
 							{
-								LetterButton letterButton3 = (LetterButton)item.block;
-								if (CurrentGame.level.lettersToClear.Contains(letterButton3.letterText.text))
+								LetterButton otherButton = (LetterButton)blockPosition.block;
+								if (CurrentGame.level.lettersToClear.Contains(otherButton.letterText.text))
 								{
-									num++;
+									lettersToClearCount++;
 								}
 							}
 						}
 					}
 				}
-				if (num == 1)
+				if (lettersToClearCount == 1)
 				{
 					objectiveCompleted = true;
 					gameEnding = true;
 				}
 			}
 		}
-		letterColumns[xi][yi].block.DestroyBlock();
-		letterColumns[xi][yi].block = null;
-		TriggerFall(xi, yi);
+		letterColumns[x][y].block.DestroyBlock();
+		letterColumns[x][y].block = null;
+		TriggerFall(x, y);
 		if (CurrentGame.multiplayer)
 		{
-			Multiplayer.instance.BlockRemoved(xi, yi);
+			Multiplayer.instance.BlockRemoved(x, y);
 		}
 	}
 
@@ -1305,23 +1305,23 @@ public class LetterSpawner : MonoBehaviour
 			}
 	}
 
-	private bool CheckIfValid(int xi, int yi)
+	private bool CheckIfValid(int x, int y)
 	{
-		if (xi >= 0 && yi >= 0 && letterColumns.Count > xi && letterColumns[xi].Count > yi && letterColumns[xi][yi].block != null && !letterColumns[xi][yi].block.isObjective)
+		if (x >= 0 && y >= 0 && letterColumns.Count > x && letterColumns[x].Count > y && letterColumns[x][y].block != null && !letterColumns[x][y].block.isObjective)
 		{
 			return true;
 		}
 		return false;
 	}
 
-	public void LetterWithSpecial(int xi, int yi)
+	public void LetterWithSpecial(int x, int y)
 	{
-		if (CurrentGame.currentSpecial != Special.ShuffleAll && !CheckIfValid(xi, yi))
+		if (CurrentGame.currentSpecial != Special.ShuffleAll && !CheckIfValid(x, y))
 		{
 			CurrentGame.currentSpecial = Special.None;
 			return;
 		}
-		LetterButton letterButton = (LetterButton)letterColumns[xi][yi].block;
+		LetterButton letterButton = (LetterButton)letterColumns[x][y].block;
 		letterButton.TriggerSpecialEffect();
 		switch (CurrentGame.currentSpecial)
 		{
@@ -1330,7 +1330,7 @@ public class LetterSpawner : MonoBehaviour
 			vibrations.TriggerLightVibration();
 			for (int i = 0; i < 7; i++)
 			{
-				RemoveLetter(i, yi);
+				RemoveLetter(i, y);
 			}
 			break;
 		case Special.ChangeToAsterisk:
@@ -1346,12 +1346,12 @@ public class LetterSpawner : MonoBehaviour
 			{
 				foreach (List<BlockPosition> letterColumn in letterColumns)
 				{
-					foreach (BlockPosition item in letterColumn)
+					foreach (BlockPosition blockPosition in letterColumn)
 					{
-						if (item.block != null && typeof(LetterButton).IsAssignableFrom(item.block.GetType()))
+						if (blockPosition.block != null && typeof(LetterButton).IsAssignableFrom(blockPosition.block.GetType()))
 						{
-							LetterButton letterButton2 = (LetterButton)item.block;
-							letterButton2.MakeRandomLetter();
+							LetterButton otherButton = (LetterButton)blockPosition.block;
+							otherButton.MakeRandomLetter();
 						}
 					}
 				}
@@ -1414,93 +1414,93 @@ public class LetterSpawner : MonoBehaviour
 
 	private LetterButton SpawnOne(int columnIndex, bool instant = false)
 	{
-		int num = FindEmptyInColumn(columnIndex);
-		if (num == -1)
+		int row = FindEmptyInColumn(columnIndex);
+		if (row == -1)
 		{
 			return null;
 		}
-		return SpawnOne(columnIndex, num, instant);
+		return SpawnOne(columnIndex, row, instant);
 	}
 
 	private Point GetNextSpawnPosition()
 	{
-		List<int> list = new List<int>();
-		HashSet<int> hashSet = new HashSet<int>();
+		List<int> candidateColumns = new List<int>();
+		HashSet<int> columnsNearGhosts = new HashSet<int>();
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			bool flag = ColumnHasGhostBlockOnTop(i);
-			if (!flag && FindEmptyInColumn(i) != -1)
+			bool hasGhostOnTop = ColumnHasGhostBlockOnTop(i);
+			if (!hasGhostOnTop && FindEmptyInColumn(i) != -1)
 			{
-				list.Add(i);
+				candidateColumns.Add(i);
 			}
-			if (!flag)
+			if (!hasGhostOnTop)
 			{
 				continue;
 			}
 			if (i > 0)
 			{
-				hashSet.Add(i - 1);
+				columnsNearGhosts.Add(i - 1);
 			}
-			hashSet.Add(i);
+			columnsNearGhosts.Add(i);
 			if (i < letterColumns.Count - 1)
 			{
-				hashSet.Add(i + 1);
+				columnsNearGhosts.Add(i + 1);
 			}
 		}
-		if (hashSet.Count > 0 && list.Count > hashSet.Count)
+		if (columnsNearGhosts.Count > 0 && candidateColumns.Count > columnsNearGhosts.Count)
 		{
-			list.RemoveAll(hashSet.Contains);
+			candidateColumns.RemoveAll(columnsNearGhosts.Contains);
 		}
-		int num;
-		int num2;
-		if (list.Count > 0)
+		int column;
+		int row;
+		if (candidateColumns.Count > 0)
 		{
-			num = list[UnityEngine.Random.Range(0, list.Count)];
-			num2 = FindEmptyInColumn(num);
+			column = candidateColumns[UnityEngine.Random.Range(0, candidateColumns.Count)];
+			row = FindEmptyInColumn(column);
 		}
 		else
 		{
-			num = UnityEngine.Random.Range(0, letterColumns.Count);
-			num2 = 0;
+			column = UnityEngine.Random.Range(0, letterColumns.Count);
+			row = 0;
 		}
-		return new Point(num, num2);
+		return new Point(column, row);
 	}
 
 	private Point GetShortestPoint()
 	{
-		int num = 7;
-		List<Point> list = new List<Point>();
+		int shortestHeight = 7;
+		List<Point> shortestPoints = new List<Point>();
 		for (int i = 0; i < letterColumns.Count; i++)
 		{
-			int num2 = 0;
-			if ((num2 = FindEmptyInColumn(i)) != -1)
+			int emptyRow = 0;
+			if ((emptyRow = FindEmptyInColumn(i)) != -1)
 			{
-				if (num2 < num)
+				if (emptyRow < shortestHeight)
 				{
-					num = num2;
-					list.Clear();
+					shortestHeight = emptyRow;
+					shortestPoints.Clear();
 				}
-				if (num2 == num)
+				if (emptyRow == shortestHeight)
 				{
-					list.Add(new Point(i, num2));
+					shortestPoints.Add(new Point(i, emptyRow));
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (shortestPoints.Count > 0)
 		{
-			return list[UnityEngine.Random.Range(0, list.Count)];
+			return shortestPoints[UnityEngine.Random.Range(0, shortestPoints.Count)];
 		}
 		return new Point(UnityEngine.Random.Range(0, letterColumns.Count), 7);
 	}
 
 	private int FindEmptyInColumn(int columnIndex)
 	{
-		List<BlockPosition> list = letterColumns[columnIndex];
-		for (int num = list.Count - 1; num >= 0; num--)
+		List<BlockPosition> column = letterColumns[columnIndex];
+		for (int row = column.Count - 1; row >= 0; row--)
 		{
-			if (list[num].block == null && (num == 0 || list[num - 1].block != null))
+			if (column[row].block == null && (row == 0 || column[row - 1].block != null))
 			{
-				return num;
+				return row;
 			}
 		}
 		return -1;
@@ -1508,10 +1508,10 @@ public class LetterSpawner : MonoBehaviour
 
 	private bool ColumnHasGhostBlockOnTop(int columnIndex)
 	{
-		List<BlockPosition> list = letterColumns[columnIndex];
-		for (int num = list.Count - 1; num >= 0; num--)
+		List<BlockPosition> column = letterColumns[columnIndex];
+		for (int row = column.Count - 1; row >= 0; row--)
 		{
-			if (list[num].block is LetterButton letterButton && letterButton.GetBlockType() == LetterButton.Type.Ghost)
+			if (column[row].block is LetterButton letterButton && letterButton.GetBlockType() == LetterButton.Type.Ghost)
 			{
 				return true;
 			}
@@ -1533,40 +1533,40 @@ public class LetterSpawner : MonoBehaviour
 
 	private void CreateGrid()
 	{
-		int num = 0;
-		int num2 = 0;
-		for (float num3 = 0.05f + letterSize / 2f; num3 < 12.5f; num3 += 0.05f + letterSize)
+		int row = 0;
+		int column = 0;
+		for (float x = 0.05f + letterSize / 2f; x < 12.5f; x += 0.05f + letterSize)
 		{
-			if (num2 >= 7)
+			if (column >= 7)
 			{
 				break;
 			}
-			num = 0;
-			for (float num4 = 0.05f + letterSize / 2f; num4 < 16f; num4 += 0.05f + letterSize)
+			row = 0;
+			for (float y = 0.05f + letterSize / 2f; y < 16f; y += 0.05f + letterSize)
 			{
-				if (num >= 8)
+				if (row >= 8)
 				{
 					break;
 				}
-				while (letterColumns.Count < num2 + 1)
+				while (letterColumns.Count < column + 1)
 				{
 					letterColumns.Add(new List<BlockPosition>(8));
 				}
-				while (letterColumns[num2].Count < num + 1)
+				while (letterColumns[column].Count < row + 1)
 				{
-					letterColumns[num2].Add(new BlockPosition());
+					letterColumns[column].Add(new BlockPosition());
 				}
-				letterColumns[num2][num].position.Set(areaLeft + num3, areaBottom + num4);
-				num++;
+				letterColumns[column][row].position.Set(areaLeft + x, areaBottom + y);
+				row++;
 			}
-			num2++;
+			column++;
 		}
 		gridReady = true;
 	}
 
-	public static bool IsLetterButton(BlockPosition letter)
+	public static bool IsLetterButton(BlockPosition blockPosition)
 	{
-		return letter != null && letter.block != null && typeof(LetterButton).IsAssignableFrom(letter.block.GetType());
+		return blockPosition != null && blockPosition.block != null && typeof(LetterButton).IsAssignableFrom(blockPosition.block.GetType());
 	}
 
 	public Vector2 GetBoardWorldPos(int x, int y)
@@ -1590,14 +1590,14 @@ public class LetterSpawner : MonoBehaviour
 		if (longestEntry != null)
 		{
 			scoreManager.AddWordToScore(longestEntry.word.ToUpper());
-			List<Point> list = new List<Point>(longestEntry.path);
-			list.Sort((Point x, Point y) => x.y.CompareTo(y.y));
-			list.Reverse();
+			List<Point> path = new List<Point>(longestEntry.path);
+			path.Sort((Point x, Point y) => x.y.CompareTo(y.y));
+			path.Reverse();
 			string text = string.Empty;
-			foreach (Point item in list)
+			foreach (Point point in path)
 			{
-				text += item.y;
-				RemoveLetter(item.x, item.y);
+				text += point.y;
+				RemoveLetter(point.x, point.y);
 			}
 		}
 		else
