@@ -111,7 +111,7 @@ public sealed class Grid {
     }
 
     public static Grid BuildFromSpawner(LetterSpawner spawner) {
-        Grid grid = new Grid(7, 8);
+        Grid grid = new Grid(LetterSpawner.xLetters, LetterSpawner.yLetters);
         for (int x = 0; x < spawner.letterColumns.Count; x++) {
             for (int y = 0; y < spawner.letterColumns[x].Count; y++) {
                 if (spawner.letterColumns[x][y].block != null && typeof(LetterButton).IsAssignableFrom(spawner.letterColumns[x][y].block.GetType())) {

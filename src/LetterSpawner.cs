@@ -13,7 +13,7 @@ public class LetterSpawner : MonoBehaviour
 		public Vector2 position = new Vector2(0, 0);
 	}
 
-	public List<List<BlockPosition>> letterColumns = new List<List<BlockPosition>>(7);
+	public List<List<BlockPosition>> letterColumns = new List<List<BlockPosition>>(xLetters);
 
 	public const int xLetters = 7;
 
@@ -153,16 +153,16 @@ public class LetterSpawner : MonoBehaviour
 		if (!inited)
 		{
 			inited = true;
-			letterSize = (12.5f - 0.05f * 8f) / 7f;
+			letterSize = (areaWidth - letterSpacing * 8f) / xLetters;
 			areaLeft = -6.25f;
 			areaBottom = -9.5f;
-			areaTopSpawn = 8f + letterSize * 1.5f + -1.5f;
-			areaBottomDespawn = -8f - letterSize / 2f + -1.5f - 1.5f;
+			areaTopSpawn = 8f + letterSize * 1.5f + areaVertOffset;
+			areaBottomDespawn = -8f - letterSize / 2f + areaVertOffset - 1.5f;
 			if (!gridReady)
 			{
 				CreateGrid();
 			}
-			mpOpponentBoard = new GameBoard(7, 8);
+			mpOpponentBoard = new GameBoard(xLetters, yLetters);
 			oppBoardSpawner = GetComponent<OpponentBoardSpawner>();
 			oppBoardSpawner.Init();
 			ResetGame();
@@ -877,9 +877,9 @@ public class LetterSpawner : MonoBehaviour
 	public string GetCurrentBlocks()
 	{
 		string blocks = string.Empty;
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < yLetters; i++)
 		{
-			for (int j = 0; j < 7; j++)
+			for (int j = 0; j < xLetters; j++)
 			{
 				if (letterColumns.Count > j)
 				{
@@ -927,11 +927,11 @@ public class LetterSpawner : MonoBehaviour
 			Level.SetMPLevel(blocks);
 			Debug.Log("SetBlocks in mp");
 		}
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < yLetters; i++)
 		{
-			for (int j = 0; j < 7; j++)
+			for (int j = 0; j < xLetters; j++)
 			{
-				string letter = blocks[7 * i + j].ToString();
+				string letter = blocks[xLetters * i + j].ToString();
 				if (letter != ".")
 				{
 					SpawnOne(j, i, instant: true, letter);
@@ -997,11 +997,11 @@ public class LetterSpawner : MonoBehaviour
 			if (CurrentGame.level.blocks != null)
 			{
 				List<Level.PresetBlock> levelBlocksMaybePreprocessed = GetLevelBlocksMaybePreprocessed();
-				for (int y = 0; y < 8; y++)
+				for (int y = 0; y < yLetters; y++)
 				{
-					for (int x = 0; x < 7; x++)
+					for (int x = 0; x < xLetters; x++)
 					{
-						Level.PresetBlock presetBlock = levelBlocksMaybePreprocessed[(7 - y) * 7 + x];
+						Level.PresetBlock presetBlock = levelBlocksMaybePreprocessed[(7 - y) * xLetters + x];
 						Level.PresetBlock.BlockType blockType = presetBlock.blockType;
 						string letter = presetBlock.letter;
 						switch (blockType)
@@ -1100,7 +1100,7 @@ public class LetterSpawner : MonoBehaviour
 		string letters = string.Empty;
 		for (int i = 0; i < rows; i++)
 		{
-			for (int j = 0; j < 7; j++)
+			for (int j = 0; j < xLetters; j++)
 			{
 				letters += LetterGenerator.GenerateLetter();
 			}
@@ -1328,7 +1328,7 @@ public class LetterSpawner : MonoBehaviour
 		case Special.RowBomb:
 			letterButton.TriggerSpecialRowEffect();
 			vibrations.TriggerLightVibration();
-			for (int i = 0; i < 7; i++)
+			for (int i = 0; i < xLetters; i++)
 			{
 				RemoveLetter(i, y);
 			}
@@ -1535,22 +1535,22 @@ public class LetterSpawner : MonoBehaviour
 	{
 		int row = 0;
 		int column = 0;
-		for (float x = 0.05f + letterSize / 2f; x < 12.5f; x += 0.05f + letterSize)
+		for (float x = letterSpacing + letterSize / 2f; x < areaWidth; x += letterSpacing + letterSize)
 		{
-			if (column >= 7)
+			if (column >= xLetters)
 			{
 				break;
 			}
 			row = 0;
-			for (float y = 0.05f + letterSize / 2f; y < 16f; y += 0.05f + letterSize)
+			for (float y = letterSpacing + letterSize / 2f; y < areaHeight; y += letterSpacing + letterSize)
 			{
-				if (row >= 8)
+				if (row >= yLetters)
 				{
 					break;
 				}
 				while (letterColumns.Count < column + 1)
 				{
-					letterColumns.Add(new List<BlockPosition>(8));
+					letterColumns.Add(new List<BlockPosition>(yLetters));
 				}
 				while (letterColumns[column].Count < row + 1)
 				{

@@ -72,7 +72,7 @@ public class OpponentBoardSpawner : MonoBehaviour
             }
         }
         
-        oppLetterColumns = new List<List<LetterSpawner.BlockPosition>>(7);
+        oppLetterColumns = new List<List<LetterSpawner.BlockPosition>>(LetterSpawner.xLetters);
 
         //letter positions and stuff
         ls = gameObject.GetComponent<LetterSpawner>();
