@@ -167,8 +167,7 @@ public class CharacterSuggester {
     public WordPaths.Entry GetLongestEntry(LetterSpawner ls) {
         Grid grid = Grid.BuildFromSpawner(ls);
         WordPaths wordFinder = new WordPaths(dict.Result, grid);
-        WordPaths.Entry longestWord = wordFinder.getLongestEntry();
-        return longestWord;
+        return wordFinder.getLongestEntry();
     }
 
     private static T LogAndRethrowExceptions<T>(System.Func<T> func) {

@@ -27,8 +27,7 @@ public class DailyGemManager : MonoBehaviour
             }
 
             long val = Convert.ToInt64(PlayerPrefs.GetString(dailyDiamondDatePrefId));
-            DateTime dailyDiamondDate = DateTime.FromBinary(val);
-            return dailyDiamondDate;
+            return DateTime.FromBinary(val);
         }
         set
         {

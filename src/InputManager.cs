@@ -97,8 +97,7 @@ public class InputManager : MonoBehaviour {
 			deltaTime = 0.001f; // Avoid divide by zero
 		}
 		
-		Vector2 result = (current.position - e.position) / deltaTime;
-        return result;
+		return (current.position - e.position) / deltaTime;
 	}
 
 	/// An empty event is returned when there are no touch events

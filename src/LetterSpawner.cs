@@ -911,8 +911,7 @@ public class LetterSpawner : MonoBehaviour
 			{
 				if (letterColumns[i][j].block != null)
 				{
-					Point item = new Point(i, j);
-					positions.Add(item);
+					positions.Add(new Point(i, j));
 				}
 			}
 		}
@@ -1153,8 +1152,7 @@ public class LetterSpawner : MonoBehaviour
 			targetLetter.block = block;
 			block.transform.parent = base.transform;
 			block.transform.localPosition = new Vector3(targetLetter.position.x, targetLetter.position.y, -0.5f);
-			float num = areaTopSpawn;
-			block.transform.localPosition = new Vector3(targetLetter.position.x, num, -0.5f);
+			block.transform.localPosition = new Vector3(targetLetter.position.x, areaTopSpawn, -0.5f);
 			block.transform.localScale = new Vector3(letterSize, letterSize, letterSize);
 			block.targetPosition = new Vector3(targetLetter.position.x, targetLetter.position.y, -0.5f);
 			block.soundAtDestination = true;
@@ -1571,9 +1569,7 @@ public class LetterSpawner : MonoBehaviour
 
 	public Vector2 GetBoardWorldPos(int x, int y)
 	{
-		List<BlockPosition> list = letterColumns[x];
-		Vector2 position = list[y].position;
-		return position;
+		return letterColumns[x][y].position;
 	}
 
 	public void RemoveAllOpponentBlocks()

@@ -51,8 +51,7 @@ public class LifeReplenishment : MonoBehaviour
             var date = nextLifeDate;
             if (nextLifeDate != null) {
                 int livesNeeded = (LifeManager.maxLives - lifeManager.lives) - 1;
-                double secondsNeeded = secondsUntilNextLife.Value + LifeReplenishment.lifeWaitTime * Mathf.Clamp(livesNeeded, 0, LifeManager.maxLives);
-                return secondsNeeded;
+                return secondsUntilNextLife.Value + LifeReplenishment.lifeWaitTime * Mathf.Clamp(livesNeeded, 0, LifeManager.maxLives);
             } else {
                 return null;
             }

@@ -250,8 +250,7 @@ public class Player : MonoBehaviour
                 }
                 PlayerPrefs.SetString( DevId, Md5.Encode( rawId ) );
             }
-            string id = PlayerPrefs.GetString( DevId );
-            return id;
+            return PlayerPrefs.GetString( DevId );
         }
     }
 
