@@ -37,7 +37,7 @@ public class GemModelChanger : MonoBehaviour
           Destroy(currentGem);
         }
 
-        currentGem = Instantiate(model.model) as GameObject;
+        currentGem = Instantiate(model.model);
         currentGem.transform.parent = parent;
         currentGem.transform.localPosition = model.model.transform.localPosition;
         currentGem.transform.localRotation = model.model.transform.localRotation;
@@ -71,7 +71,7 @@ public class GemModelChanger : MonoBehaviour
       block.gemType = randomModel.gem;
     }
 
-    currentGem = Instantiate(randomModel.model) as GameObject;
+    currentGem = Instantiate(randomModel.model);
     currentGem.transform.parent = parent;
     currentGem.transform.localPosition = randomModel.model.transform.localPosition;
     currentGem.transform.localRotation = randomModel.model.transform.localRotation;

@@ -60,7 +60,7 @@ public class InputManager : MonoBehaviour {
 			return emptyEvent;
 		}
 
-		return (TouchEvent)touchEvents.Last.Value;
+		return touchEvents.Last.Value;
 	}
 
 	public Vector2 CurrentMomentum() {

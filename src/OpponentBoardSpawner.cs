@@ -168,7 +168,7 @@ public class OpponentBoardSpawner : MonoBehaviour
 
     private OpponentBlock SpawnOne(Vector2 pos, bool instant) //For creating the opponent's blocks
     {
-        OpponentBlock newBlock = (OpponentBlock)Instantiate(opponentBlockPrefab);
+        OpponentBlock newBlock = Instantiate(opponentBlockPrefab);
 
         blockList.Add(newBlock.gameObject);
         newBlock.blockSpawner = this;
