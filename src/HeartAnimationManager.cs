@@ -72,7 +72,7 @@ public class HeartAnimationManager : MonoBehaviour
     if (lifeManager.lives < 2)
     {
       float opacity = (1f - fadeAmplitude) + Mathf.PingPong(Time.time / 1.2f, fadeAmplitude);
-      for (int i = lifeManager.lives; i < 5; i++)
+      for (int i = lifeManager.lives; i < LifeManager.maxLives; i++)
       {
         Color c = heartList[i].heartGrey.color;
         c.a = opacity;
@@ -82,7 +82,7 @@ public class HeartAnimationManager : MonoBehaviour
     }
     else
     {
-      for (int i = lifeManager.lives; i < 5; i++)
+      for (int i = lifeManager.lives; i < LifeManager.maxLives; i++)
       {
         Color c = heartList[i].heartGrey.color;
         c.a = 1;
@@ -105,15 +105,15 @@ public class HeartAnimationManager : MonoBehaviour
     }
 
     double? nextReplenishmentSeconds = lifeReplenishment.secondsUntilNextLife;
-    if (lifeManager.lives < 5 && nextReplenishmentSeconds != null)
+    if (lifeManager.lives < LifeManager.maxLives && nextReplenishmentSeconds != null)
     {
-      for (int i = lifeManager.lives; i < 5; i++)
+      for (int i = lifeManager.lives; i < LifeManager.maxLives; i++)
       {
         heartList[i].heartGrey.fillAmount = 1;
         heartList[i].heartRed.fillAmount = 0;
       }
 
-      double replenishmentIntervalSeconds = 900.0;
+      double replenishmentIntervalSeconds = LifeReplenishment.lifeWaitTime;
       float countupTimerDecimalSeconds =
         Mathf.Clamp((float)((replenishmentIntervalSeconds - nextReplenishmentSeconds.Value) / replenishmentIntervalSeconds), 0f, 1f);
       int   currentLives               = Mathf.Clamp(lifeManager.lives, 0, 4);

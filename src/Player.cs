@@ -541,7 +541,7 @@ public class Player : MonoBehaviour
         set
         {
             int oldRank = rankLocal;
-            int newRank = Mathf.Clamp( value, 1, 15 );
+            int newRank = Mathf.Clamp( value, 1, RankManager.numRanks );
 
             PlayerPrefs.SetInt( RankLocalPrefId, newRank );
             PlayerPrefs.Save();
