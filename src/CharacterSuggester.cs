@@ -37,24 +37,24 @@ public class CharacterSuggester {
         };
     }
 
-    private string IsWord(Trie.Node tn, string letters) {
+    private string IsWord(Trie.Node node, string letters) {
         if (string.IsNullOrEmpty(letters)) {
-            if (tn.isIncluded) {
-                return tn.GetPrefix();
+            if (node.isIncluded) {
+                return node.GetPrefix();
             }
         } else {
-            string s = letters.Remove(0, 1);
+            string rest = letters.Remove(0, 1);
             if(letters[0] == '*') {
-                foreach(var child in tn.GetChildren()) {
-                    var word = IsWord(child, s);
+                foreach(var child in node.GetChildren()) {
+                    var word = IsWord(child, rest);
                     if(word != null) {
                         return word;
                     }
                 }
             } else {
-                var childNode = tn.GetChild(letters[0]);
+                var childNode = node.GetChild(letters[0]);
                 if (childNode.HasValue) {
-                    var word = IsWord(childNode.Value, s);
+                    var word = IsWord(childNode.Value, rest);
                     if (word != null) {
                         return word;
                     }
@@ -164,8 +164,8 @@ public class CharacterSuggester {
         return String.Empty;
     }
 
-    public WordPaths.Entry GetLongestEntry(LetterSpawner ls) {
-        Grid grid = Grid.BuildFromSpawner(ls);
+    public WordPaths.Entry GetLongestEntry(LetterSpawner spawner) {
+        Grid grid = Grid.BuildFromSpawner(spawner);
         WordPaths wordFinder = new WordPaths(dict.Result, grid);
         return wordFinder.getLongestEntry();
     }

@@ -27,7 +27,7 @@ public class GameBoard
 
     public void PrintBoard()
     {
-        String s = String.Empty;
+        String output = String.Empty;
         for (int row = height - 1; row >= 0; --row)
         {
             for (int col = 0; col < width; ++col)
@@ -36,19 +36,19 @@ public class GameBoard
                 {
                     Debug.LogError("out of range " + col + "," + row);
                 }
-                s += boardSlots[col][row].letter;
+                output += boardSlots[col][row].letter;
             }
-            s += "\n";
+            output += "\n";
         }
-        Debug.Log(s);
+        Debug.Log(output);
     }
 
-    public Point DropLetterInRandomSlot(char l)
+    public Point DropLetterInRandomSlot(char letter)
 	{
 		Point p = FindRandomEmptyDropSlot();
 		if (p != null)
 		{
-			SetLetter(p.x, p.y, l);
+			SetLetter(p.x, p.y, letter);
 			return p;
 		}
 		else
@@ -123,30 +123,30 @@ public class GameBoard
         }
     }
 
-    public void SetLetter(int x, int y, char l)
+    public void SetLetter(int x, int y, char letter)
     {
         if (x >= 0 && x < width && y >= 0 && y < height)
         {
-            boardSlots[x][y].letter = l;
+            boardSlots[x][y].letter = letter;
         }
     }
 
-    public List<Point> SetBoard(LetterSpawner ls)
+    public List<Point> SetBoard(LetterSpawner spawner)
     {
         List<Point> invalidSlots = new List<Point>();
-        string s = ls.GetCurrentBlocks();
-        s = s.Replace('.', '_');
+        string blocks = spawner.GetCurrentBlocks();
+        blocks = blocks.Replace('.', '_');
         for (int y = 0; y < height; ++y)
         {
             for (int x = 0; x < width; ++x)
             {
                 int index = y * width + x;
-                if (index >= s.Length)
+                if (index >= blocks.Length)
                 {
                     boardSlots[x][y].letter = EMPTY;
                     continue;
                 }
-                char c = s[y * width + x];
+                char c = blocks[y * width + x];
                 boardSlots[x][y].letter = c;
             }
         }

@@ -10,7 +10,7 @@ public class OpponentBoardSpawner : MonoBehaviour
 
     private float oppDepth = 1.6f;
 
-    private LetterSpawner ls;
+    private LetterSpawner letterSpawner;
     private List<List<LetterSpawner.BlockPosition>> oppLetterColumns;
 
     private const float areaVertOffset = -1.5f;
@@ -75,16 +75,16 @@ public class OpponentBoardSpawner : MonoBehaviour
         oppLetterColumns = new List<List<LetterSpawner.BlockPosition>>(LetterSpawner.xLetters);
 
         //letter positions and stuff
-        ls = gameObject.GetComponent<LetterSpawner>();
-        for (int c = 0; c < ls.letterColumns.Count; c++)
+        letterSpawner = gameObject.GetComponent<LetterSpawner>();
+        for (int c = 0; c < letterSpawner.letterColumns.Count; c++)
         {
             List<LetterSpawner.BlockPosition> column = new List<LetterSpawner.BlockPosition>();
             oppLetterColumns.Add(column);
-            for (int r = 0; r < ls.letterColumns.Count + 1; r++)
+            for (int r = 0; r < letterSpawner.letterColumns.Count + 1; r++)
             {
-                var opposePosition = new Vector2(ls.letterColumns[c][r].position.x, ls.letterColumns[c][r].position.y);
+                var opponentPosition = new Vector2(letterSpawner.letterColumns[c][r].position.x, letterSpawner.letterColumns[c][r].position.y);
                 LetterSpawner.BlockPosition p = new LetterSpawner.BlockPosition();
-                p.position = opposePosition;
+                p.position = opponentPosition;
                 oppLetterColumns[c].Add(p);
             }
         }
@@ -126,7 +126,7 @@ public class OpponentBoardSpawner : MonoBehaviour
 
     private void CreateOpponentBlockNow(int x, int y, bool instant)
     {
-        Vector2 blockWorldPosition = ls.GetBoardWorldPos(x, y);
+        Vector2 blockWorldPosition = letterSpawner.GetBoardWorldPos(x, y);
         if (oppLetterColumns != null)
         {
             if (oppLetterColumns[x][y].block != null)
@@ -174,9 +174,9 @@ public class OpponentBoardSpawner : MonoBehaviour
         newBlock.blockSpawner = this;
         newBlock.transform.parent = transform;
 
-        newBlock.transform.localPosition = new Vector3(pos.x, instant ? pos.y : ls.areaTopSpawn, oppDepth);
+        newBlock.transform.localPosition = new Vector3(pos.x, instant ? pos.y : letterSpawner.areaTopSpawn, oppDepth);
         newBlock.targetPosition = new Vector3(pos.x, pos.y, oppDepth);
-        newBlock.transform.localScale = new Vector3(ls.letterSize, ls.letterSize, ls.letterSize);
+        newBlock.transform.localScale = new Vector3(letterSpawner.letterSize, letterSpawner.letterSize, letterSpawner.letterSize);
 
         newBlock.RandomizeCube();
         return newBlock;

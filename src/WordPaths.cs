@@ -56,7 +56,7 @@ public class WordPaths
 
         }
 
-        public void traverse(Point pt, int empties, ICollection<Trie.Node> parentTrieNodes, Grid grid, WordPaths wps)
+        public void traverse(Point pt, int empties, ICollection<Trie.Node> parentTrieNodes, Grid grid, WordPaths wordPaths)
         {
             char c = grid.Get(pt);
             if (!pathHere.Contains(pt) && c != Grid.EMPTY_CHAR)
@@ -69,9 +69,9 @@ public class WordPaths
                         foreach (Trie.Node childNode in node.GetChildren())
                         {
                             if (childNode.isIncluded)
-                                wps.addEntry(makeEntry(childNode, empties + 1));
+                                wordPaths.addEntry(makeEntry(childNode, empties + 1));
                         }
-                        traverseNeighbors(pt, empties + 1, node.GetChildren(), grid, wps);
+                        traverseNeighbors(pt, empties + 1, node.GetChildren(), grid, wordPaths);
                     }
                     else
                     {
@@ -80,11 +80,11 @@ public class WordPaths
                         {
                             if (childNode.Value.isIncluded)
                             {
-                                wps.addEntry(makeEntry(childNode.Value, empties));
+                                wordPaths.addEntry(makeEntry(childNode.Value, empties));
                             }
                             List<Trie.Node> nodes = new List<Trie.Node>();
                             nodes.Add(childNode.Value);
-                            traverseNeighbors(pt, empties, nodes.AsReadOnly(), grid, wps);
+                            traverseNeighbors(pt, empties, nodes.AsReadOnly(), grid, wordPaths);
                         }
                     }
                 }
@@ -92,19 +92,19 @@ public class WordPaths
             }
         }
 
-        private void traverseNeighbors(Point pt, int empties, ICollection<Trie.Node> nodes, Grid grid, WordPaths wps)
+        private void traverseNeighbors(Point pt, int empties, ICollection<Trie.Node> nodes, Grid grid, WordPaths wordPaths)
         {
             foreach (Direction.Dir dir in Direction.values)
             {
-                Point pt2 = Direction.Shift(pt, dir);
-                if (grid.IsInBounds(pt2))
-                    this.traverse(pt2, empties, nodes, grid, wps);
+                Point neighbor = Direction.Shift(pt, dir);
+                if (grid.IsInBounds(neighbor))
+                    this.traverse(neighbor, empties, nodes, grid, wordPaths);
             }
         }
 
-        private Entry makeEntry(Trie.Node tn, int empties)
+        private Entry makeEntry(Trie.Node node, int empties)
         {
-            string word = tn.GetPrefix();
+            string word = node.GetPrefix();
             Point[] path = new Point[pathHere.Count];
             pathHere.CopyTo(path, 0);
             return new Entry(word, path, empties);
