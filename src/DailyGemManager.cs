@@ -40,8 +40,8 @@ public class DailyGemManager : MonoBehaviour
     {
         get
         {
-            string nextDailyGemTypeFilename = PlayerPrefs.GetString(nextDailyGemTypePrefId, String.Empty);
-            Gem.Type? type = EnumUtils.GetValueByName<Gem.Type>(nextDailyGemTypeFilename);
+            string nextDailyGemTypeName = PlayerPrefs.GetString(nextDailyGemTypePrefId, String.Empty);
+            Gem.Type? type = EnumUtils.GetValueByName<Gem.Type>(nextDailyGemTypeName);
             if (type == null)
             {
                 type = GenerateRandomGemType();

@@ -21,8 +21,8 @@ public class GemDemonstrationAnimations : MonoBehaviour {
     public void ResetBlockMaterials() {
         // Renderer.material gives each demo renderer its own material instance, so swapping its
         // texture leaves other blocks that share the material unchanged.
-        foreach (Renderer material in blocksMaterialsInJokerIntro) {
-            material.material.mainTexture = templateTexture;
+        foreach (Renderer blockRenderer in blocksMaterialsInJokerIntro) {
+            blockRenderer.material.mainTexture = templateTexture;
         }
 
     }

@@ -297,36 +297,36 @@ public static class LevelLoader
 			// The first character selects the block type. The second is stored as the block's
 			// letter for every type, and an unrecognized first character keeps PresetBlock's
 			// default type.
-			char letter = block[0];
-			char color = block[1];
+			char typeCode = block[0];
+			char letter = block[1];
 			
-			if (letter == 'N')
+			if (typeCode == 'N')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Normal;
 			}
-			else if (letter == '.')
+			else if (typeCode == '.')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Empty;
 			}
-			else if (letter == 'D')
+			else if (typeCode == 'D')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Diamond;
 				foundDiamonds = true;
 				diamondsToSpawnCounter++;
 			}
-			else if (letter == 'F')
+			else if (typeCode == 'F')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Frozen;
 			}
-			else if (letter == 'E')
+			else if (typeCode == 'E')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Hidden;
 			}
-			else if (letter == 'R')
+			else if (typeCode == 'R')
 			{
 				blockInfo.blockType = PresetBlock.BlockType.Reusable;
 			}
-			else if (char.IsDigit(letter))
+			else if (char.IsDigit(typeCode))
 			{
 				// A digit marks a tutorial step number. The block is a ghost if its position is
 				// listed under ghost, and normal otherwise.
@@ -342,11 +342,11 @@ public static class LevelLoader
 				if (tutorialBlocks == null)
 					tutorialBlocks = new List<Point>();
 
-				// Missing slots are padded with (-1,-1) so that slot i1-1 exists. For example, if
+				// Missing slots are padded with (-1,-1) so that slot step-1 exists. For example, if
 				// the first digit seen is 3, three placeholders are added and the third one is
 				// filled.
-				var i1 = int.Parse(letter.ToString());
-				for (int j = 0; j < i1; j++)
+				var step = int.Parse(typeCode.ToString());
+				for (int j = 0; j < step; j++)
 				{
 					if (j >= tutorialBlocks.Count)
 					{
@@ -354,13 +354,13 @@ public static class LevelLoader
 					}
 				}
 
-				tutorialBlocks[i1 - 1].x = i % 7;
+				tutorialBlocks[step - 1].x = i % 7;
 				// y counts rows upward from the bottom, with the top row at 7. For i=15, x is 1
 				// and (1-15)/7 is -2, so y is 5. For i=55, x is 6 and y is 0.
-				tutorialBlocks[i1 - 1].y = ((tutorialBlocks[i1 - 1].x - i) / 7) + 7;
+				tutorialBlocks[step - 1].y = ((tutorialBlocks[step - 1].x - i) / 7) + 7;
 			}
 			
-			blockInfo.letter = color.ToString();
+			blockInfo.letter = letter.ToString();
 			blocks.Add(blockInfo);
 		}
 

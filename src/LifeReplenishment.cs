@@ -19,8 +19,8 @@ public class LifeReplenishment : MonoBehaviour
     public DateTime? nextLifeDate {
         get {
             if (PlayerPrefs.HasKey(lifeReplenishDatePrefId)) {
-                var i = Convert.ToInt64(PlayerPrefs.GetString(lifeReplenishDatePrefId));
-                return DateTime.FromBinary(i);
+                var dateData = Convert.ToInt64(PlayerPrefs.GetString(lifeReplenishDatePrefId));
+                return DateTime.FromBinary(dateData);
             } else {
                 return null;
             }
@@ -119,23 +119,23 @@ public class LifeReplenishment : MonoBehaviour
         }
 
         // update life replenish notification
-        var secondsNeeded = fullLivesDate;
+        var livesFullDate = fullLivesDate;
         bool shouldCreateNotification =
-            secondsNeeded != null &&
+            livesFullDate != null &&
             lifeManager.lives < LifeManager.maxLives &&
             livesNotificationAllowed &&
             !lifeManager.currentlyHasInfiniteLives;
         RemoveLivesNotification();
         if (shouldCreateNotification) {
-            CreateLivesNotification(secondsNeeded.Value);
+            CreateLivesNotification(livesFullDate.Value);
         }
     }
 
     private void ReplenishLives()
     {
-        var nld = nextLifeDate;
-        if (nld != null) {
-            double secondsSince = DateTime.Now.Subtract(nld.Value).TotalSeconds;
+        var nextDate = nextLifeDate;
+        if (nextDate != null) {
+            double secondsSince = DateTime.Now.Subtract(nextDate.Value).TotalSeconds;
             if (secondsSince >= 0) {
                 lifeManager.ReclaimLifeAtStake();
 
