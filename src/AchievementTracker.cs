@@ -233,16 +233,16 @@ public class AchievementTracker
     {
         // Unity's JsonUtility does not support generic collections (List),
         // so we convert to an array.
-        var ors = new List<SavedReward>();
+        var savedRewards = new List<SavedReward>();
         foreach (var kv in obtainedRewards)
         {
-            foreach (var rid in kv.Value)
+            foreach (var id in kv.Value)
             {
-                ors.Add(new SavedReward { achievementId = kv.Key.name, rewardId = rid.num });
+                savedRewards.Add(new SavedReward { achievementId = kv.Key.name, rewardId = id.num });
             }
         }
 
-        var state = new SavedState() { obtainedRewards = ors.ToArray() };
+        var state = new SavedState() { obtainedRewards = savedRewards.ToArray() };
 
         // JSON for a class with an array instance field: 
         //   string JsonUtility.ToJson( any object )
@@ -259,9 +259,9 @@ public class AchievementTracker
     private void TryLoadSavedState()
     {
         // This function could be called multiple times.
-        foreach (var s in obtainedRewards.Values)
+        foreach (var rewards in obtainedRewards.Values)
         {
-            s.Clear();
+            rewards.Clear();
         }
 
         if (!File.Exists(savedStatePath))

@@ -94,37 +94,37 @@ public class DailyTaskTracker
 
     private static DailyTask[] GetPossibleTasks(PlayerStats stats)
     {
-        var AVs = new List<AchievementTracker.Achievement>();
+        var achievements = new List<AchievementTracker.Achievement>();
         var b = Gem.Type.Blue;
         var p = Gem.Type.Pink;
         var y = Gem.Type.Yellow;
-        AVs.Add(new AchievementTracker.AchievementBuilder("multiplayerGamesPlayed", stats.multiplayerGamesPlayed)
+        achievements.Add(new AchievementTracker.AchievementBuilder("multiplayerGamesPlayed", stats.multiplayerGamesPlayed)
             .AddReward(2, RId(1), b, 1)
             .AddReward(3, RId(2), p, 1)
             .AddReward(4, RId(3), y, 1)
             .Build());
-        AVs.Add(new AchievementTracker.AchievementBuilder("multiplayerGamesWon", stats.multiplayerGamesWon)
+        achievements.Add(new AchievementTracker.AchievementBuilder("multiplayerGamesWon", stats.multiplayerGamesWon)
             .AddReward(1, RId(1), b, 1)
             .AddReward(2, RId(2), p, 1)
             .AddReward(3, RId(3), y, 1)
             .Build());
-        AVs.Add(new AchievementTracker.AchievementBuilder("longestWordFound", stats.longestWordFound)
+        achievements.Add(new AchievementTracker.AchievementBuilder("longestWordFound", stats.longestWordFound)
             .AddReward(5, RId(1), b, 1)
             .AddReward(6, RId(2), p, 1)
             .AddReward(7, RId(3), y, 1)
             .Build());
-        AVs.Add(new AchievementTracker.AchievementBuilder("wordsSolved", stats.wordsSolved)
+        achievements.Add(new AchievementTracker.AchievementBuilder("wordsSolved", stats.wordsSolved)
             .AddReward(20, RId(1), b, 1)
             .AddReward(40, RId(2), p, 1)
             .AddReward(60, RId(3), y, 1)
             .Build());
-        AVs.Add(new AchievementTracker.AchievementBuilder("newLevelsUnlocked", stats.newLevelsUnlocked)
+        achievements.Add(new AchievementTracker.AchievementBuilder("newLevelsUnlocked", stats.newLevelsUnlocked)
             .AddReward(2, RId(1), b, 1)
             .AddReward(3, RId(2), p, 1)
             .AddReward(4, RId(3), y, 1)
             .Build());
 
-        return AVs.SelectMany(a => a.rewards.Select(r => new DailyTask(a.WithOnlyThisReward(r))))
+        return achievements.SelectMany(a => a.rewards.Select(r => new DailyTask(a.WithOnlyThisReward(r))))
             .ToArray();
     }
 

@@ -37,61 +37,61 @@ public class EternalAchievementTracker : AchievementTracker
 
     private static Achievement[] CreateAchievements(PlayerStats stats)
     {
-        var AVs = new List<Achievement>();
-        AVs.Add(new AchievementBuilder("mostConsecutiveDaysPlayed", stats.mostConsecutiveDaysPlayed)
+        var achievements = new List<Achievement>();
+        achievements.Add(new AchievementBuilder("mostConsecutiveDaysPlayed", stats.mostConsecutiveDaysPlayed)
             .AddReward(3, RId(1), Gem.Type.Blue, 1)
             .AddReward(5, RId(2), Gem.Type.Pink, 2)
             .AddReward(10, RId(3), Gem.Type.Purple, 1)
             .AddReward(30, RId(4), Gem.Type.Yellow, 1)
             .Build());
 
-        AVs.Add(new AchievementBuilder("levelReached", stats.unlockedLevelIndex)
+        achievements.Add(new AchievementBuilder("levelReached", stats.unlockedLevelIndex)
             .AddReward(10, RId(1), Gem.Type.Pink, 1)
             .AddReward(30, RId(2), Gem.Type.Blue, 2)
             .AddReward(60, RId(3), Gem.Type.Purple, 1)
             .AddReward(100, RId(4), Gem.Type.Yellow, 1)
             .Build()); 
 
-        AVs.Add(new AchievementBuilder("multiplayerGamesPlayed", stats.multiplayerGamesPlayed)
+        achievements.Add(new AchievementBuilder("multiplayerGamesPlayed", stats.multiplayerGamesPlayed)
             .AddReward(5, RId(1), Gem.Type.Blue, 1)
             .AddReward(10, RId(2), Gem.Type.Pink, 2)
             .AddReward(30, RId(3), Gem.Type.Purple, 1)
             .AddReward(60, RId(4), Gem.Type.Yellow, 1)
             .Build());
 
-        AVs.Add(new AchievementBuilder("multiplayerGamesWon", stats.multiplayerGamesWon)
+        achievements.Add(new AchievementBuilder("multiplayerGamesWon", stats.multiplayerGamesWon)
             .AddReward(3, RId(1), Gem.Type.Blue, 1)
             .AddReward(8, RId(2), Gem.Type.Pink, 2)
             .AddReward(20, RId(3), Gem.Type.Purple, 1)
             .AddReward(50, RId(4), Gem.Type.Yellow, 1)
             .Build());
         
-        AVs.Add(new AchievementBuilder("multiplayerWinStreak", stats.longestMultiplayerWinStreak)
+        achievements.Add(new AchievementBuilder("multiplayerWinStreak", stats.longestMultiplayerWinStreak)
             .AddReward(3, RId(1), Gem.Type.Pink, 2)
             .AddReward(5, RId(2), Gem.Type.Purple, 1)
             .AddReward(7, RId(3), Gem.Type.Yellow, 1)
             .AddReward(10, RId(4), Gem.Type.Yellow, 2)
             .Build());
 
-        AVs.Add(new AchievementBuilder("gemsUsed", stats.gemsUsed)
+        achievements.Add(new AchievementBuilder("gemsUsed", stats.gemsUsed)
             .AddReward(3, RId(1), Gem.Type.Pink, 1)
             .AddReward(10, RId(2), Gem.Type.Pink, 2)
             .AddReward(20, RId(3), Gem.Type.Purple, 1)
             .AddReward(40, RId(4), Gem.Type.Yellow, 1)
             .Build());
 
-        AVs.Add(new AchievementBuilder("wordsSolved", stats.wordsSolved)
+        achievements.Add(new AchievementBuilder("wordsSolved", stats.wordsSolved)
             .AddReward(100, RId(1), Gem.Type.Blue, 1)
             .AddReward(500, RId(2), Gem.Type.Pink, 2)
             .AddReward(999, RId(3), Gem.Type.Purple, 1)
             .Build()); 
 
-        int totalRewards = AVs.Select(a => a.rewards.Length).Sum();
-        AVs.Add(new AchievementBuilder("achievementsUnlocked", stats.eternalAchievementRewardsObtained)
+        int totalRewards = achievements.Select(a => a.rewards.Length).Sum();
+        achievements.Add(new AchievementBuilder("achievementsUnlocked", stats.eternalAchievementRewardsObtained)
             .AddReward(totalRewards, RId(1), Gem.Type.Green, 5)
             .Build());
 
-        return AVs.ToArray();
+        return achievements.ToArray();
     }
 
     public static EternalAchievementTracker instance

@@ -256,15 +256,15 @@ public class Player : MonoBehaviour
 
     private static string GenerateRandomRawIdentifier()
     {
-        byte[] barr = new byte[1024];
-        RandomNumberGenerator r = new RNGCryptoServiceProvider();
-        r.GetBytes( barr );
-        StringBuilder ff = new System.Text.StringBuilder();
-        for( int i = 0; i < barr.Length; i++ )
+        byte[] randomBytes = new byte[1024];
+        RandomNumberGenerator rng = new RNGCryptoServiceProvider();
+        rng.GetBytes( randomBytes );
+        StringBuilder builder = new System.Text.StringBuilder();
+        for( int i = 0; i < randomBytes.Length; i++ )
         {
-            ff.Append( barr[i] );
+            builder.Append( randomBytes[i] );
         }
-        return ff.ToString();
+        return builder.ToString();
     }
 
     public static bool audioEnabled

@@ -8,19 +8,19 @@ public class UILivesPivot : MonoBehaviour
     public float clampMin;
 
     public Camera camera;
-    private RectTransform r;
+    private RectTransform rectTransform;
 
     // Use this for initialization
     void Start()
     {
-        r = GetComponent<RectTransform>();
+        rectTransform = GetComponent<RectTransform>();
     }
 
     void OnEnable()
     {
-        r = GetComponent<RectTransform>();
+        rectTransform = GetComponent<RectTransform>();
         float pivotX = (Mathf.Clamp(camera.aspect * valueM + valueB, clampMin, clampMax));
-        r.pivot = new Vector2(pivotX, 0.5f);
+        rectTransform.pivot = new Vector2(pivotX, 0.5f);
     }
 
     void Update()
