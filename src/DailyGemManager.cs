@@ -27,8 +27,7 @@ public class DailyGemManager : MonoBehaviour
             }
 
             long val = Convert.ToInt64(PlayerPrefs.GetString(dailyDiamondDatePrefId));
-            DateTime dailyDiamondDate = DateTime.FromBinary(val);
-            return dailyDiamondDate;
+            return DateTime.FromBinary(val);
         }
         set
         {
@@ -41,8 +40,8 @@ public class DailyGemManager : MonoBehaviour
     {
         get
         {
-            string nextDailyGemTypeFilename = PlayerPrefs.GetString(nextDailyGemTypePrefId, String.Empty);
-            Gem.Type? type = EnumUtils.GetValueByName<Gem.Type>(nextDailyGemTypeFilename);
+            string nextDailyGemTypeName = PlayerPrefs.GetString(nextDailyGemTypePrefId, String.Empty);
+            Gem.Type? type = EnumUtils.GetValueByName<Gem.Type>(nextDailyGemTypeName);
             if (type == null)
             {
                 type = GenerateRandomGemType();

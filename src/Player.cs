@@ -250,22 +250,21 @@ public class Player : MonoBehaviour
                 }
                 PlayerPrefs.SetString( DevId, Md5.Encode( rawId ) );
             }
-            string id = PlayerPrefs.GetString( DevId );
-            return id;
+            return PlayerPrefs.GetString( DevId );
         }
     }
 
     private static string GenerateRandomRawIdentifier()
     {
-        byte[] barr = new byte[1024];
-        RandomNumberGenerator r = new RNGCryptoServiceProvider();
-        r.GetBytes( barr );
-        StringBuilder ff = new System.Text.StringBuilder();
-        for( int i = 0; i < barr.Length; i++ )
+        byte[] randomBytes = new byte[1024];
+        RandomNumberGenerator rng = new RNGCryptoServiceProvider();
+        rng.GetBytes( randomBytes );
+        StringBuilder builder = new System.Text.StringBuilder();
+        for( int i = 0; i < randomBytes.Length; i++ )
         {
-            ff.Append( barr[i] );
+            builder.Append( randomBytes[i] );
         }
-        return ff.ToString();
+        return builder.ToString();
     }
 
     public static bool audioEnabled
@@ -542,7 +541,7 @@ public class Player : MonoBehaviour
         set
         {
             int oldRank = rankLocal;
-            int newRank = Mathf.Clamp( value, 1, 15 );
+            int newRank = Mathf.Clamp( value, 1, RankManager.numRanks );
 
             PlayerPrefs.SetInt( RankLocalPrefId, newRank );
             PlayerPrefs.Save();
