@@ -163,7 +163,7 @@ public class FBManager : MonoBehaviour
 	private void FakeFacebookLoginComplete ()
 	{
 		Debug.Log ("Completed login to FAKE facebook");
-		string friendIdList = PlayerPrefs.GetString ("dev-fake-facebook-friends", string.Empty);
+		string friendIdList = PlayerPrefs.GetString (Constants.PrefKeys.devFakeFacebookFriends, string.Empty);
 		if (friendIdList != string.Empty) {
 			friendIdList += ",";
 		}
