@@ -59,17 +59,17 @@ public class AchievementTracker
 
     public int GetNumRewardThresholdsCrossed()
     {
-        int num = 0;
+        int thresholdsCrossed = 0;
         foreach (var achievement in achievements)
         {
             long value = achievement.metric.value;
             foreach (var reward in achievement.rewards)
             {
                 if (value >= reward.metricThreshold)
-                    num++;
+                    thresholdsCrossed++;
             }
         }
-        return num;
+        return thresholdsCrossed;
     }
 
     // Return the next reward that can be given, or the next reward not yet

@@ -424,7 +424,7 @@ public class LetterSpawner : MonoBehaviour
 		{
 			Point point = CurrentGame.level.tutorialBlocks[i];
 			LetterButton block = GetLetterButtonIfValid(point);
-			if (!(block != null))
+			if (block == null)
 			{
 				continue;
 			}
@@ -455,7 +455,7 @@ public class LetterSpawner : MonoBehaviour
 	private void SetUpTutorialFingerForGemTutorial()
 	{
 		LetterButton randomLetterButtonForGemTut = GetRandomLetterButtonForGemTut();
-		if (!(randomLetterButtonForGemTut == null))
+		if (randomLetterButtonForGemTut != null)
 		{
 			finger.EnqueueSetPosition(new Vector2(3f, 8.5f));
 			finger.EnqueueShow();
@@ -614,7 +614,7 @@ public class LetterSpawner : MonoBehaviour
 	private string FindNextGhostLetterAtTheTopOfAColumn()
 	{
 		LetterButton letterButton = FindNextGhostLetterButtonAtTheTopOfAColumn();
-		return (!(letterButton != null)) ? string.Empty : letterButton.GetLetter().ToString();
+		return (letterButton == null) ? string.Empty : letterButton.GetLetter().ToString();
 	}
 
 	private LetterButton FindNextGhostLetterButtonAtTheTopOfAColumn()
@@ -1106,9 +1106,9 @@ public class LetterSpawner : MonoBehaviour
 		}
 		letters = letters.PadRight(56, '.');
 		SetBlocks(letters);
-		List<Point> list = mpOpponentBoard.SetBoard(this);
+		List<Point> opponentBlocks = mpOpponentBoard.SetBoard(this);
 		Debug.Log("create opponent blocks");
-		foreach (Point point in list)
+		foreach (Point point in opponentBlocks)
 		{
 			oppBoardSpawner.CreateOpponentBlock(point.x, point.y, instant: true);
 			Debug.Log("Generated opponent block at " + point.x + "," + point.y);

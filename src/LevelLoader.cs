@@ -89,12 +89,12 @@ public static class LevelLoader
 		// Every line is parsed, including empty ones, and ParseLevel throws on an empty string.
 		// The resource therefore must not end with a newline or contain blank lines.
 		var levelData = text.Split(new[] { '\n' });
-		var list = new LevelRules[levelData.Length];
+		var levels = new LevelRules[levelData.Length];
 		
-		for (int i = 0; i < list.Length; i++)
-			list[i] = ParseLevel(levelData[i]);
+		for (int i = 0; i < levels.Length; i++)
+			levels[i] = ParseLevel(levelData[i]);
 
-		return list;
+		return levels;
 	}
 	
 	/// <summary>
