@@ -259,9 +259,9 @@ public class AchievementTracker
     private void TryLoadSavedState()
     {
         // This function could be called multiple times.
-        foreach (var rewards in obtainedRewards.Values)
+        foreach (var rewardIds in obtainedRewards.Values)
         {
-            rewards.Clear();
+            rewardIds.Clear();
         }
 
         if (!File.Exists(savedStatePath))

@@ -1106,9 +1106,9 @@ public class LetterSpawner : MonoBehaviour
 		}
 		letters = letters.PadRight(56, '.');
 		SetBlocks(letters);
-		List<Point> opponentBlocks = mpOpponentBoard.SetBoard(this);
+		List<Point> invalidSlots = mpOpponentBoard.SetBoard(this);
 		Debug.Log("create opponent blocks");
-		foreach (Point point in opponentBlocks)
+		foreach (Point point in invalidSlots)
 		{
 			oppBoardSpawner.CreateOpponentBlock(point.x, point.y, instant: true);
 			Debug.Log("Generated opponent block at " + point.x + "," + point.y);
@@ -1261,8 +1261,8 @@ public class LetterSpawner : MonoBehaviour
 						{
 							if (blockPosition.block != null && typeof(LetterButton).IsAssignableFrom(blockPosition.block.GetType()))
 							{
-								LetterButton otherButton = (LetterButton)blockPosition.block;
-								if (CurrentGame.level.lettersToClear.Contains(otherButton.letterText.text))
+								LetterButton boardButton = (LetterButton)blockPosition.block;
+								if (CurrentGame.level.lettersToClear.Contains(boardButton.letterText.text))
 								{
 									lettersToClearCount++;
 								}
@@ -1348,8 +1348,8 @@ public class LetterSpawner : MonoBehaviour
 					{
 						if (blockPosition.block != null && typeof(LetterButton).IsAssignableFrom(blockPosition.block.GetType()))
 						{
-							LetterButton otherButton = (LetterButton)blockPosition.block;
-							otherButton.MakeRandomLetter();
+							LetterButton boardButton = (LetterButton)blockPosition.block;
+							boardButton.MakeRandomLetter();
 						}
 					}
 				}
