@@ -469,9 +469,9 @@ public class LetterButton : Block
 	{
 		RandomizeCube();
 		
-		char orignial = letter;
+		char original = letter;
 		
-		while ( letter == orignial )
+		while ( letter == original )
 		{
 			SetLetter( LetterGenerator.GenerateLetter() );
 		}
@@ -479,9 +479,9 @@ public class LetterButton : Block
 	
 	public void MakeRandomVowel()
 	{
-		char orignial = letter;
+		char original = letter;
 		
-		while ( letter == orignial )
+		while ( letter == original )
 		{
 			SetLetter( LetterGenerator.GenerateLetter( LetterGenerator.LetterType.Vowel ) );
 		}
@@ -489,9 +489,9 @@ public class LetterButton : Block
 	
 	public void MakeRandomConsonant()
 	{
-		char orignial = letter;
+		char original = letter;
 		
-		while ( letter == orignial )
+		while ( letter == original )
 		{
 			SetLetter( LetterGenerator.GenerateLetter( LetterGenerator.LetterType.Consonant ) );
 		}
