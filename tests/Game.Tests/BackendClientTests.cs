@@ -34,10 +34,14 @@ namespace Game.Tests
             Assert.True(Finish(Backend.instance.CreatePlayer()).alreadyExisted);
             Assert.True(PlayerScoreStorage.instance.RecordNewScoreIfBetter(0, 900));
             Assert.False(PlayerScoreStorage.instance.RecordNewScoreIfBetter(0, 700));
-            EngineLoop.Frames(30);
-
-            HighscoreService.instance.ClearCaches();
-            var top = Finish(HighscoreService.instance.GetHighScoresForLevel(0, false, new Deadline(5)));
+            // The upload runs in real time: ask again until the player's entry is there.
+            HighscoreService.ScoreEntry[] top = null;
+            EngineLoop.Until(() =>
+            {
+                HighscoreService.instance.ClearCaches();
+                top = Finish(HighscoreService.instance.GetHighScoresForLevel(0, false, new Deadline(5)));
+                return top.Any(e => e.isPlayer);
+            });
             Assert.Equal(900, top.Single(e => e.isPlayer).score);
         }
     }
